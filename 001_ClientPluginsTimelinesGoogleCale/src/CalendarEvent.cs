@@ -1,0 +1,56 @@
+using System;
+using Google.Apis.Calendar.v3.Data;
+
+namespace ClientPlugins.Timelines.GoogleCalendar
+{
+    public class CalendarEvent
+    {
+        public string Id { get; set; }
+
+        public DateTime StartTime { get; set; }
+
+        public DateTime EndTime { get; set; }
+
+        public String Summary { get; set; }
+
+        public String Description { get; set; }
+
+        public String Location { get; set; }
+
+        public bool IsAllDay { get; set; }
+
+        public static CalendarEvent FromGoogleEvent(Event googleEvent)
+        {
+            var calEvent = new CalendarEvent();
+
+            calEvent.Id = googleEvent.Id;
+            calEvent.Summary = googleEvent.Summary;
+            calEvent.Location = googleEvent.Location;
+            calEvent.Description = googleEvent.Description;
+
+            DateTime? googleStartEventOffsetTime = googleEvent.Start.DateTime;
+            // IsAllDay is true when Start.DateTime is set, that is for timed events, and false for
+            // date-only ones.
+            calEvent.IsAllDay = googleStartEventOffsetTime != null
+                ? true
+                : false;
+
+            googleStartEventOffsetTime = googleEvent.Start.DateTime;
+            // Date-only events have no DateTime, so the Date string is parsed; RoundtripKind keeps
+            // any kind marker in the text instead of converting to local time.
+            calEvent.StartTime = googleStartEventOffsetTime == null
+                ? DateTime.Parse(googleEvent.Start.Date, null,
+                    System.Globalization.DateTimeStyles.RoundtripKind)
+                : googleStartEventOffsetTime.Value;
+
+            googleStartEventOffsetTime = googleEvent.End.DateTime;
+            // End is resolved the same way as start; a date-only end comes from End.Date.
+            calEvent.EndTime = googleStartEventOffsetTime == null
+                ? DateTime.Parse(googleEvent.End.Date, null,
+                    System.Globalization.DateTimeStyles.RoundtripKind)
+                : googleStartEventOffsetTime.Value;
+
+            return calEvent;
+        }
+    }
+}

@@ -1,0 +1,52 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Finkit.ManicTime.Plugins.Activities;
+using Finkit.ManicTime.Plugins.Timelines;
+
+namespace ClientPlugins.Timelines.OutlookCalendar
+{
+    /// <summary>
+    /// OutlookCalendar holds the name, color and id of one calendar in Outlook.
+    /// </summary>
+    public class OutlookCalendar
+    {
+        /// <summary>
+        /// Color is kept as the raw integer value of the calendar color.
+        /// </summary>
+        public string Name { get; set; }
+        public int Color { get; set; }
+        public string OutlookCalendarId { get; set; }
+    }
+
+    /// <summary>
+    /// OutlookCalendarTimeline is the timeline that can collect activity information from an external Outlook calendar. 
+    /// </summary>
+    public class OutlookCalendarTimeline : Timeline
+    {
+        public List<OutlookCalendar> OutlookCalendars
+        {
+            // A missing stored list is replaced by an empty one and written back, so callers never
+            // get null and can add to the result directly.
+            get => GetPropertyValueOrDefault<List<OutlookCalendar>>("ManicTime/OutlookCalendarTimeline/OutlookCalendars")
+                   ?? (OutlookCalendars = new List<OutlookCalendar>());
+            set => SetValue("ManicTime/OutlookCalendarTimeline/OutlookCalendars", value);
+        }
+
+        public bool UseCategories
+        {
+            // When no value is stored, categories default to on and that default is saved with the
+            // timeline.
+            get => GetPropertyValueOrDefault<bool?>("ManicTime/OutlookCalendarTimeline/UseCategories")
+                   ?? (UseCategories = true);
+            set => SetValue("ManicTime/OutlookCalendarTimeline/UseCategories", value);
+        }
+
+        /// <summary>
+        /// Constructs a OutlookCalendarTimeline object.
+        /// </summary>
+        public OutlookCalendarTimeline(TimelineType timelineType, string typeName, string genericTypeName, Func<Timeline, string> getDefaultDisplayName) : base(timelineType, typeName, genericTypeName, getDefaultDisplayName)
+        {
+        }
+    }
+}

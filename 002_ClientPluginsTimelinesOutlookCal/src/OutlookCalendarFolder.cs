@@ -1,0 +1,17 @@
+namespace ClientPlugins.Timelines.OutlookCalendar {
+    using System.Windows.Controls.Primitives;
+    using System.Xml.Serialization;
+    
+    using Finkit.ManicTime.Client;
+    using Finkit.ManicTime.Shared.Plugins;
+
+    /// <summary>
+    /// A calendar folder, described by its display name and its id.
+    /// </summary>
+    public class OutlookCalendarFolder
+    {
+        public string Name { get; set; }
+
+        public string Id { get; set; }
+    }
+}

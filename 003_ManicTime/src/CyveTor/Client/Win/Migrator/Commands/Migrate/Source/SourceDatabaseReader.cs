@@ -1,0 +1,63 @@
+using System;
+using System.Collections.Generic;
+using System.Data.SqlServerCe;
+using System.Threading;
+using CyveTor.Client.Win.Migrator.Commands.Migrate.Source.Statistics;
+using Shared.Storage.Sqlite;
+
+namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
+{
+    public partial class SourceDatabaseReader
+    {
+        /// <summary>
+        /// Iterator method: nothing here runs, not even the first cancellation check, until the
+        /// caller starts enumerating, and both usings stay open until enumeration ends or the
+        /// enumerator is disposed.
+        /// </summary>
+        public IEnumerable<SourceDbGroupStatistics> EnumerateSourceDbGroupStatistics(CancellationToken ct = default)
+        {
+            ct.ThrowIfCancellationRequested();
+            string text = StringTable.dau(16180);
+            using (ConnectionFactory2.dun(StringTable.dau(16380), null))
+            using (SqlCeConnection connection = ConnectionFactory.gng(this, ct))
+            {
+                // Rows are yielded one at a time, so the full statistics table is never held in
+                // memory.
+                foreach (object[] array in SqliteConnectionHelper.EnumerateRows(SqliteConnectionHelper.CreateCommand(connection, text, Array.Empty<KeyValuePair<string, object>>())))
+                {
+                    // Checked per row so a cancelled migration stops between rows instead of after
+                    // reading the whole table.
+                    ct.ThrowIfCancellationRequested();
+                    yield return new SourceDbGroupStatistics
+                    {
+                        GroupId = ValueReader.gpq(array[0]),
+                        Value = NullableValueReader.gps(array[1], null)
+                    };
+                }
+            }
+        }
+
+        public IEnumerable<SourceDbTopStatistics> EnumerateSourceDbTopStatistics(CancellationToken ct = default)
+        {
+            ct.ThrowIfCancellationRequested();
+            string text = StringTable.dau(16346);
+            using (ConnectionFactory2.dun(StringTable.dau(16380), null))
+            using (SqlCeConnection connection = ConnectionFactory.gng(this, ct))
+            {
+                // Columns are read by position, so the query text must return exactly four columns
+                // in this order.
+                foreach (object[] array in SqliteConnectionHelper.EnumerateRows(SqliteConnectionHelper.CreateCommand(connection, text, Array.Empty<KeyValuePair<string, object>>())))
+                {
+                    ct.ThrowIfCancellationRequested();
+                    yield return new SourceDbTopStatistics
+                    {
+                        TimelineId = ValueReader.gpq(array[0]),
+                        GroupId = ValueReader.gpq(array[1]),
+                        Value = NullableValueReader.gps(array[2], null),
+                        Duration = azn.gsa(array[3])
+                    };
+                }
+            }
+        }
+    }
+}

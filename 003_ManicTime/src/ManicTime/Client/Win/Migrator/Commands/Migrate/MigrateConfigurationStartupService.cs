@@ -1,0 +1,136 @@
+using System;
+using System.IO;
+using System.Threading;
+using System.Threading.Tasks;
+using Autofac;
+using Finkit.ManicTime.Shared;
+using Finkit.ManicTime.Shared.AppSettings;
+using Finkit.ManicTime.Shared.StartupServices;
+using ManicTime.Client.Win.Migrator.Commands.Migrate.Source.Server;
+using ManicTime.Client.Win.Migrator.Infrastructure.ConsoleWriting;
+using Shared.Storage.Sqlite;
+using ManicTime.Client.Win.Migrator.Extensions;
+
+namespace ManicTime.Client.Win.Migrator.Commands.Migrate;
+
+public class MigrateConfigurationStartupService : IStartupService
+{
+  private const string SourceDefaultManicTimeDatabaseName = "ManicTime.sdf";
+  private const string DefaultDatabaseFileName = "ManicTimeCore.db";
+  private readonly GlobalAppSettings _appSettings;
+  private readonly ISqliteConnectionStringFactory _sqliteConnectionStringFactory;
+  private readonly IContainer _container;
+  private readonly ProgressReport _progressReport;
+  private readonly TempFileHandler _tempFileHandler;
+
+  private string? _sourceDatabasePath;
+  private string? _sourceDatabasePassword;
+  private string? _databasePassword;
+  private string? _targetDatabasePath;
+  private string? _backupFilePath;
+
+  public MigrateConfigurationStartupService(GlobalAppSettings appSettings, ISqliteConnectionStringFactory sqliteConnectionStringFactory,
+    IContainer container, ProgressReport progressReport, TempFileHandler tempFileHandler)
+  {
+    _appSettings = appSettings;
+    _sqliteConnectionStringFactory = sqliteConnectionStringFactory;
+    _container = container;
+    _progressReport = progressReport;
+    _tempFileHandler = tempFileHandler;
+  }
+
+  public async Task<StartupServiceStartResult> StartAsync(CancellationToken cancellationToken)
+  {
+    var appSettingsSnapshot = _appSettings.GetSnapshot();
+    var databaseFileName = appSettingsSnapshot.GetValue("<DatabaseFileNameSetting>")?.ToString() ?? SourceDefaultManicTimeDatabaseName;
+
+    _sourceDatabasePath = appSettingsSnapshot.GetDatabaseFolderPath().CombinePathWith(databaseFileName);
+    _sourceDatabasePassword = appSettingsSnapshot.GetUserProfileFolderPath().CombinePathWith(GetOriginalApplicationSettingsFilePath(databaseFileName));
+    _databasePassword = appSettingsSnapshot.GetDatabaseFolderPath().CombinePathWith("Password");
+    _backupFilePath = appSettingsSnapshot.GetUserProfileFolderPath().CombinePathWith(GetOriginalApplicationSettingsFilePath("Password"));
+    _targetDatabasePath = appSettingsSnapshot.GetValue("<DatabasePasswordSetting>")?.ToString();
+
+    if (!_sourceDatabasePath.IsFileExists())
+    {
+      ConsoleWriter.Write(new ConsoleEntry.Error($"File '{_sourceDatabasePath}' doesn't exist."));
+
+      return StartupServiceStartResult.StartOfWholeStartupWorkflowShouldBeCancelled;
+    }
+
+    var configuration = new MigrateConfiguration(_sourceDatabasePath, _targetDatabasePath);
+
+    ValidateSourceDatabase(configuration, cancellationToken);
+
+    var containerBuilder = new ContainerBuilder();
+    containerBuilder.RegisterInstance(configuration);
+    containerBuilder.Update(_container);
+
+    ConsoleWriter.Write(new ConsoleEntry.Info("<SourceDatabaseCheckedMessage>"));
+
+    using (ConsoleWriter.BeginProgress("<MigrationProgressTitle>", null))
+    {
+      Action<long> onProgressPercentageChange = ProgressPercentageChangedDelayedAction.Begin(_progressReport, _sourceDatabasePath.FileInfo().Length, beginWith: 2);
+      
+      if (appSettingsSnapshot.GetUserProfileFolderPath().IsPresent())
+        TempFileHandler.CreateDirectoryPathIfNotExists(appSettingsSnapshot.GetUserProfileFolderPath()!);
+      
+      await SourceServerDatabaseHandler.MigrateTargetDatabaseIfNeeded
+      (
+        _sourceDatabasePath,
+        _sourceDatabasePassword,
+        forceMigration: true,
+        onProgressPercentageChange,
+        cancellationToken
+      ).ConfigureAwait(false);
+    }
+
+    cancellationToken.ThrowIfCancellationRequested();
+
+    if (_backupFilePath.IsFileExists())
+      File.Delete(_backupFilePath);
+
+    var connectionString = _sqliteConnectionStringFactory.CreateConnectionString(_backupFilePath, "", true);
+
+    using (var appSettings = await _appSettings.GetUpdaterAsync(CancellationToken.None).ConfigureAwait(false))
+    {
+      appSettings.SetSetting("MaintenanceMode", "On");
+      appSettings.SetSetting("<DatabaseConnectionStringSetting>", connectionString);
+      await appSettings.SaveAsync(cancellationToken).ConfigureAwait(false);
+    }
+
+    return StartupServiceStartResult.Successfull;
+  }
+
+  private void ValidateSourceDatabase(MigrateConfiguration configuration, CancellationToken cancellationToken)
+  {
+    SourceServerDatabaseHandler.Open(configuration.SourceDatabasePath, configuration.DatabasePassword).Validate(cancellationToken);
+  }
+
+  public Task StopAsync(CancellationToken cancellationToken)
+  {
+    if (MigrateCommand.IsMigrationSuccessful)
+    {
+      var appSettings = _appSettings.GetSnapshot();
+      ConsoleWriter.Write(new ConsoleEntry.Info("   Database migration..."));
+      File.Move(_backupFilePath, _databasePassword);
+      var isDatabasePasswordFolderNotConfigured = string.IsNullOrEmpty((string)appSettings.GetValue("<DatabaseFileNameSetting>"));
+      
+      if (isDatabasePasswordFolderNotConfigured)
+      {
+        ConsoleWriter.Write(new ConsoleEntry.Info("Warning! Will be migrated database with empty password in this case. If you want to migrate database with some password configured, include properly --databasePasswordFile argument in migration commandline."));
+        File.Delete(_sourceDatabasePath);
+      }
+      
+      ConsoleWriter.Write(new ConsoleEntry.Info(" DONE!"));
+    }
+
+    _progressReport.SetAsComplete();
+
+    return Task.FromResult(true);
+  }
+
+  private string? GetOriginalApplicationSettingsFilePath(string applicationSettingsFileName)
+  {
+    return string.Concat(_tempFileHandler.CombinePathWithCurrentExecutablePathFolder(applicationSettingsFileName), "<TargetFileSuffix>");
+  }
+}

@@ -1,0 +1,40 @@
+using System.Collections.Generic;
+
+namespace ManicTime.Client.Win.Migrator.Commands.Migrate
+{
+    /// <summary>
+    /// Holds the source-to-target mappings built during migration. Both dictionaries start empty
+    /// and are exposed directly, so callers fill them in place.
+    /// </summary>
+    public class MigrationInfo
+    {
+        readonly Dictionary<int, string> sourceServerIdToTargetServerIdMap;
+
+        public Dictionary<int, string> SourceServerIdToTargetServerIdMap => sourceServerIdToTargetServerIdMap;
+
+
+        int? primarySourceServerId;
+
+        public int? PrimarySourceServerId
+        {
+            get { return primarySourceServerId; }
+            private set { primarySourceServerId = value; }
+        }
+
+        readonly Dictionary<int, Target.Core.ViewTimeline> sourceTimelineIdToTargetTimelineMap;
+        public Dictionary<int, Target.Core.ViewTimeline> SourceTimelineIdToTargetTimelineMap => sourceTimelineIdToTargetTimelineMap;
+        public MigrationInfo()
+        {
+            this.sourceTimelineIdToTargetTimelineMap = new Dictionary<int, Target.Core.ViewTimeline>();
+            this.sourceServerIdToTargetServerIdMap = new Dictionary<int, string>();
+        }
+
+        /// <summary>
+        /// A null value clears the primary server.
+        /// </summary>
+        public void SetPrimaryServer(int? primarySourceServerId)
+        {
+            this.PrimarySourceServerId = primarySourceServerId;
+        }
+    }
+}

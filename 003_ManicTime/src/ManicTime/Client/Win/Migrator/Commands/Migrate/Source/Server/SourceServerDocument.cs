@@ -1,0 +1,35 @@
+namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source.Server
+{
+    /// <summary>
+    /// Per-server state document; ServerId refers to SourceServer.ServerId.
+    /// </summary>
+    public class SourceServerDocument
+    {
+        private bool _isPaused;
+
+        private int _serverId;
+
+        public bool IsPaused
+        {
+        get
+        {
+        return this._isPaused;
+        }
+        set
+        {
+        this._isPaused=value;
+        }
+        }
+        public int ServerId
+        {
+        get
+        {
+        return this._serverId;
+        }
+        set
+        {
+        this._serverId=value;
+        }
+        }
+    }
+}

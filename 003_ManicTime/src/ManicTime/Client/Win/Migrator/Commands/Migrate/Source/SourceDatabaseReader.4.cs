@@ -1,0 +1,85 @@
+using System;
+using System.Collections.Generic;
+using System.Data.SqlServerCe;
+using System.Linq;
+using System.Threading;
+using ManicTime.Client.Win.Migrator.Commands.Migrate.Source.Statistics;
+
+namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
+{
+    public partial class SourceDatabaseReader
+    {
+        /// <summary>
+        /// Streams lists lazily; the connection stays open until enumeration ends or the enumerator
+        /// is disposed, and cancellation is checked before each list is yielded.
+        /// </summary>
+        public IEnumerable<SourceGroupList> GetSourceGroupLists(CancellationToken cancellationToken, params int[] groupIds)
+        {
+            using (ConnectionFactory2.Create(StringTable.Get(14789), null))
+            using (var source = ConnectionFactory.Open(this, cancellationToken))
+            {
+                cancellationToken.ThrowIfCancellationRequested();
+                // Group ids are joined into the SQL text, so an empty array yields an empty id
+                // list inside the query.
+                var sqlWhere = StringTable.Get(14760) + string.Join(",", groupIds) + StringTable.Get(14386);
+                // Entries are read in full and grouped by list before any list is yielded, so each
+                // list receives its ordered entries at once.
+                var lists = CommandBuilder.Query(source, sqlWhere, Array.Empty<KeyValuePair<string, object>>())
+                    .Select(FolderSelectors.Instance.ReadKey)
+                    .GroupBy(FolderSelectors.Instance.KeyCode)
+                    .ToDictionary(FolderSelectors.Instance.GroupCode, FolderSelectors.Instance.OrderedCodes);
+                cancellationToken.ThrowIfCancellationRequested();
+                const string command = "select [ListId], [GroupId], [Title] from [List] where [GroupId] in ( select [GroupId] from [Group] where [GroupId] in ({0}))";
+                var result = CommandBuilder.Query(source, string.Format(command, string.Join(",", groupIds)), Array.Empty<KeyValuePair<string, object>>());
+                foreach (var item in result)
+                {
+                    cancellationToken.ThrowIfCancellationRequested();
+                    yield return new SourceGroupList(
+                        ValueReader.ReadInt(item[0]),
+                        KeyValueReader.Read(item[1]),
+                        TextValueReader.Read(item[2]),
+                        lists[ValueReader.ReadInt(item[0])]);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Rows are yielded one at a time over an open connection, so the caller controls how long
+        /// it stays open.
+        /// </summary>
+        public IEnumerable<SourceActivity> GetSourceActivities(CancellationToken cancellationToken, int activityIdFilter)
+        {
+            using (var source = ConnectionFactory.Open(this, cancellationToken))
+            {
+                cancellationToken.ThrowIfCancellationRequested();
+                var sqlcommand = StringTable.Get(16099) + string.Format(StringTable.Get(16235), (object)activityIdFilter);
+                var queryScope = ConnectionFactory2.Create(StringTable.Get(15873), null);
+                try
+                {
+                    var result = CommandBuilder.Query(source, sqlcommand, Array.Empty<KeyValuePair<string, object>>());
+                    foreach (var item in result)
+                    {
+                        // The scope is disposed on the first row, so it only spans opening the
+                        // query up to its first result; the finally still disposes it when no rows
+                        // come back or enumeration stops early.
+                        queryScope?.Dispose();
+                        queryScope = null;
+                        cancellationToken.ThrowIfCancellationRequested();
+                        yield return new SourceActivity(
+                            ValueReader.ReadInt(item[0]),
+                            NullableValueReader.Read(item[1], null),
+                            TextValueReader.Read(item[2]),
+                            TextValueReader.Read(item[ConstantProvider.Get(6)]),
+                            ValueCombiner.Combine(RawValueReader.Read(item[ConstantProvider.Get(15)]), RawValueReader.Read(item[ConstantProvider.Get(14)])),
+                            ValueCombiner.Combine(RawValueReader.Read(item[ConstantProvider.Get(16)]), RawValueReader.Read(item[ConstantProvider.Get(12)])),
+                            NullableValueReader.Read(item[ConstantProvider.Get(34)], null));
+                    }
+                }
+                finally
+                {
+                    queryScope?.Dispose();
+                }
+            }
+        }
+    }
+}

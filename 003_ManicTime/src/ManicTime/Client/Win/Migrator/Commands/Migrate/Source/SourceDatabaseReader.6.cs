@@ -1,0 +1,89 @@
+using System.Collections.Generic;
+using System.Threading;
+using ManicTime.Client.Win.Migrator.Commands.Migrate.Source.Server;
+using ManicTime.Client.Win.Migrator.Commands.Migrate.Source.TagSource;
+using Newtonsoft.Json;
+
+namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
+{
+    public partial class SourceDatabaseReader
+    {
+        /// <summary>
+        /// Because this is an iterator, nothing here runs until the first MoveNext, so cancellation
+        /// is checked then, not when the method is called. The scope and connection stay open until
+        /// enumeration ends or the enumerator is disposed, so callers should finish or dispose it
+        /// promptly.
+        /// </summary>
+        private IEnumerable<SourceTagSourceInstanceDocument> ReadTagSourceInstanceDocuments(CancellationToken cancellationToken)
+        {
+            cancellationToken.ThrowIfCancellationRequested();
+
+            using (ConnectionFactory2.BeginScope(StringTable.Get(13035), null))
+            using (var connection = ConnectionFactory.Open(this, cancellationToken))
+            {
+                // Column 0 holds the JSON document and column 1 an integer assigned after
+                // deserialization, so the query must return them in that order.
+                var sql = StringTable.Get(12877);
+                foreach (var row in CommandBuilder.Query(connection, sql))
+                {
+                    // Each row is deserialized on its own, so a malformed document throws partway
+                    // through and ends the enumeration.
+                    var document = JsonConvert.DeserializeObject<SourceTagSourceInstanceDocument>(
+                        NullableValueReader.Read(row[0], null),
+                        JsonSerializerSettingsFactory.Create());
+                    SingletonHolder048.Assign(document, ValueReader.ReadInt32(row[1]));
+                    yield return document;
+                }
+            }
+        }
+
+        /// <summary>
+        /// This is deferred like the instance reader, and it holds its connection open for as long
+        /// as it is being enumerated.
+        /// </summary>
+        private IEnumerable<SourceTagSourceInstanceCacheDocument> ReadTagSourceInstanceCacheDocuments(CancellationToken cancellationToken)
+        {
+            cancellationToken.ThrowIfCancellationRequested();
+
+            using (ConnectionFactory2.BeginScope(StringTable.Get(13015), null))
+            using (var connection = ConnectionFactory.Open(this, cancellationToken))
+            {
+                var sql = StringTable.Get(12973);
+                foreach (var row in CommandBuilder.Query(connection, sql))
+                {
+                    var document = JsonConvert.DeserializeObject<SourceTagSourceInstanceCacheDocument>(
+                        SelfHolder040.AsString(row[0]),
+                        JsonSerializerSettingsFactory.Create());
+                    SingletonHolder054.Assign(document, ValueReader.ReadInt32(row[1]));
+                    yield return document;
+                }
+            }
+        }
+
+        private IEnumerable<SourceServer> ReadServers(CancellationToken cancellationToken)
+        {
+            cancellationToken.ThrowIfCancellationRequested();
+
+            using (ConnectionFactory2.BeginScope(StringTable.Get(13290), null))
+            using (var connection = ConnectionFactory.Open(this, cancellationToken))
+            {
+                var sql = StringTable.Get(13130);
+                foreach (var row in CommandBuilder.Query(connection, sql))
+                {
+                    // Columns 0 to 5 map by position, so the query's column order must match these
+                    // assignments.
+                    var server = new SourceServer();
+                    SingletonHolder060.Assign(server, ValueReader.ReadInt32(row[0]));
+                    SingletonHolder061.Assign(server, NullableValueReader.Read(row[1], null));
+                    SingletonHolder062.Assign(server, NullableValueReader.Read(row[2], null));
+                    SingletonHolder063.Assign(server, NullableValueReader.Read(row[3], null));
+                    SingletonHolder064.Assign(server, ValueConverter.Read(row[4]));
+                    // The cast does not check the value, so an undefined number becomes an unnamed
+                    // enum value.
+                    SingletonHolder065.Assign(server, (ApproveServerTagsType)ValueReader.ReadInt32(row[5]));
+                    yield return server;
+                }
+            }
+        }
+    }
+}

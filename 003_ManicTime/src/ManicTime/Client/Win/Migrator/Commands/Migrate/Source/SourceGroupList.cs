@@ -1,0 +1,29 @@
+namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
+{
+    /// <summary>
+    /// Immutable group list record. GroupIds is the array passed in, kept as is, so edits to that
+    /// array show through.
+    /// </summary>
+    public class SourceGroupList
+    {
+        public SourceGroupList(int groupListId, bool deleteWhenNotUsed, int? color, int[] groupIds)
+        {
+            GroupListId = groupListId;
+            DeleteWhenNotUsed = deleteWhenNotUsed;
+            Color = color;
+            GroupIds = groupIds;
+        }
+
+        public int GroupListId { get; }
+
+        public bool DeleteWhenNotUsed { get; }
+
+        /// <summary>
+        /// Nullable, unlike the int Color on groups and folders, so a list may carry no color at
+        /// all.
+        /// </summary>
+        public int? Color { get; }
+
+        public int[] GroupIds { get; }
+    }
+}

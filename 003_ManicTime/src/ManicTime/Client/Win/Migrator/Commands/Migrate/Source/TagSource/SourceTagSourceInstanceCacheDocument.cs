@@ -1,0 +1,53 @@
+namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source.TagSource
+{
+    /// <summary>
+    /// One tag source instance's cached tag list, as read from the old installation;
+    /// TagSourceInstanceId ties it to its instance and Timestamp is kept as the raw string it was
+    /// stored as.
+    /// </summary>
+    public class SourceTagSourceInstanceCacheDocument
+    {
+        private SourceTagSourceItem[] _tags;
+
+        private string _timestamp;
+
+        private int _tagSourceInstanceId;
+
+        /// <summary>
+        /// Null when no list was stored; an empty array means a cached list with no entries.
+        /// </summary>
+        public SourceTagSourceItem[] Tags
+        {
+        get
+        {
+        return this._tags;
+        }
+        set
+        {
+        this._tags=value;
+        }
+        }
+        public string Timestamp
+        {
+        get
+        {
+        return this._timestamp;
+        }
+        set
+        {
+        this._timestamp=value;
+        }
+        }
+        public int TagSourceInstanceId
+        {
+        get
+        {
+        return this._tagSourceInstanceId;
+        }
+        set
+        {
+        this._tagSourceInstanceId=value;
+        }
+        }
+    }
+}

@@ -1,0 +1,33 @@
+using ManicTime.Client.Win.Migrator.Commands.Migrate.Source;
+using ManicTime.Client.Win.Migrator.Commands.Migrate.Source.TagSource;
+using ManicTime.Client.Win.Migrator.Commands.Migrate.Target.TagSource;
+using Newtonsoft.Json;
+
+namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Target.TagSource.ServerTags
+{
+	public static class ServerTagsHelper
+	{
+		/// <summary>
+		/// Returns null when the source belongs to another device; callers must treat null as "skip
+		/// this entry".
+		/// </summary>
+		public static SourceTagSourceInstanceDocument MigrateDocument(
+			SourceTagSourceInstanceDocument document,
+			MigrationInfo migrationInfo)
+		{
+			var sourceSettings = (SourceServerTagSourceSettings)JsonConvert.DeserializeObject(document.Settings, typeof(SourceServerTagSourceSettings));
+
+			ServerTagSourceSettings settings;
+			// Only the device that created the server tag source keeps it. Its settings are reset
+			// to an empty tag.
+			if (migrationInfo.DeviceId == sourceSettings.CreatedByDeviceId)
+				settings = new ServerTagSourceSettings(tag: string.Empty);
+			else
+				return null;
+
+			document.Settings = JsonConvert.SerializeObject(settings, JsonSerializerSettingsFactory.Create());
+
+			return document;
+		}
+	}
+}

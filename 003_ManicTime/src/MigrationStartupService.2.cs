@@ -1,0 +1,240 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using Oblatix.ManicTime.Shared;
+using Oblatix.ManicTime.Shared.Client.Services;
+using Oblatix.ManicTime.Shared.StartupServices;
+using ManicTime.Client.Win.Migrator.Commands.Migrate;
+using ManicTime.Client.Win.Migrator.Commands.Migrate.Source;
+using ManicTime.Client.Win.Migrator.Commands.Migrate.Target.Server;
+using Shared.Storage;
+using Shared.Storage.Timelines.ChangeLogs;
+using Shared.Storage.Timelines.ChangeLogs.Schema;
+
+internal partial class MigrationStartupService : IStartupService {
+    #region Private Methods
+
+    private void ApplyStoredVersion(ref DynamicSettings dynamicSettings, CancellationToken cancellationToken) {
+        using var _ = s_logger.LogProfileDebug($"Migration {nameof(ApplyStoredVersion)} Ok");
+        var storedValue = sourceDatabaseReader.ReadSettingValue(SettingKeys.SourceLastCheckDate, cancellationToken);
+
+        // A missing value and a value of zero are both treated as "never checked", and in both
+        // cases the target setting is left untouched.
+        if (storedValue == null || storedValue == 0) {
+            return;
+        }
+
+        dynamicSettings = dynamicSettings.AddSetting(SettingKeys.LastCheckDate, storedValue.Value);
+    }
+
+    private void MigrateSettings(
+        MigrationInfo migrationInfo,
+        ref DynamicSettings dynamicSettings,
+        CancellationToken cancellationToken
+    ) {
+        using var _ = s_logger.LogProfileDebug($"Migration {nameof(MigrateSettings)} Ok");
+        var maxSettingsIdAndSettings = sourceDatabaseReader.GetSettings(migrationContext, migrationInfo, cancellationToken);
+        var maxSettingsId = maxSettingsIdAndSettings.Item1;
+        var settings = maxSettingsIdAndSettings.Item2;
+
+        // With no source settings there is nothing to carry over, and LastProcessedSettingsId
+        // keeps its previous value.
+        if (!settings.Any()) {
+            return;
+        }
+
+        migrationInfo.LastProcessedSettingsId = maxSettingsId;
+
+        // First throws if the renamed-folders template entry is absent, so any non-empty settings
+        // set must contain it. That entry is stored under its own name, and every other setting
+        // goes into "OldRenamedFolderKeyValuePairs".
+        var templateJsonRenamedFoldersKeyValuePair = settings.First(o => o.Name == Templates.JsonRenamedFoldersKeyValuePair.Name);
+
+        var oldData = settings.Except(new[] { templateJsonRenamedFoldersKeyValuePair }).ToArray();
+
+        dynamicSettings = dynamicSettings.AddSetting(Templates.JsonRenamedFoldersKeyValuePair.Name, templateJsonRenamedFoldersKeyValuePair);
+        dynamicSettings = dynamicSettings.AddSetting("OldRenamedFolderKeyValuePairs", oldData);
+    }
+
+    private Change[] MigrateChangeLogs(
+        string sourceServerPath,
+        ChangeLogSchema changeLogSchema,
+        Dictionary<int, int> filteredTagFolderIds,
+        Dictionary<int, int> fileTypeUsageFkIds,
+        Dictionary<int, string> appsAppIds,
+        Dictionary<string, int> userFolderWithUserNames,
+        CancellationToken cancellationToken
+    ) {
+        using var _ = s_logger.LogProfileDebug($"Migration {nameof(MigrateChangeLogs)} Ok");
+        if (sourceServerPath.AreEquals(ChangeLogSchemas.Document)) {
+            var folderTemplate = new {
+                fippFolderNameSourceKeys = new[] {
+                    DocumentFolderKeys.WebSites.KeyHash,
+                    DocumentFolderKeys.Files.KeyHash
+                }
+            };
+
+            var folderIds = sourceDatabaseReader
+                .GetFoldersByFolderName(folderTemplate.fippFolderNameSourceKeys, cancellationToken)
+                .ToDictionary(
+                    o => o.Id
+                );
+
+            var displayFolderIds = folderTemplate.fippFolderNameSourceKeys
+                .Where(o => folderIds.Values.ToArray().All(og => !og.IsFolderHash(o)))
+                .Select(DocumentFolderKeys.GetDisplayKeyFromKeyHash)
+                .ToArray();
+
+            // Any folder key with no matching source folder stops the whole migration. The keys
+            // missing from Sql are listed by their display names so they can be imported from csv
+            // before retrying.
+            if (displayFolderIds.Any()) {
+                throw new Exception(
+                    $"{string.Join(", ", displayFolderIds)} folders not exist in Sql. Please import all of them from csv"
+                );
+            }
+
+            List<Change> changeList = new();
+            // Both the random sequence and the fallback id are passed by ref, so one sequence and
+            // one counter carry across every folder in this schema and are never reset between
+            // folders.
+            RandomSequence? randomSequence = null;
+            int dbFallbackId = 0;
+            // Each key maps to the first folder whose hash matches it. The check above guarantees
+            // a match, so First cannot throw here, and the folders are visited in the order the
+            // keys are listed in the template.
+            foreach (var fippDocumentFolder in folderTemplate.fippFolderNameSourceKeys.Select(o => folderIds.Values.First(og => og.IsFolderHash(o)))) {
+                TryAddFolderChanges(
+                    sourceServerPath,
+                    fippDocumentFolder.Id,
+                    filteredTagFolderIds,
+                    folderIds,
+                    changeList,
+                    ref randomSequence,
+                    ref dbFallbackId
+                );
+            }
+
+            return changeList.ToArray();
+        }
+
+        if (sourceServerPath.AreEquals(ChangeLogSchemas.ComputerUsage)) {
+            var groupTemplate = new {
+                fippFolderNameSourceKeys = new[] {
+                    ComputerUsageKeys.Active.KeyHash,
+                    ComputerUsageKeys.Away.KeyHash,
+                    ComputerUsageKeys.SessionLocked.KeyHash,
+                    ComputerUsageKeys.PowerOff.KeyHash
+                }
+            };
+
+            var groupIds = sourceDatabaseReader
+                .GetGroupsByFolderName(groupTemplate.fippFolderNameSourceKeys, cancellationToken)
+                .ToDictionary(
+                    o => o.Id
+                );
+
+            var displayGroupIds = groupTemplate.fippFolderNameSourceKeys
+                .Where(o => groupIds.Values.ToArray().All(og => !og.IsFolderHash(o)))
+                .Select(ComputerUsageKeys.GetDisplayKeyFromKeyHash)
+                .ToArray();
+
+            if (displayGroupIds.Any()) {
+                throw new Exception(
+                    $"{string.Join(", ", displayGroupIds)} folders not exist in Sql. Please import all of them from csv"
+                );
+            }
+
+            List<Change> changeList = new();
+            RandomSequence? randomSequence = null;
+            int dbFallbackId = 0;
+
+            // Only active groups whose source folder is in filteredTagFolderIds are kept, each
+            // folder once. If none qualify, the folder lookup is skipped and an empty map is
+            // passed on.
+            var folderIds = groupIds.Values
+                .Where(o => o.IsActive())
+                .Select(o => o.FkIdSourceFolder)
+                .Distinct()
+                .Where(o => filteredTagFolderIds.ContainsKey(o))
+                .ToArray();
+
+            Dictionary<int, SourceFolder> folders = new();
+
+            if (folderIds.Any()) {
+                // The map is keyed by the folder's FkId cast to int, not by Id, so that groups can
+                // find their folder through FkIdSourceFolder.
+                folders.AddRange(sourceDatabaseReader.GetFolders(folderIds, cancellationToken).ToDictionary(o => (int)o.FkId));
+            }
+
+            foreach (var fippComputerUsageGroup in groupTemplate.fippFolderNameSourceKeys.Select(o => groupIds.Values.First(og => og.IsFolderHash(o)))) {
+                TryAddGroupChanges(
+                    sourceServerPath,
+                    changeLogSchema,
+                    fippComputerUsageGroup.Id,
+                    filteredTagFolderIds,
+                    fileTypeUsageFkIds,
+                    appsAppIds,
+                    groupIds,
+                    folders,
+                    changeList,
+                    userFolderWithUserNames,
+                    ref randomSequence,
+                    ref dbFallbackId
+                );
+            }
+
+            return changeList.ToArray();
+        }
+
+        // A path that matches neither the document schema nor the computer-usage schema yields no
+        // changes.
+        return new Change[] { };
+    }
+
+    private Change[] MigrateFolderChanges(
+        string sourceServerPath,
+        int filteredTagFolderId,
+        Dictionary<int, int> filteredTagFolderIds,
+        RandomSequence? randomSequence,
+        int dbFallbackId,
+        CancellationToken cancellationToken
+    ) {
+        using var _ = s_logger.LogProfileDebug($"Migration {nameof(MigrateFolderChanges)} Ok");
+        var sourceFolders = sourceDatabaseReader.GetFolders(filteredTagFolderId, cancellationToken).ToArray();
+
+        var filteredFolders = sourceFolders
+            .Select(o => o.FkUsageType)
+            .Distinct()
+            .Where(o => filteredTagFolderIds.ContainsKey(o))
+            .ToArray();
+
+        // If none of the usage types of these folders is in filteredTagFolderIds, no changes are
+        // produced at all.
+        if (!filteredFolders.Any()) {
+            return new Change[] { };
+        }
+
+        List<Change> changeList = new();
+
+        // Every source folder is visited. The lookup passed in keeps only the folders whose usage
+        // type passed the filter, and it is rebuilt on each iteration. The random sequence and the
+        // fallback id here are local copies, so changes to them do not reach the caller.
+        foreach (var sourceFolder in sourceFolders) {
+            TryAddFolderChanges(
+                sourceServerPath,
+                sourceFolder.Id,
+                filteredTagFolderIds,
+                sourceFolders.Where(o => o.FkUsageType.IsInIds(filteredFolders)).ToDictionary(o => o.Id),
+                changeList,
+                ref randomSequence,
+                ref dbFallbackId
+            );
+        }
+
+        return changeList.ToArray();
+    }
+
+    #endregion
+}

@@ -1,0 +1,241 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using ManicTime.Client.Win.Migrator.Commands.Migrate;
+using ManicTime.Client.Win.Migrator.Commands.Migrate.Source;
+using ManicTime.Client.Win.Migrator.Commands.Migrate.Target.Core;
+using ManicTime.Client.Win.Migrator.Commands.Migrate.Target.Server;
+using Finkit.ManicTime.Shared.StartupServices;
+using Shared.Storage.Timelines;
+using Shared.Storage.Timelines.ChangeLogs;
+using Shared.Storage.Timelines.ChangeLogs.Schema;
+
+internal partial class MigrationStartupService : IStartupService
+{
+    async Task<StartupServiceStartResult> IStartupService.StartAsync(CancellationToken cancellationToken)
+    {
+        var migrationInfo = CurrentManicTime.GetMigrationInfo();
+
+        // Order matters: core settings, including the data directory, are written before any step
+        // that reads migration info or timelines, and completion is flagged only after every step
+        // returns without throwing.
+        await MigrateCoreAsync(cancellationToken).ConfigureAwait(false);
+        await PrepareAsync(migrationInfo, cancellationToken).ConfigureAwait(false);
+        await LoadTimelinesAsync(migrationInfo, cancellationToken).ConfigureAwait(false);
+        await MigrateAsync(migrationInfo, cancellationToken).ConfigureAwait(false);
+        await ImportServerAsync(migrationInfo, cancellationToken).ConfigureAwait(false);
+
+        // Reached only when no step threw, so a failed or cancelled migration never marks itself
+        // complete.
+        MigrationCompletion.SetCompleted(true);
+
+        return StartupServiceStartResult.Success;
+    }
+
+    public Task StopAsync(CancellationToken cancellationToken)
+    {
+        return Task.FromResult(true);
+    }
+
+    private async Task MigrateCoreAsync(CancellationToken cancellationToken)
+    {
+        using (Profiler.Measure(StringTable.Get(12122), null))
+        {
+            var databaseSettings = sourceDatabaseReader.GetSourceDbSettings(cancellationToken);
+
+            // A null result means there is no older installation to read; the remaining startup
+            // steps still run.
+            if (databaseSettings == null)
+            {
+                Logger.Info("No source settings found. Skipping.");
+                return;
+            }
+
+            // The data directory is copied only when the old install was explicitly non-portable,
+            // or when portability is unknown and the old path equals the new default; a portable
+            // install keeps the new client's own location.
+            if (!string.IsNullOrEmpty(databaseSettings.DataDirectory)
+                && (databaseSettings.IsPortable == false
+                    || (databaseSettings.IsPortable == null
+                        && string.Equals(databaseSettings.DataDirectory, AppPaths.GetDefault().DataDirectory))))
+            {
+                using (var settingsUpdater = await globalAppSettings.GetUpdaterAsync(cancellationToken).ConfigureAwait(false))
+                {
+                    settingsUpdater.SetValue(StringTable.Get(12076), databaseSettings.DataDirectory);
+                    await settingsUpdater.SaveAsync(cancellationToken).ConfigureAwait(false);
+                }
+            }
+
+            // Settings are committed as one unit, so a failure part-way leaves none of them saved.
+            using (var transaction = await sqlDatabase.BeginTransactionAsync(cancellationToken).ConfigureAwait(false))
+            {
+                await targetCoreDatabase.SaveSettingsAsync(transaction, databaseSettings.Settings, cancellationToken).ConfigureAwait(false);
+                transaction.Commit();
+            }
+        }
+    }
+
+    /// <summary>
+    /// Sorts by TimelineSortKey, then by TimelineIdKey as a tie-breaker. Each delegate is created
+    /// once and kept in a static field, so later calls reuse it.
+    /// </summary>
+    private static IEnumerable<SourceTimeline> OrderTimelines(IEnumerable<SourceTimeline> timelines)
+    {
+        return timelines
+            .OrderBy(DelegateCache.TimelineKey ?? (DelegateCache.TimelineKey = DelegateCache.Instance.TimelineSortKey))
+            .ThenBy(DelegateCache.TimelineSecondaryKey ?? (DelegateCache.TimelineSecondaryKey = DelegateCache.Instance.TimelineIdKey));
+    }
+
+    internal sealed class TimelineFilter
+    {
+        public MigrationStartupService Owner;
+        public CancellationToken Token;
+
+        /// <summary>
+        /// Despite the name, this returns the activity count of the timeline in the source
+        /// database, read with the stored token.
+        /// </summary>
+        internal int CompareTimeline(SourceTimeline timeline)
+        {
+            return Owner.sourceDatabaseReader.GetActivityCount(timeline.Id, Token);
+        }
+    }
+
+    internal sealed class TimelineSchemaFilter
+    {
+        public SourceTimeline Timeline;
+
+        /// <summary>
+        /// Schema names are compared with an ordinal, case-sensitive match against the timeline's
+        /// stored schema name.
+        /// </summary>
+        internal bool MatchesTimeline(ChangeLogSchema schema)
+        {
+            return string.Equals(schema.Name.ToString(), Timeline.SchemaName);
+        }
+    }
+
+    [Serializable]
+    internal sealed partial class DelegateCache
+    {
+        public static Func<SourceTimeline, SourceTimeline> TimelineSelector;
+        public static Func<Tuple<SourceTimeline, Timeline, ViewTimeline>, ViewTimeline> ViewTimelineSelector;
+        public static Func<Tuple<SourceTimeline, Timeline, ViewTimeline>, int> ViewTimelineKey;
+        public static Func<Change, int> ChangeKey;
+        public static Func<Change, int> ChangeSecondaryKey;
+        public static Func<Change, int> ChangeTertiaryKey;
+        public static Func<SettingsServerDto, bool> ServerSettingsMissing;
+        public static Func<SourceFolder, int> FolderKey;
+        public static Func<SourceGroup, int> GroupKey;
+        public static Func<SourceGroup, bool> GroupHasKey;
+        public static Func<SourceGroup, int> GroupSortKey;
+        public static Func<SourceFolder, int> FolderSortKey;
+        public static Func<SourceFolder, int> FolderSecondaryKey;
+        public static Func<SourceFolder, int> FolderTertiaryKey;
+        public static Func<Change[], int, Pair<int, Change[]>> ChangeBatchSplitter;
+        public static Func<Pair<int, Change[]>, Triple<int, Change[], byte[]>> ChangeBatchEncoder;
+        public static Func<Triple<int, Change[], byte[]>, int> ChangeBatchSize;
+        public static Func<Change, bool> ChangeFilter;
+        public static Func<SourceActivity, bool> ActivityFilter;
+        public static Func<SourceActivity, int> ActivityKey;
+        public static Func<SourceActivity, bool> ActivityEnabled;
+        public static Func<SourceActivity, int> ActivitySortKey;
+        public static Func<SourceGroupList, IEnumerable<int>> GroupListIds;
+        public static Func<SourceGroup, bool> GroupEnabled;
+        public static Func<SourceGroup, int> GroupPriority;
+        public static Func<SourceTimeline, int> TimelineKey;
+        public static Func<SourceTimeline, int> TimelineSecondaryKey;
+
+        /// <summary>
+        /// Single shared instance whose methods back the lazily filled static delegate fields
+        /// above.
+        /// </summary>
+        public static readonly DelegateCache Instance = new DelegateCache();
+
+        internal SourceTimeline SelectTimeline(SourceTimeline timeline)
+        {
+            return timeline;
+        }
+
+        internal ViewTimeline SelectViewTimeline(Tuple<SourceTimeline, Timeline, ViewTimeline> item)
+        {
+            return item.Item3;
+        }
+
+        internal int ViewTimelineSortKey(Tuple<SourceTimeline, Timeline, ViewTimeline> item)
+        {
+            return item.Item3.Id;
+        }
+
+        internal int SelectChange(Change change)
+        {
+            return change.Id;
+        }
+
+        internal int ChangeSortKey(Change change)
+        {
+            return change.Id;
+        }
+
+        internal int ChangeIdKey(Change change)
+        {
+            return change.Id;
+        }
+
+        /// <summary>
+        /// Server settings count as missing only when Url is null; an empty Url is treated as
+        /// present.
+        /// </summary>
+        internal bool IsServerSettingsMissing(SettingsServerDto settings)
+        {
+            return settings.Url == null;
+        }
+
+        internal int SelectFolder(SourceFolder folder)
+        {
+            return folder.Id;
+        }
+
+        internal int SelectGroup(SourceGroup group)
+        {
+            return group.Id;
+        }
+
+        /// <summary>
+        /// True for groups that have a parent, so root groups can be filtered out before
+        /// GroupValueKey is read.
+        /// </summary>
+        internal bool GroupHasValue(SourceGroup group)
+        {
+            int? parentId = group.ParentId;
+            return parentId.HasValue;
+        }
+
+        /// <summary>
+        /// Callers must check GroupHasValue first; Value throws InvalidOperationException when
+        /// ParentId is null.
+        /// </summary>
+        internal int GroupValueKey(SourceGroup group)
+        {
+            int? parentId = group.ParentId;
+            return parentId.Value;
+        }
+
+        internal int FolderSortKeyAlt(SourceFolder folder)
+        {
+            return folder.Id;
+        }
+
+        internal int FolderIdKey(SourceFolder folder)
+        {
+            return folder.Id;
+        }
+
+        internal int FolderNameKey(SourceFolder folder)
+        {
+            return folder.Id;
+        }
+    }
+}

@@ -1,0 +1,196 @@
+using ManicTime.Client.Win.Migrator.Commands.Migrate;
+using ManicTime.Client.Win.Migrator.Commands.Migrate.ActiveTag;
+using ManicTime.Client.Win.Migrator.Commands.Migrate.Source;
+using ManicTime.Client.Win.Migrator.Commands.Migrate.Source.RecentSearch;
+using ManicTime.Client.Win.Migrator.Commands.Migrate.Target.ActiveTag;
+using ManicTime.Client.Win.Migrator.Commands.Migrate.Target.Core;
+using ManicTime.Client.Win.Migrator.Commands.Migrate.Target.RecentSearch;
+using ManicTime.Client.Win.Migrator.Commands.Migrate.Target.Statistics;
+using ManicTime.Client.Win.Migrator.Commands.Migrate.Target.TagSource;
+using ManicTime.Client.Win.Migrator.Commands.Migrate.Target.TagShortcuts;
+using ManicTime.Client.Win.Migrator.Commands.Migrate.Target.PinnedTags;
+using ManicTime.Client.Win.Migrator.Modules;
+using Shared.Extension;
+using Shared.PerformanceMonitoring;
+using Oblatix.ManicTime.Shared.AppSettings;
+using Shared.Guards;
+using Oblatix.ManicTime.Shared.MasterData.Tags;
+using Oblatix.ManicTime.Shared.Parser.Rules.Tag;
+using Oblatix.ManicTime.Shared.Parser.Rules.Tag.TagRules;
+using Oblatix.ManicTime.Shared.Parser.Rules.Tag.ValueObjects;
+using Oblatix.ManicTime.Shared.StartupServices;
+using Oblatix.ManicTime.Shared.TagsData.TagHistories;
+using Shared.Logging;
+using Shared.Ranges;
+using Shared.Serializers.Objects;
+using Shared.Storage.Databases;
+using Shared.Storage.Databases.Sql;
+using Shared.Storage.QuickBooksSettings;
+using Shared.Storage.Sqlite;
+using Shared.Storage.Timelines;
+using Shared.Storage.Timelines.ChangeLogs;
+using Shared.Storage.Timelines.ChangeLogs.Indexes.EntityKey;
+using Shared.Storage.Timesheets;
+using Shared.Threading;
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using Oblatix.ManicTime.Shared.RuleChange;
+using ManicTime.Client.Win.Migrator.Commands.Migrate.RuleChange;
+using ManicTime.Client.Win.Migrator.Commands.Migrate.TagShortcuts;
+using ManicTime.Client.Win.Migrator.Commands.Migrate.PinnedTags;
+using Oblatix.ManicTime.Shared.DeviceInformation;
+using Shared.Storage.AppSettings;
+using Shared.Storage.TagConfiguration;
+using ManicTime.Client.Win.Migrator.Commands.Migrate.Target.TagSource;
+using ManicTime.Client.Win.Migrator.Commands.Migrate.TagAliases;
+using ManicTime.Client.Win.Migrator.Commands.Migrate.Target.SearchTags;
+using Shared;
+using Oblatix.ManicTime.Shared;
+using ManicTime.Client.Win.Migrator.Commands.Migrate.Source.Server;
+using ManicTime.Client.Win.Migrator.Commands.Migrate.Source.ActiveTag;
+using ManicTime.Client.Win.Migrator.Commands.Migrate.Target.AggregateRules;
+using Shared.Storage.LegacyAggregateRules;
+using ManicTime.Client.Win.Migrator.Commands.Migrate.Source.Statistics;
+
+internal partial class MigrationStartupService : IStartupService
+{
+    private readonly TargetCoreDatabase targetCoreDatabase;
+    private readonly IDeviceInfoReader deviceInfoReader;
+    private readonly ISqlDatabase sqlDatabase;
+    private readonly ITimelineService timelineService;
+    private readonly IChangeLogEntityKeyIndexDatabase changeLogEntityKeyIndex;
+    private readonly GlobalAppSettings globalAppSettings;
+    private readonly ProgressReport progressReport;
+    private readonly StatisticsDatabase statisticsDatabase;
+    private readonly TimesheetDatabase timesheetDatabase;
+    private readonly LastActiveTagDatabase lastActiveTagDatabase;
+    private readonly RecentSearchesDatabase recentSearchesDatabase;
+    private readonly QuickBooksSettingsDatabase quickBooksSettingsDatabase;
+    private readonly SettingsDatabase settingsDatabase;
+    private readonly TagSourceInstanceDatabase tagSourceInstanceDatabase;
+    private readonly TagCombinationListDatabase tagCombinationListDatabase;
+    private readonly IMigrationTask migrationContext;
+    private readonly SourceDatabaseReader sourceDatabaseReader;
+    private const double ProgressCapPercent = 95d;
+
+    /// <summary>
+    /// Builds the migration from the injected services. The source reader and the target SQL
+    /// database are created here, not injected, because both depend on the configured user id.
+    /// </summary>
+    public MigrationStartupService(
+        MigrateConfiguration configuration,
+        SqliteSqlDatabaseProvider targetDatabaseProvider,
+        TargetCoreDatabase targetCoreDatabase,
+        IDeviceInfoReader deviceInfoReader,
+        ITimelineService targetTimelineService,
+        IChangeLogEntityKeyIndexDatabase changeLogEntityKeyIndexDatabase,
+        GlobalAppSettings globalAppSettings,
+        ProgressReport progress, 
+        StatisticsDatabase statisticsDatabase, 
+        TimesheetDatabase timesheetDatabase,
+        LastActiveTagDatabase lastActiveTagDatabase,
+        RecentSearchesDatabase recentSearchesDatabase,
+        QuickBooksSettingsDatabase quickBooksSettingsDatabase,
+        SettingsDatabase settingsDatabase,
+        TagSourceInstanceDatabase tagSourceInstanceDatabase,
+        TagCombinationListDatabase tagCombinationListDatabase,
+        IMigrationTask migrationContext)
+    {
+        this.targetCoreDatabase = targetCoreDatabase;
+
+        // The source reader is bound to the configured source connection and user id. Every
+        // migration step reads through this one reader.
+        sourceDatabaseReader = SourceDatabaseReaderFactory.Create(configuration.SourceDatabaseConnection, configuration.UserId);
+        // The target connection string is built from the global ClientId setting and the user id,
+        // so each user on this client gets a separate target database.
+        sqlDatabase = targetDatabaseProvider.GetSqlDatabase(DatabaseFactory.BuildConnectionString(globalAppSettings.GetStringValue(GlobalAppSettings.ClientId), configuration.UserId));
+        this.deviceInfoReader = deviceInfoReader;
+        timelineService = targetTimelineService;
+        changeLogEntityKeyIndex = changeLogEntityKeyIndexDatabase;
+        this.globalAppSettings = globalAppSettings;
+        progressReport = progress;
+        this.statisticsDatabase = statisticsDatabase;
+        this.timesheetDatabase = timesheetDatabase;
+        this.lastActiveTagDatabase = lastActiveTagDatabase;
+        this.recentSearchesDatabase = recentSearchesDatabase;
+        this.quickBooksSettingsDatabase = quickBooksSettingsDatabase;
+        this.settingsDatabase = settingsDatabase;
+        this.tagSourceInstanceDatabase = tagSourceInstanceDatabase;
+        this.tagCombinationListDatabase = tagCombinationListDatabase;
+        this.migrationContext = migrationContext;
+    }
+
+    /// <summary>
+    /// Runs the whole migration on a worker task inside a "Migrate" logging scope. The same token
+    /// is passed to both the task and the migration, so cancellation can stop it before it starts
+    /// or while it runs.
+    /// </summary>
+    public Task<StartupServiceStartResult> StartAsync(CancellationToken cancellationToken)
+    {
+        return TaskUtils.Run(() => CommandLoggingScope.Perform("Migrate", MigrateCoreAsync(cancellationToken)), cancellationToken);
+    }
+
+    private Task MigrateCoreAsync(CancellationToken cancellationToken)
+    {
+        // Progress begins at 1 on a scale of 0 to 100, so the indicator shows movement before the
+        // first timeline loads. LoadTimelinesAsync is the step performed under this report.
+        return progressReport.Report(EnumerationProgressIndicator.WithMessage("Starting migration").WithMinProgress(0).WithProgress(1).WithMaxProgress(100), cancellationToken, 
+            LoadTimelinesAsync);
+    }    
+
+    /// <summary>
+    /// Reads the source timelines against the target database and pairs each one with a target
+    /// Timeline and ViewTimeline. It returns one tuple per pair.
+    /// </summary>
+    private Task<Tuple<SourceTimeline, Timeline, ViewTimeline>[]> LoadTimelinesAsync(MigrationInfo migrationInfo, CancellationToken token)
+    {
+        return TaskUtils.Run(() => CommandLoggingScope.Perform("Migrate timelines", TargetTimelinePairingService.Create(token).Perform(sourceDatabaseReader.GetDatabaseTimelines(sqlDatabase, migrationInfo, token), migrationInfo, token)), token);
+    }
+
+    private Task<Tuple<ChangeLog, EntityKeyItem[]>> MigrateChangeLogAsync(IDatabaseTransaction transaction, SourceTimeline sourceTimeline, Timeline target, int numberOfChanges, int startSeqNo, Dictionary<int, int> clientIdLevels, CancellationToken token)
+    {
+        // Saves numberOfChanges changes for one timeline inside the caller's transaction, starting
+        // at startSeqNo. clientIdLevels is passed through unchanged. Committing or rolling back
+        // belongs to the caller.
+        return TaskUtils.Run(() => CommandLoggingScope.Perform($"Save {numberOfChanges} changes for timeline {sourceTimeline.TimelineId}", SourceTimelineChangeLogDatabaseReader.SaveChanges(transaction, sourceTimeline, target, numberOfChanges, startSeqNo, clientIdLevels, token)), token);
+    }
+
+    /// <summary>
+    /// tagLibrarySettings is passed by ref because With returns a new settings value and this
+    /// method reassigns the caller's variable to it.
+    /// </summary>
+    private void ApplyTagShortcuts(ref DynamicSettings tagLibrarySettings, CancellationToken token)
+    {
+        using (Trace.Block("Migrate shortcuts"))
+        {
+            var shortcuts = TagShortcutsDatabaseReader.Get(sourceDatabaseReader, token);
+            // The Shortcuts key is written only when the source has at least one shortcut. An
+            // empty list leaves any existing value untouched.
+            if (shortcuts.Any())
+            {
+                tagLibrarySettings = tagLibrarySettings.With("Shortcuts", shortcuts);
+            }
+        }
+    }
+
+    /// <summary>
+    /// Works like ApplyTagShortcuts, but the test here is null rather than empty. An empty pinned
+    /// list is therefore still written and replaces the existing value.
+    /// </summary>
+    private void ApplyPinnedTags(ref DynamicSettings tagLibrarySettings, CancellationToken token)
+    {
+        using (Trace.Block("Migrate pins"))
+        {
+            var pinnedTags = PinnedTagsDatabaseReader.Get(sourceDatabaseReader, token);
+            if (pinnedTags != null)
+            {
+                tagLibrarySettings = tagLibrarySettings.With("PinnedTags", pinnedTags);
+            }
+        }
+    }
+
+}

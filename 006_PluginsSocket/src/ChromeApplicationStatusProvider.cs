@@ -1,0 +1,18 @@
+using System;
+using ManicTime.Client.Tracker.EventTracking.Publishers.ApplicationTracking;
+
+namespace Plugins.Socket
+{
+    public class ChromeApplicationStatusProvider : IApplicationStatusProvider
+    {
+        #region IApplicationStatusProvider Members
+        public ApplicationStatus? GetApplicationStatus(ActiveProcess process, IntPtr windowHandle)
+        {
+            return
+                DocumentSocketServer.IsPrivate(process.ProcessName)
+                ? ApplicationStatus.Active
+                : ApplicationStatus.Inactive;
+        }
+        #endregion IApplicationStatusProvider Members
+    }
+}
