@@ -29,9 +29,9 @@ namespace ClientPlugins.Timelines.GoogleCalendar
             calEvent.Description = googleEvent.Description;
 
             DateTime? googleStartEventOffsetTime = googleEvent.Start.DateTime;
-            // IsAllDay is true when Start.DateTime is set, that is for timed events, and false for
-            // date-only ones.
-            calEvent.IsAllDay = googleStartEventOffsetTime != null
+            // IsAllDay is true for date-only events, which have no Start.DateTime, and false for
+            // timed ones.
+            calEvent.IsAllDay = googleStartEventOffsetTime == null
                 ? true
                 : false;
 

@@ -42,7 +42,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar
             serviceRegistry.RegisterInstance<GoogleCalendarImporter>();
 
             timelineTypeRegistry.RegisterTimelineFactory(TimelineTypeName, () => new GoogleCalendarTimeline(timelineType,
-                TimelineTypeName, ((x) => x.Timeline.Name)));
+                TimelineTypeName, ((x) => x.Name)));
             // Entities for this timeline type start as a SingleGroupActivity with no group.
             timelineTypeRegistry.RegisterTimelineEntityFactory(TimelineTypeName,
                 () => new SingleGroupActivity(null));

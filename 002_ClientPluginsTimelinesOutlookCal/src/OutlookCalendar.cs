@@ -17,6 +17,10 @@ namespace ClientPlugins.Timelines.OutlookCalendar
         public string Name { get; set; }
         public int Color { get; set; }
         public string OutlookCalendarId { get; set; }
+
+        /// <summary>The calendar's folder path is its name.</summary>
+        public string Path { get => Name; set => Name = value; }
+        public string CalendarId { get => OutlookCalendarId; set => OutlookCalendarId = value; }
     }
 
     /// <summary>
@@ -41,6 +45,15 @@ namespace ClientPlugins.Timelines.OutlookCalendar
                    ?? (UseCategories = true);
             set => SetValue("ManicTime/OutlookCalendarTimeline/UseCategories", value);
         }
+
+        /// <summary>Kept in whole minutes beside the other settings; one hour when none is stored.</summary>
+        private const string UpdateIntervalKey = OutlookCalendarLoaderPlugin.TimelineTypeName + "Timeline/UpdateInterval";
+
+        public List<OutlookCalendar> GetCalendars() => OutlookCalendars;
+
+        public TimeSpan GetUpdateInterval() => TimeSpan.FromMinutes(GetPropertyValueOrDefault<int?>(UpdateIntervalKey) ?? 60);
+
+        public void SetUpdateInterval(TimeSpan interval) => SetValue(UpdateIntervalKey, (int)interval.TotalMinutes);
 
         /// <summary>
         /// Constructs a OutlookCalendarTimeline object.

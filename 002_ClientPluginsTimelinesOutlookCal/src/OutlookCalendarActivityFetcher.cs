@@ -27,7 +27,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar {
                 var outlookCalendarTimeline = (OutlookCalendarTimeline)timeline;
                 // Each day spans from its own start to the next day's start, so an appointment
                 // crossing midnight is queried once per day it touches.
-                foreach (var activity in CreateActivitiesFromAppointments(outlookCalendarTimeline.GetOutlookCalendars(), outlookCalendarTimeline.ProductiveByDefault, () => timelineEntityFactory.Create<Group>(outlookCalendarTimeline), () => timelineEntityFactory.Create<Activity>(outlookCalendarTimeline), FromDayNumber(day), FromDayNumber(day + 1)))
+                foreach (var activity in OutlookCalendarImporter.GetEvents(outlookCalendarTimeline.OutlookCalendars, outlookCalendarTimeline.UseCategories, () => timelineEntityFactory.Create<Group>(outlookCalendarTimeline), () => timelineEntityFactory.Create<Activity>(outlookCalendarTimeline), FromDayNumber(day), FromDayNumber(day + 1)))
                 {
                     yield return activity;
                 }

@@ -30,7 +30,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar
                         // loop moves on to the rest.
                         try {
                             var outlookCalendarTimeline = (OutlookCalendarTimeline)timeline;
-                            var dayViewResult = new DayViewLoadResult(CreateActivitiesFromAppointments(outlookCalendarTimeline.GetOutlookCalendars(), outlookCalendarTimeline.ProductiveByDefault, () => timelineEntityFactory.Create<Group>(outlookCalendarTimeline), () => timelineEntityFactory.Create<Activity>(outlookCalendarTimeline), fromLocalTime, toLocalTime), new Folder[0], null);
+                            var dayViewResult = new DayViewLoadResult(OutlookCalendarImporter.GetEvents(outlookCalendarTimeline.OutlookCalendars, outlookCalendarTimeline.UseCategories, () => timelineEntityFactory.Create<Group>(outlookCalendarTimeline), () => timelineEntityFactory.Create<Activity>(outlookCalendarTimeline), fromLocalTime, toLocalTime), new Folder[0], null);
                             // Results are delivered one timeline at a time rather than as one
                             // combined dictionary.
                             onLoadComplete(new[] { timeline }.ToDictionary(t => t, t => dayViewResult), null);

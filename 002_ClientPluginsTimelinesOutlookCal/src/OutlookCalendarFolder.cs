@@ -13,5 +13,8 @@ namespace ClientPlugins.Timelines.OutlookCalendar {
         public string Name { get; set; }
 
         public string Id { get; set; }
+
+        /// <summary>The folder's "/"-separated path is its name.</summary>
+        public string Path { get => Name; set => Name = value; }
     }
 }

@@ -5,9 +5,9 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.InteropServices;
-using Oblatix.ManicTime.Plugins;
-using Activity = Oblatix.ManicTime.Plugins.Activities.Activity;
-using Group = Oblatix.ManicTime.Plugins.Groups.Group;
+using Finkit.ManicTime.Plugins;
+using Activity = Finkit.ManicTime.Plugins.Activities.Activity;
+using Group = Finkit.ManicTime.Plugins.Groups.Group;
 
 namespace ClientPlugins.Timelines.OutlookCalendar
 {
@@ -207,7 +207,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar
                     // calendar. TextData carries the calendar ID.
                     Group defaultGroup = getNewGroup();
                     defaultGroup.Color = outlookCalendar.Color;
-                    defaultGroup.Name = outlookCalendar.CalendarName;
+                    defaultGroup.Name = outlookCalendar.Name;
                     defaultGroup.Id = defaultGroup.Name;
                     defaultGroup.TextData = outlookCalendar.CalendarId;
                     outlookGroups.SetDefaultGroup(defaultGroup);

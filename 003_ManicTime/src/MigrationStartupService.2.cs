@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using Oblatix.ManicTime.Shared;
-using Oblatix.ManicTime.Shared.Client.Services;
+using Oblatix.ManicTime.Shared.AppSettings;
 using Oblatix.ManicTime.Shared.StartupServices;
 using ManicTime.Client.Win.Migrator.Commands.Migrate;
 using ManicTime.Client.Win.Migrator.Commands.Migrate.Source;
@@ -17,7 +17,7 @@ internal partial class MigrationStartupService : IStartupService {
 
     private void ApplyStoredVersion(ref DynamicSettings dynamicSettings, CancellationToken cancellationToken) {
         using var _ = s_logger.LogProfileDebug($"Migration {nameof(ApplyStoredVersion)} Ok");
-        var storedValue = sourceDatabaseReader.ReadSettingValue(SettingKeys.SourceLastCheckDate, cancellationToken);
+        var storedValue = sourceDatabaseReader.GetSequenceValue(SettingKeys.SourceLastCheckDate, cancellationToken);
 
         // A missing value and a value of zero are both treated as "never checked", and in both
         // cases the target setting is left untouched.
@@ -70,19 +70,19 @@ internal partial class MigrationStartupService : IStartupService {
         if (sourceServerPath.AreEquals(ChangeLogSchemas.Document)) {
             var folderTemplate = new {
                 fippFolderNameSourceKeys = new[] {
-                    DocumentFolderKeys.WebSites.KeyHash,
-                    DocumentFolderKeys.Files.KeyHash
+                    DocumentFolderKeys.WebSites,
+                    DocumentFolderKeys.Files
                 }
             };
 
             var folderIds = sourceDatabaseReader
-                .GetFoldersByFolderName(folderTemplate.fippFolderNameSourceKeys, cancellationToken)
+                .GetFolders(folderTemplate.fippFolderNameSourceKeys, cancellationToken)
                 .ToDictionary(
-                    o => o.Id
+                    o => o.FolderId
                 );
 
             var displayFolderIds = folderTemplate.fippFolderNameSourceKeys
-                .Where(o => folderIds.Values.ToArray().All(og => !og.IsFolderHash(o)))
+                .Where(o => folderIds.Values.ToArray().All(og => og.Key != o))
                 .Select(DocumentFolderKeys.GetDisplayKeyFromKeyHash)
                 .ToArray();
 
@@ -104,10 +104,10 @@ internal partial class MigrationStartupService : IStartupService {
             // Each key maps to the first folder whose hash matches it. The check above guarantees
             // a match, so First cannot throw here, and the folders are visited in the order the
             // keys are listed in the template.
-            foreach (var fippDocumentFolder in folderTemplate.fippFolderNameSourceKeys.Select(o => folderIds.Values.First(og => og.IsFolderHash(o)))) {
+            foreach (var fippDocumentFolder in folderTemplate.fippFolderNameSourceKeys.Select(o => folderIds.Values.First(og => og.Key == o))) {
                 TryAddFolderChanges(
                     sourceServerPath,
-                    fippDocumentFolder.Id,
+                    fippDocumentFolder.FolderId,
                     filteredTagFolderIds,
                     folderIds,
                     changeList,
@@ -122,21 +122,21 @@ internal partial class MigrationStartupService : IStartupService {
         if (sourceServerPath.AreEquals(ChangeLogSchemas.ComputerUsage)) {
             var groupTemplate = new {
                 fippFolderNameSourceKeys = new[] {
-                    ComputerUsageKeys.Active.KeyHash,
-                    ComputerUsageKeys.Away.KeyHash,
-                    ComputerUsageKeys.SessionLocked.KeyHash,
-                    ComputerUsageKeys.PowerOff.KeyHash
+                    ComputerUsageKeys.Active,
+                    ComputerUsageKeys.Away,
+                    ComputerUsageKeys.SessionLocked,
+                    ComputerUsageKeys.PowerOff
                 }
             };
 
             var groupIds = sourceDatabaseReader
-                .GetGroupsByFolderName(groupTemplate.fippFolderNameSourceKeys, cancellationToken)
+                .GetGroups(groupTemplate.fippFolderNameSourceKeys, cancellationToken)
                 .ToDictionary(
-                    o => o.Id
+                    o => o.GroupId
                 );
 
             var displayGroupIds = groupTemplate.fippFolderNameSourceKeys
-                .Where(o => groupIds.Values.ToArray().All(og => !og.IsFolderHash(o)))
+                .Where(o => groupIds.Values.ToArray().All(og => og.Key != o))
                 .Select(ComputerUsageKeys.GetDisplayKeyFromKeyHash)
                 .ToArray();
 
@@ -155,7 +155,7 @@ internal partial class MigrationStartupService : IStartupService {
             // passed on.
             var folderIds = groupIds.Values
                 .Where(o => o.IsActive())
-                .Select(o => o.FkIdSourceFolder)
+                .Select(o => o.FolderId ?? 0)
                 .Distinct()
                 .Where(o => filteredTagFolderIds.ContainsKey(o))
                 .ToArray();
@@ -165,14 +165,14 @@ internal partial class MigrationStartupService : IStartupService {
             if (folderIds.Any()) {
                 // The map is keyed by the folder's FkId cast to int, not by Id, so that groups can
                 // find their folder through FkIdSourceFolder.
-                folders.AddRange(sourceDatabaseReader.GetFolders(folderIds, cancellationToken).ToDictionary(o => (int)o.FkId));
+                folders.AddRange(sourceDatabaseReader.GetFolders(folderIds, cancellationToken).ToDictionary(o => (int)o.FolderId));
             }
 
-            foreach (var fippComputerUsageGroup in groupTemplate.fippFolderNameSourceKeys.Select(o => groupIds.Values.First(og => og.IsFolderHash(o)))) {
-                TryAddGroupChanges(
+            foreach (var fippComputerUsageGroup in groupTemplate.fippFolderNameSourceKeys.Select(o => groupIds.Values.First(og => og.Key == o))) {
+                ProcessTimelineGroup(
                     sourceServerPath,
                     changeLogSchema,
-                    fippComputerUsageGroup.Id,
+                    fippComputerUsageGroup.GroupId,
                     filteredTagFolderIds,
                     fileTypeUsageFkIds,
                     appsAppIds,
@@ -205,7 +205,7 @@ internal partial class MigrationStartupService : IStartupService {
         var sourceFolders = sourceDatabaseReader.GetFolders(filteredTagFolderId, cancellationToken).ToArray();
 
         var filteredFolders = sourceFolders
-            .Select(o => o.FkUsageType)
+            .Select(o => o.FolderId)
             .Distinct()
             .Where(o => filteredTagFolderIds.ContainsKey(o))
             .ToArray();
@@ -224,9 +224,9 @@ internal partial class MigrationStartupService : IStartupService {
         foreach (var sourceFolder in sourceFolders) {
             TryAddFolderChanges(
                 sourceServerPath,
-                sourceFolder.Id,
+                sourceFolder.FolderId,
                 filteredTagFolderIds,
-                sourceFolders.Where(o => o.FkUsageType.IsInIds(filteredFolders)).ToDictionary(o => o.Id),
+                sourceFolders.Where(o => o.FolderId.IsInIds(filteredFolders)).ToDictionary(o => o.FolderId),
                 changeList,
                 ref randomSequence,
                 ref dbFallbackId

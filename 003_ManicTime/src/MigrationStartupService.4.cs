@@ -7,7 +7,7 @@ using ManicTime.Client.Win.Migrator.Commands.Migrate;
 using ManicTime.Client.Win.Migrator.Commands.Migrate.Source;
 using ManicTime.Client.Win.Migrator.Commands.Migrate.Target.Core;
 using ManicTime.Client.Win.Migrator.Commands.Migrate.Target.Server;
-using Finkit.ManicTime.Shared.StartupServices;
+using Oblatix.ManicTime.Shared.StartupServices;
 using Shared.Storage.Timelines;
 using Shared.Storage.Timelines.ChangeLogs;
 using Shared.Storage.Timelines.ChangeLogs.Schema;
@@ -16,7 +16,7 @@ internal partial class MigrationStartupService : IStartupService
 {
     async Task<StartupServiceStartResult> IStartupService.StartAsync(CancellationToken cancellationToken)
     {
-        var migrationInfo = CurrentManicTime.GetMigrationInfo();
+        var migrationInfo = new MigrationInfo();
 
         // Order matters: core settings, including the data directory, are written before any step
         // that reads migration info or timelines, and completion is flagged only after every step
@@ -29,7 +29,7 @@ internal partial class MigrationStartupService : IStartupService
 
         // Reached only when no step threw, so a failed or cancelled migration never marks itself
         // complete.
-        MigrationCompletion.SetCompleted(true);
+        MigrationResult.Completed = true;
 
         return StartupServiceStartResult.Success;
     }
@@ -43,7 +43,7 @@ internal partial class MigrationStartupService : IStartupService
     {
         using (Profiler.Measure(StringTable.Get(12122), null))
         {
-            var databaseSettings = sourceDatabaseReader.GetSourceDbSettings(cancellationToken);
+            var databaseSettings = sourceDatabaseReader.GetDatabaseSettings(cancellationToken);
 
             // A null result means there is no older installation to read; the remaining startup
             // steps still run.
@@ -56,14 +56,14 @@ internal partial class MigrationStartupService : IStartupService
             // The data directory is copied only when the old install was explicitly non-portable,
             // or when portability is unknown and the old path equals the new default; a portable
             // install keeps the new client's own location.
-            if (!string.IsNullOrEmpty(databaseSettings.DataDirectory)
-                && (databaseSettings.IsPortable == false
-                    || (databaseSettings.IsPortable == null
-                        && string.Equals(databaseSettings.DataDirectory, AppPaths.GetDefault().DataDirectory))))
+            if (!string.IsNullOrEmpty(databaseSettings.InstanceName)
+                && (databaseSettings.IsDefaultInstanceName == false
+                    || (databaseSettings.IsDefaultInstanceName == null
+                        && string.Equals(databaseSettings.InstanceName, AppPaths.GetDefault().DataDirectory))))
             {
                 using (var settingsUpdater = await globalAppSettings.GetUpdaterAsync(cancellationToken).ConfigureAwait(false))
                 {
-                    settingsUpdater.SetValue(StringTable.Get(12076), databaseSettings.DataDirectory);
+                    settingsUpdater.SetValue(StringTable.Get(12076), databaseSettings.InstanceName);
                     await settingsUpdater.SaveAsync(cancellationToken).ConfigureAwait(false);
                 }
             }
@@ -71,7 +71,7 @@ internal partial class MigrationStartupService : IStartupService
             // Settings are committed as one unit, so a failure part-way leaves none of them saved.
             using (var transaction = await sqlDatabase.BeginTransactionAsync(cancellationToken).ConfigureAwait(false))
             {
-                await targetCoreDatabase.SaveSettingsAsync(transaction, databaseSettings.Settings, cancellationToken).ConfigureAwait(false);
+                await targetCoreDatabase.CreateEnvironmentDocumentAsync(transaction, databaseSettings.DatabaseId, cancellationToken).ConfigureAwait(false);
                 transaction.Commit();
             }
         }
@@ -99,7 +99,7 @@ internal partial class MigrationStartupService : IStartupService
         /// </summary>
         internal int CompareTimeline(SourceTimeline timeline)
         {
-            return Owner.sourceDatabaseReader.GetActivityCount(timeline.Id, Token);
+            return Owner.sourceDatabaseReader.CountActivities(timeline.TimelineId, Token);
         }
     }
 
@@ -113,7 +113,7 @@ internal partial class MigrationStartupService : IStartupService
         /// </summary>
         internal bool MatchesTimeline(ChangeLogSchema schema)
         {
-            return string.Equals(schema.Name.ToString(), Timeline.SchemaName);
+            return string.Equals(schema.Name.ToString(), Timeline.TypeName);
         }
     }
 
@@ -166,7 +166,7 @@ internal partial class MigrationStartupService : IStartupService
 
         internal int ViewTimelineSortKey(Tuple<SourceTimeline, Timeline, ViewTimeline> item)
         {
-            return item.Item3.Id;
+            return item.Item3.TimelineId;
         }
 
         internal int SelectChange(Change change)
@@ -195,12 +195,12 @@ internal partial class MigrationStartupService : IStartupService
 
         internal int SelectFolder(SourceFolder folder)
         {
-            return folder.Id;
+            return folder.FolderId;
         }
 
         internal int SelectGroup(SourceGroup group)
         {
-            return group.Id;
+            return group.GroupId;
         }
 
         /// <summary>
@@ -209,7 +209,7 @@ internal partial class MigrationStartupService : IStartupService
         /// </summary>
         internal bool GroupHasValue(SourceGroup group)
         {
-            int? parentId = group.ParentId;
+            int? parentId = group.FolderId;
             return parentId.HasValue;
         }
 
@@ -219,23 +219,23 @@ internal partial class MigrationStartupService : IStartupService
         /// </summary>
         internal int GroupValueKey(SourceGroup group)
         {
-            int? parentId = group.ParentId;
+            int? parentId = group.FolderId;
             return parentId.Value;
         }
 
         internal int FolderSortKeyAlt(SourceFolder folder)
         {
-            return folder.Id;
+            return folder.FolderId;
         }
 
         internal int FolderIdKey(SourceFolder folder)
         {
-            return folder.Id;
+            return folder.FolderId;
         }
 
         internal int FolderNameKey(SourceFolder folder)
         {
-            return folder.Id;
+            return folder.FolderId;
         }
     }
 }

@@ -33,7 +33,7 @@ internal partial class MigrationStartupService : IStartupService
         context.Transaction = transaction;
         context.Owner = this;
         context.Timeline = timeline;
-        context.CancellationToken = cancellationToken;
+        context.CancelToken = cancellationToken;
 
         using (ConnectionFactory2.BeginScope(StringTable.Get(11337), null))
         {
@@ -47,13 +47,13 @@ internal partial class MigrationStartupService : IStartupService
 
             // Integer division, so the share truncates. With a factor of 100, processedCount 3 and
             // totalCount 10, the share is 300 / 10 = 30.
-            importState.Progress = SequenceFactory.CreateProgress(progressReport, processedCount, ConstantProvider.GetFactor(3) * processedCount / totalCount);
+            importState.ReportProgress = SequenceFactory.CreateProgress(progressReport, processedCount, ConstantProvider.GetFactor(3) * processedCount / totalCount);
 
             SqlChangeLog sqlChangeLog = await SqlChangeLogQuery.Load(
                     targetCoreDatabase,
                     importState.Context.Transaction,
                     SourceKeyResolver.Resolve(importState.Context.Timeline),
-                    importState.Context.CancellationToken)
+                    importState.Context.CancelToken)
                 .ConfigureAwait(false);
 
             importState.ChangeLog = sqlChangeLog;
@@ -61,13 +61,13 @@ internal partial class MigrationStartupService : IStartupService
             var entryIdMap = new Dictionary<int, int>();
             var keyIdMap = new Dictionary<int, int>();
             var nameMap = new Dictionary<int, string>();
-            importState.ChangeIdentifier = ChangeIdentifierFactory.Create();
+            importState.PendingChanges = ChangeIdentifierFactory.Create();
             Dictionary<string, int> nameIdMap = KeyIndexBuilder.Create(KeyIndexSource.GetComparer());
             Dictionary<string, int> keyNameIdMap = StringIndexBuilder.Create();
-            importState.PendingCount = 0;
-            importState.ChangeCount = 0;
+            importState.LastIndex = 0;
+            importState.TotalDuration = 0;
             importState.EntityKeys = EntityKeyFactory.Create();
-            Action<Change> changeHandler = importState.AddChange;
+            Action<Change> changeHandler = importState.EnqueueChange;
             Change[] changes = ChangeLogReader.Read(
                 this,
                 SchemaNameReader.GetSchemaName(sourceTimeline),
@@ -76,7 +76,7 @@ internal partial class MigrationStartupService : IStartupService
                 entryIdMap,
                 nameMap,
                 nameIdMap,
-                importState.Context.CancellationToken);
+                importState.Context.CancelToken);
 
             // The first and last sequences and the highest change id are taken before the writer
             // runs, because the writer continues numbering from lastSequence and maxChangeId.
@@ -96,7 +96,7 @@ internal partial class MigrationStartupService : IStartupService
                 recordIdMap,
                 lastSequence,
                 maxChangeId,
-                importState.Context.CancellationToken);
+                importState.Context.CancelToken);
 
             // Written changes supply the first sequence only when the read step produced none, so
             // the earliest known change always stays first.
@@ -119,7 +119,7 @@ internal partial class MigrationStartupService : IStartupService
             try
             {
                 IEnumerable<SourceActivity[]> batches = EnumerableHelper.Batch(
-                    ActivityBatchSource.Read(sourceDatabaseReader, SourceActivityResolver.Resolve(sourceTimeline), importState.Context.CancellationToken),
+                    ActivityBatchSource.Read(sourceDatabaseReader, SourceActivityResolver.Resolve(sourceTimeline), importState.Context.CancelToken),
                     ConstantProvider.GetValue(17));
                 // Each batch is imported while the previous batch is still being saved. This
                 // overlap is why the flush task is awaited before the next save starts.
@@ -147,7 +147,7 @@ internal partial class MigrationStartupService : IStartupService
                             idMap,
                             lastSequence,
                             maxChangeId,
-                            importState.Context.CancellationToken);
+                            importState.Context.CancelToken);
                         // Only the first batch that yields changes sets firstSequence. Every batch
                         // advances lastSequence and maxChangeId so the next import continues from
                         // them.
@@ -167,7 +167,7 @@ internal partial class MigrationStartupService : IStartupService
 
                     // The save runs in the background so the next batch can be read and imported
                     // meanwhile.
-                    flushTask = TaskRunner.Run(importState.SaveChangesAsync, importState.Context.CancellationToken);
+                    flushTask = TaskRunner.Run(importState.SaveChangesAsync, importState.Context.CancelToken);
                     // Reopened so the read of the next batch is covered by its own scope.
                     activityScope = ConnectionFactory2.BeginScope(StringTable.Get(11305), null);
                 }
@@ -192,19 +192,19 @@ internal partial class MigrationStartupService : IStartupService
                 Tuple<int, int> counts = await ChangeLogSqlQuery.ExecuteAsync(
                         this,
                         importState.Context.Transaction,
-                        importState.ChangeIdentifier,
-                        importState.PendingCount,
+                        importState.PendingChanges,
+                        importState.LastIndex,
                         ChangeLogIdProvider.GetId(importState.ChangeLog),
                         ChangeLogIdFormatter.Format(ChangeLogBuilder.Build(importState.ChangeLog)),
                         true,
-                        importState.Context.CancellationToken)
+                        importState.Context.CancelToken)
                     .ConfigureAwait(false);
                 // The pending count from the query decides below whether leftover entries are
                 // removed.
-                importState.PendingCount = ChangeCountReader.Read(counts);
+                importState.LastIndex = ChangeCountReader.Read(counts);
             }
 
-            ProgressTracker.Complete(importState.Progress, processedCount);
+            ProgressTracker.Complete(importState.ReportProgress, processedCount);
 
             // The merged log is written only when at least one change was read, written or
             // imported.
@@ -219,12 +219,12 @@ internal partial class MigrationStartupService : IStartupService
                         targetCoreDatabase,
                         importState.Context.Transaction,
                         mergedChangeLog,
-                        importState.Context.CancellationToken)
+                        importState.Context.CancelToken)
                     .ConfigureAwait(false);
             }
 
             // Leftover entries are removed only when the query reported some still pending.
-            if (importState.PendingCount > 0)
+            if (importState.LastIndex > 0)
             {
                 await ChangeLogQueryBuilder.ExecuteAsync(
                         targetCoreDatabase,
@@ -233,8 +233,8 @@ internal partial class MigrationStartupService : IStartupService
                             StringTable.Get(11268),
                             ChangeLogIdFormatter.Format(ChangeLogBuilder.Build(importState.ChangeLog)),
                             StringTable.Get(11498)),
-                        importState.PendingCount,
-                        importState.Context.CancellationToken)
+                        importState.LastIndex,
+                        importState.Context.CancelToken)
                     .ConfigureAwait(false);
             }
 

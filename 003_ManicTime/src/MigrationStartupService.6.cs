@@ -16,7 +16,7 @@ internal partial class MigrationStartupService : IStartupService
         await MigrateStatisticsAsync(cancellationToken).ConfigureAwait(false);
         await MigrateLastActiveTagAsync(cancellationToken).ConfigureAwait(false);
         await MigrateTimesheetsAsync(migrationInfo, cancellationToken).ConfigureAwait(false);
-        await MigrateSettingsAsync(cancellationToken).ConfigureAwait(false);
+        await MigrateSettings(migrationInfo, cancellationToken).ConfigureAwait(false);
     }
 
     private async Task MigrateStatisticsAsync(CancellationToken cancellationToken)
@@ -33,7 +33,7 @@ internal partial class MigrationStartupService : IStartupService
 
             foreach (var group in groups)
             {
-                await statisticsDatabase.CreateAsync(group, cancellationToken).ConfigureAwait(false);
+                await statisticsDatabase.SaveAsync(group, cancellationToken).ConfigureAwait(false);
             }
         }
     }
@@ -66,25 +66,25 @@ internal partial class MigrationStartupService : IStartupService
             LastActiveTagController lastActiveTag = sourceDatabaseReader.LoadLastActiveTag(cancellationToken);
             if (lastActiveTag != null)
             {
-                await lastActiveTagDatabase.CreateAsync(lastActiveTag, cancellationToken).ConfigureAwait(false);
+                await lastActiveTagDatabase.UpdateLastActiveTagControllerAsync(lastActiveTag, cancellationToken).ConfigureAwait(false);
             }
 
             LastStopwatchTag lastStopwatchTag = sourceDatabaseReader.LoadLastStopwatchTag(cancellationToken);
             if (lastStopwatchTag != null)
             {
-                await lastActiveTagDatabase.CreateAsync(lastStopwatchTag, cancellationToken).ConfigureAwait(false);
+                await lastActiveTagDatabase.UpdateLastStopwatchTagAsync(lastStopwatchTag, cancellationToken).ConfigureAwait(false);
             }
 
             LastTimerDurations lastTimerDurations = sourceDatabaseReader.LoadLastTimerDurations(cancellationToken);
             if (lastTimerDurations != null)
             {
-                await lastActiveTagDatabase.CreateAsync(lastTimerDurations, cancellationToken).ConfigureAwait(false);
+                await lastActiveTagDatabase.UpdateLastTimerDurationsAsync(lastTimerDurations, cancellationToken).ConfigureAwait(false);
             }
 
             LastPomodoroTag lastPomodoroTag = sourceDatabaseReader.LoadLastPomodoroTag(cancellationToken);
             if (lastPomodoroTag != null)
             {
-                await lastActiveTagDatabase.CreateAsync(lastPomodoroTag, cancellationToken).ConfigureAwait(false);
+                await lastActiveTagDatabase.UpdateLastPomodoroTagAsync(lastPomodoroTag, cancellationToken).ConfigureAwait(false);
             }
         }
     }

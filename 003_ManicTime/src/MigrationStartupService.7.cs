@@ -6,6 +6,7 @@
 #pragma warning disable 8603
 #pragma warning disable 8600
 using Oblatix.ManicTime.Shared;
+using Oblatix.ManicTime.Shared.AppSettings;
 using Oblatix.ManicTime.Shared.StartupServices;
 using ManicTime.Client.Win.Migrator.Commands.Migrate;
 using ManicTime.Client.Win.Migrator.Commands.Migrate.Source;
@@ -66,10 +67,10 @@ internal partial class MigrationStartupService : IStartupService
 			DynamicSettings settings = SelfHolder017.Get();
 			// Each step takes the settings by reference and the next step sees its changes, so
 			// reordering these calls can change which value ends up saved.
-			ApplyMigrationSettings(migrationInfo, ref settings, cancellationToken);
-			ApplySourceSettings(ref settings, cancellationToken);
-			ApplyTrackingSettings(ref settings, cancellationToken);
-			ApplyRemainingSettings(ref settings, cancellationToken);
+			MigrateSettings(migrationInfo, ref settings, cancellationToken);
+			ApplyStoredVersion(ref settings, cancellationToken);
+			ApplyTagShortcuts(ref settings, cancellationToken);
+			ApplyPinnedTags(ref settings, cancellationToken);
 			await SettingsTargetWriter.SaveAsync(settingsDatabase, settings, cancellationToken).ConfigureAwait(false);
 		}
 	}

@@ -26,19 +26,19 @@ internal partial class MigrationStartupService : IStartupService
         }
 
         Triple<int, Change[], byte[]>[] encodedBatches = batches
-            .Select(CreateChangePair)
+            .Select(DelegateCache.Instance.CreateChangePair)
             .AsParallel()
-            .Select(SerializeChangePair)
-            .OrderBy(ComputeChecksum)
+            .Select(DelegateCache.Instance.SerializeChangePair)
+            .OrderBy(DelegateCache.Instance.ComputeChecksum)
             .ToArray();
 
         foreach (Triple<int, Change[], byte[]> batch in encodedBatches)
         {
             // Each batch takes the next offset. The returned offset is the last one used, or
             // initialOffset when nothing was dequeued.
-            await this.targetCoreDatabase.ImportChangeBatchAsync(transaction, serverKey, ++offset, batch.Item3, ct).ConfigureAwait(false);
-            await this.targetCoreDatabase.UpdateLastImportedChangeAsync(transaction, serverKey, batch.Item2.Last().Id, offset, ct).ConfigureAwait(false);
-            matchedCount += batch.Item2.Count(IsActivityChange);
+            await this.targetCoreDatabase.CreateContentRowAsync(transaction, serverKey, ++offset, batch.Item3, ct).ConfigureAwait(false);
+            await this.targetCoreDatabase.CreateChangeRowAsync(transaction, serverKey, batch.Item2.Last().Id, offset, ct).ConfigureAwait(false);
+            matchedCount += batch.Item2.Count(DelegateCache.Instance.IsActivityChange);
         }
 
         return Tuple.Create(offset, matchedCount);

@@ -1,5 +1,4 @@
 using ManicTime.Client.Win.Migrator.Commands.Migrate;
-using ManicTime.Client.Win.Migrator.Commands.Migrate.ActiveTag;
 using ManicTime.Client.Win.Migrator.Commands.Migrate.Source;
 using ManicTime.Client.Win.Migrator.Commands.Migrate.Source.RecentSearch;
 using ManicTime.Client.Win.Migrator.Commands.Migrate.Target.ActiveTag;
@@ -9,20 +8,10 @@ using ManicTime.Client.Win.Migrator.Commands.Migrate.Target.Statistics;
 using ManicTime.Client.Win.Migrator.Commands.Migrate.Target.TagSource;
 using ManicTime.Client.Win.Migrator.Commands.Migrate.Target.TagShortcuts;
 using ManicTime.Client.Win.Migrator.Commands.Migrate.Target.PinnedTags;
-using ManicTime.Client.Win.Migrator.Modules;
-using Shared.Extension;
 using Shared.PerformanceMonitoring;
 using Oblatix.ManicTime.Shared.AppSettings;
-using Shared.Guards;
-using Oblatix.ManicTime.Shared.MasterData.Tags;
-using Oblatix.ManicTime.Shared.Parser.Rules.Tag;
-using Oblatix.ManicTime.Shared.Parser.Rules.Tag.TagRules;
-using Oblatix.ManicTime.Shared.Parser.Rules.Tag.ValueObjects;
 using Oblatix.ManicTime.Shared.StartupServices;
-using Oblatix.ManicTime.Shared.TagsData.TagHistories;
 using Shared.Logging;
-using Shared.Ranges;
-using Shared.Serializers.Objects;
 using Shared.Storage.Databases;
 using Shared.Storage.Databases.Sql;
 using Shared.Storage.QuickBooksSettings;
@@ -38,22 +27,15 @@ using System.Diagnostics;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using Oblatix.ManicTime.Shared.RuleChange;
-using ManicTime.Client.Win.Migrator.Commands.Migrate.RuleChange;
 using ManicTime.Client.Win.Migrator.Commands.Migrate.TagShortcuts;
 using ManicTime.Client.Win.Migrator.Commands.Migrate.PinnedTags;
 using Oblatix.ManicTime.Shared.DeviceInformation;
 using Shared.Storage.AppSettings;
-using Shared.Storage.TagConfiguration;
 using ManicTime.Client.Win.Migrator.Commands.Migrate.Target.TagSource;
-using ManicTime.Client.Win.Migrator.Commands.Migrate.TagAliases;
-using ManicTime.Client.Win.Migrator.Commands.Migrate.Target.SearchTags;
 using Shared;
 using Oblatix.ManicTime.Shared;
 using ManicTime.Client.Win.Migrator.Commands.Migrate.Source.Server;
 using ManicTime.Client.Win.Migrator.Commands.Migrate.Source.ActiveTag;
-using ManicTime.Client.Win.Migrator.Commands.Migrate.Target.AggregateRules;
-using Shared.Storage.LegacyAggregateRules;
 using ManicTime.Client.Win.Migrator.Commands.Migrate.Source.Statistics;
 
 internal partial class MigrationStartupService : IStartupService
@@ -104,10 +86,10 @@ internal partial class MigrationStartupService : IStartupService
 
         // The source reader is bound to the configured source connection and user id. Every
         // migration step reads through this one reader.
-        sourceDatabaseReader = SourceDatabaseReaderFactory.Create(configuration.SourceDatabaseConnection, configuration.UserId);
+        sourceDatabaseReader = new SourceDatabaseReader(configuration.SourceDatabasePath, configuration.DatabasePassword);
         // The target connection string is built from the global ClientId setting and the user id,
         // so each user on this client gets a separate target database.
-        sqlDatabase = targetDatabaseProvider.GetSqlDatabase(DatabaseFactory.BuildConnectionString(globalAppSettings.GetStringValue(GlobalAppSettings.ClientId), configuration.UserId));
+        sqlDatabase = targetDatabaseProvider.GetSqlDatabase(DatabaseFactory.BuildConnectionString(globalAppSettings.GetStringValue(GlobalAppSettings.ClientId), configuration.DatabasePassword));
         this.deviceInfoReader = deviceInfoReader;
         timelineService = targetTimelineService;
         changeLogEntityKeyIndex = changeLogEntityKeyIndexDatabase;
@@ -131,10 +113,10 @@ internal partial class MigrationStartupService : IStartupService
     /// </summary>
     public Task<StartupServiceStartResult> StartAsync(CancellationToken cancellationToken)
     {
-        return TaskUtils.Run(() => CommandLoggingScope.Perform("Migrate", MigrateCoreAsync(cancellationToken)), cancellationToken);
+        return TaskUtils.Run(() => CommandLoggingScope.Perform("Migrate", MigrateCoreWithProgressAsync(cancellationToken)), cancellationToken);
     }
 
-    private Task MigrateCoreAsync(CancellationToken cancellationToken)
+    private Task MigrateCoreWithProgressAsync(CancellationToken cancellationToken)
     {
         // Progress begins at 1 on a scale of 0 to 100, so the indicator shows movement before the
         // first timeline loads. LoadTimelinesAsync is the step performed under this report.
@@ -148,7 +130,7 @@ internal partial class MigrationStartupService : IStartupService
     /// </summary>
     private Task<Tuple<SourceTimeline, Timeline, ViewTimeline>[]> LoadTimelinesAsync(MigrationInfo migrationInfo, CancellationToken token)
     {
-        return TaskUtils.Run(() => CommandLoggingScope.Perform("Migrate timelines", TargetTimelinePairingService.Create(token).Perform(sourceDatabaseReader.GetDatabaseTimelines(sqlDatabase, migrationInfo, token), migrationInfo, token)), token);
+        return TaskUtils.Run(() => CommandLoggingScope.Perform("Migrate timelines", TargetTimelinePairingService.Create(token).Perform(sourceDatabaseReader.GetTimelines(token), migrationInfo, token)), token);
     }
 
     private Task<Tuple<ChangeLog, EntityKeyItem[]>> MigrateChangeLogAsync(IDatabaseTransaction transaction, SourceTimeline sourceTimeline, Timeline target, int numberOfChanges, int startSeqNo, Dictionary<int, int> clientIdLevels, CancellationToken token)
@@ -156,7 +138,7 @@ internal partial class MigrationStartupService : IStartupService
         // Saves numberOfChanges changes for one timeline inside the caller's transaction, starting
         // at startSeqNo. clientIdLevels is passed through unchanged. Committing or rolling back
         // belongs to the caller.
-        return TaskUtils.Run(() => CommandLoggingScope.Perform($"Save {numberOfChanges} changes for timeline {sourceTimeline.TimelineId}", SourceTimelineChangeLogDatabaseReader.SaveChanges(transaction, sourceTimeline, target, numberOfChanges, startSeqNo, clientIdLevels, token)), token);
+        return TaskUtils.Run(() => CommandLoggingScope.Perform($"Save {numberOfChanges} changes for timeline {sourceTimeline.TimelineId}", MigrateChangeLogAsync(target, transaction, token, numberOfChanges, startSeqNo, sourceTimeline, clientIdLevels)), token);
     }
 
     /// <summary>

@@ -16,7 +16,7 @@ namespace Plugins.CustomTitle
         private readonly string DirectoryName;
         private readonly string DirectoryParentName;
 
-        public event EventHandler Changed
+        public event EventHandler FileChanged
         {
             add
             {

@@ -10,6 +10,7 @@ namespace Plugins.Socket
         {
             serviceRegistry.RegisterInstance<IDocumentRetreiver>
                 (new SocketDocumentRetreiver());
+            serviceRegistry.RegisterInstance<IApplicationStatusProvider>(new ChromeApplicationStatusProvider());
         }
     }
 }

@@ -258,9 +258,9 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
 					return false;
 				}
 
-				timeline = (GoogleCalendarTimeline) this.timelineFactory.CreateTimeline(GoogleCalendarTimeline.TypeName,
+				timeline = (GoogleCalendarTimeline) this.timelineFactory.CreateTimeline(GoogleCalendarLoaderPlugin.TimelineTypeName,
 					GoogleCalendarTimeline.SchemaName);
-				timeline.TypeName = GoogleCalendarTimeline.TypeName;
+				timeline.TypeName = GoogleCalendarLoaderPlugin.TimelineTypeName;
 				timeline.UserId = this.userId;
 				timeline.Description = "";
 			}

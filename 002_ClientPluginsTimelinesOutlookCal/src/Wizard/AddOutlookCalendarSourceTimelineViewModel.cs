@@ -131,7 +131,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar.Wizard
         {
             base.OnViewLoaded(isReloaded);
 
-            var calendars = OutlookStatus.GetCalendarFolders();
+            var calendars = OutlookCalendarImporter.GetAllCalendarFolders();
             this.OutlookCalendars = calendars.Select(c => new OutlookCalendarModelItem { Folder = c }).ToList();
 
             // A lone calendar is preselected so the user can continue without ticking it.
@@ -151,7 +151,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar.Wizard
                 // The saved interval is shown in whole minutes, for example one hour becomes "60".
                 // A fractional value would fail int.TryParse and be reset to "1" on continue.
                 this.UpdateInterval = existingTimeline.GetUpdateInterval().TotalMinutes.ToString();
-                this.UseCategories = existingTimeline.GetUseCategories();
+                this.UseCategories = existingTimeline.UseCategories;
             }
 
             // MultipleCalendars is computed from the list and has no setter, so the view must be
@@ -200,7 +200,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar.Wizard
                 OutlookCalendarTimeline timeline;
                 if (this.WizardState.ExistingTimeline == null)
                 {
-                    timeline = (OutlookCalendarTimeline)this.timelineFactory.Create("ClientPlugins.Timelines.OutlookCalendar", "ClientPlugins.Timelines.OutlookCalendar");
+                    timeline = (OutlookCalendarTimeline)this.timelineFactory.Create(OutlookCalendarLoaderPlugin.TimelineTypeName, "ClientPlugins.Timelines.OutlookCalendar");
                     timeline.SetPlugin("ClientPlugins.Timelines.OutlookCalendar");
                 }
                 else
@@ -213,14 +213,14 @@ namespace ClientPlugins.Timelines.OutlookCalendar.Wizard
                 // already replaced blank or unparsable text with "1". int.Parse still throws on
                 // values outside the int range, and the catch below reports that through Error.
                 timeline.SetUpdateInterval(TimeSpan.FromMinutes(string.IsNullOrWhiteSpace(this.UpdateInterval) ? 60 : int.Parse(this.UpdateInterval)));
-                timeline.SetCalendars(allCalendars);
-                timeline.SetUseCategories(this.UseCategories);
+                timeline.OutlookCalendars = allCalendars;
+                timeline.UseCategories = this.UseCategories;
                 timeline.Description = "";
 
                 // Test-loads the span from now to one day ahead. Any exception from the calendars
                 // lands in the catch, so the page stays open and shows the error instead of saving
                 // a timeline that cannot load.
-                OutlookCalendarActivityFetcher.GetActivities(
+                OutlookCalendarImporter.GetEvents(
                     allCalendars,
                     this.UseCategories,
                     () => this.timelineEntityFactory.Create<Group>(timeline), 
@@ -281,6 +281,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar.Wizard
             return new OutlookCalendar
             {
                 Name = item.Folder.Name,
+                OutlookCalendarId = item.Folder.Id,
                 Path = item.Folder.Path,
                 Color = this.GetCalendarColor(item.Folder.Path)
             };

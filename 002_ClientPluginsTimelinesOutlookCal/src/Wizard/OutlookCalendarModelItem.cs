@@ -46,6 +46,10 @@ namespace ClientPlugins.Timelines.OutlookCalendar.Wizard
         /// The empty delegate lets the event be raised with no null check even before anything
         /// subscribes.
         /// </summary>
+        public bool IsSelected { get => IsChecked; set => IsChecked = value; }
+
+        public OutlookCalendarFolder Folder { get => OutlookCalendarFolder; set => OutlookCalendarFolder = value; }
+
         public event PropertyChangedEventHandler PropertyChanged = delegate { };
         protected void OnPropertyChanged(string propertyName)
         {

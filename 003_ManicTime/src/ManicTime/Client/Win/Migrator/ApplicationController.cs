@@ -29,7 +29,7 @@ namespace ManicTime.Client.Win.Migrator
         {
             if (commandLineParserResult.Command == "migrate")
             {
-                startupServiceRegistry.WithService<MigrationStartupService>();
+                startupServiceRegistry.AddMigrateCommandStartupServices();
             }
             else
             {

@@ -4,7 +4,6 @@ using System.Reflection;
 using Autofac;
 using Oblatix.ManicTime.Shared.Helpers;
 using Oblatix.ManicTime.Shared.Ioc;
-using ManicTime.Client.Win.Migrator.Infrastructure.ServiceRegistries.Helpers;
 using Shared.Storage.Sqlite;
 
 namespace ManicTime.Client.Win.Migrator.Infrastructure

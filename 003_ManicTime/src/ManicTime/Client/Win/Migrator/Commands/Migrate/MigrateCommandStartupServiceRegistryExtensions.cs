@@ -1,4 +1,4 @@
-using Finkit.ManicTime.Shared.StartupServices;
+using Oblatix.ManicTime.Shared.StartupServices;
 using Shared.Storage;
 using Shared.Storage.DatabaseInitialization;
 

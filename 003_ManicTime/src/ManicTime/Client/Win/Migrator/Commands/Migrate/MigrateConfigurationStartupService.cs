@@ -3,9 +3,9 @@ using System.IO;
 using System.Threading;
 using System.Threading.Tasks;
 using Autofac;
-using Finkit.ManicTime.Shared;
-using Finkit.ManicTime.Shared.AppSettings;
-using Finkit.ManicTime.Shared.StartupServices;
+using Oblatix.ManicTime.Shared;
+using Oblatix.ManicTime.Shared.AppSettings;
+using Oblatix.ManicTime.Shared.StartupServices;
 using ManicTime.Client.Win.Migrator.Commands.Migrate.Source.Server;
 using ManicTime.Client.Win.Migrator.Infrastructure.ConsoleWriting;
 using Shared.Storage.Sqlite;
@@ -52,7 +52,7 @@ public class MigrateConfigurationStartupService : IStartupService
 
     if (!_sourceDatabasePath.IsFileExists())
     {
-      ConsoleWriter.Write(new ConsoleEntry.Error($"File '{_sourceDatabasePath}' doesn't exist."));
+      MigratorConsoleWriter.Write(new ConsoleEntry.Error($"File '{_sourceDatabasePath}' doesn't exist."));
 
       return StartupServiceStartResult.StartOfWholeStartupWorkflowShouldBeCancelled;
     }
@@ -65,20 +65,20 @@ public class MigrateConfigurationStartupService : IStartupService
     containerBuilder.RegisterInstance(configuration);
     containerBuilder.Update(_container);
 
-    ConsoleWriter.Write(new ConsoleEntry.Info("<SourceDatabaseCheckedMessage>"));
+    MigratorConsoleWriter.Write(new ConsoleEntry.Info("<SourceDatabaseCheckedMessage>"));
 
-    using (ConsoleWriter.BeginProgress("<MigrationProgressTitle>", null))
+    using (MigratorConsoleWriter.BeginProgress("<MigrationProgressTitle>", null))
     {
-      Action<long> onProgressPercentageChange = ProgressPercentageChangedDelayedAction.Begin(_progressReport, _sourceDatabasePath.FileInfo().Length, beginWith: 2);
+      Action<long> onProgressPercentageChange = _progressReport.GetReporter(_sourceDatabasePath.FileInfo().Length, 2);
       
       if (appSettingsSnapshot.GetUserProfileFolderPath().IsPresent())
         TempFileHandler.CreateDirectoryPathIfNotExists(appSettingsSnapshot.GetUserProfileFolderPath()!);
       
-      await SourceServerDatabaseHandler.MigrateTargetDatabaseIfNeeded
+      await Infrastructure.FileHelper.CopyAsync
       (
         _sourceDatabasePath,
         _sourceDatabasePassword,
-        forceMigration: true,
+        overwrite: true,
         onProgressPercentageChange,
         cancellationToken
       ).ConfigureAwait(false);
@@ -98,33 +98,33 @@ public class MigrateConfigurationStartupService : IStartupService
       await appSettings.SaveAsync(cancellationToken).ConfigureAwait(false);
     }
 
-    return StartupServiceStartResult.Successfull;
+    return StartupServiceStartResult.Success;
   }
 
   private void ValidateSourceDatabase(MigrateConfiguration configuration, CancellationToken cancellationToken)
   {
-    SourceServerDatabaseHandler.Open(configuration.SourceDatabasePath, configuration.DatabasePassword).Validate(cancellationToken);
+    new Source.SourceDatabaseReader(configuration.SourceDatabasePath, configuration.DatabasePassword).AssertPassword(cancellationToken);
   }
 
   public Task StopAsync(CancellationToken cancellationToken)
   {
-    if (MigrateCommand.IsMigrationSuccessful)
+    if (MigrationResult.Completed)
     {
       var appSettings = _appSettings.GetSnapshot();
-      ConsoleWriter.Write(new ConsoleEntry.Info("   Database migration..."));
+      MigratorConsoleWriter.Write(new ConsoleEntry.Info("   Database migration..."));
       File.Move(_backupFilePath, _databasePassword);
       var isDatabasePasswordFolderNotConfigured = string.IsNullOrEmpty((string)appSettings.GetValue("<DatabaseFileNameSetting>"));
       
       if (isDatabasePasswordFolderNotConfigured)
       {
-        ConsoleWriter.Write(new ConsoleEntry.Info("Warning! Will be migrated database with empty password in this case. If you want to migrate database with some password configured, include properly --databasePasswordFile argument in migration commandline."));
+        MigratorConsoleWriter.Write(new ConsoleEntry.Info("Warning! Will be migrated database with empty password in this case. If you want to migrate database with some password configured, include properly --databasePasswordFile argument in migration commandline."));
         File.Delete(_sourceDatabasePath);
       }
       
-      ConsoleWriter.Write(new ConsoleEntry.Info(" DONE!"));
+      MigratorConsoleWriter.Write(new ConsoleEntry.Info(" DONE!"));
     }
 
-    _progressReport.SetAsComplete();
+    _progressReport.ReportCompleted();
 
     return Task.FromResult(true);
   }

@@ -23,6 +23,16 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate
 
         readonly Dictionary<int, Target.Core.ViewTimeline> sourceTimelineIdToTargetTimelineMap;
         public Dictionary<int, Target.Core.ViewTimeline> SourceTimelineIdToTargetTimelineMap => sourceTimelineIdToTargetTimelineMap;
+
+        public int LastProcessedSettingsId { get; set; }
+
+        /// <summary>
+        /// The key of the target timeline (and of its change log) of each paired source timeline.
+        /// </summary>
+        public Dictionary<int, string> SourceTimelineIdAndTimelineKeyInfo { get; } = new Dictionary<int, string>();
+
+        public IEnumerable<Target.Core.ViewTimeline> ViewTimelines => sourceTimelineIdToTargetTimelineMap.Values;
+
         public MigrationInfo()
         {
             this.sourceTimelineIdToTargetTimelineMap = new Dictionary<int, Target.Core.ViewTimeline>();

@@ -30,5 +30,22 @@ namespace ManicTime.Client.Win.Migrator.Infrastructure.ConsoleWriting
         }
         
         private static readonly object _lockObject = new object();
+
+        /// <summary>
+        /// Writes the title as an Info entry; the numbers that follow come from the progress
+        /// reporter, and the returned scope ends the section.
+        /// </summary>
+        public static IDisposable BeginProgress(string title, object state)
+        {
+            Write(new ConsoleEntry.Info(title));
+            return new ProgressScope();
+        }
+
+        private sealed class ProgressScope : IDisposable
+        {
+            public void Dispose()
+            {
+            }
+        }
     }
 }

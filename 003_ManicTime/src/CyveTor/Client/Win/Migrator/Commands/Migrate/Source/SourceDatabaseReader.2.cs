@@ -1,10 +1,10 @@
 using System.Collections.Generic;
 using System.Threading;
-using CyveTor.Client.Win.Migrator.Commands.Migrate.Source.Plugins.FreshBooks;
-using CyveTor.Client.Win.Migrator.Commands.Migrate.Source.Server;
+using ManicTime.Client.Win.Migrator.Commands.Migrate.Source.Plugins.FreshBooks;
+using ManicTime.Client.Win.Migrator.Commands.Migrate.Source.Server;
 using Newtonsoft.Json;
 
-namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
+namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
 {
     public partial class SourceDatabaseReader
     {

@@ -1,4 +1,4 @@
-namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
+namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
 {
     public partial class SourceDatabaseReader
     {
@@ -7,7 +7,7 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
         /// closes only when enumeration ends or the enumerator is disposed, so callers must finish
         /// or dispose the sequence.
         /// </summary>
-        public global::System.Collections.Generic.IEnumerable<global::CyveTor.Client.Win.Migrator.Commands.Migrate.Source.Statistics.SourceDbStatistics> GetAllStatistics(global::System.Threading.CancellationToken token)
+        public global::System.Collections.Generic.IEnumerable<global::ManicTime.Client.Win.Migrator.Commands.Migrate.Source.Statistics.SourceDbStatistics> GetAllStatistics(global::System.Threading.CancellationToken token)
         {
             // The scopes are disposed in reverse order, so the connection closes before the outer
             // scope ends.
@@ -22,7 +22,7 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
                     // Checked before each row, so cancellation stops between rows, never in the
                     // middle of one; the current row is not yielded.
                     token.ThrowIfCancellationRequested();
-                    yield return new global::CyveTor.Client.Win.Migrator.Commands.Migrate.Source.Statistics.SourceDbStatistics
+                    yield return new global::ManicTime.Client.Win.Migrator.Commands.Migrate.Source.Statistics.SourceDbStatistics
                     {
                         Id = ValueReader.Read(row[0]),
                         Time = NullableValueReader.Read(row[1], null),
@@ -40,7 +40,7 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
         /// Same deferred, single-connection pattern as GetAllStatistics; each enumeration opens a
         /// new connection and reruns the query.
         /// </summary>
-        public global::System.Collections.Generic.IEnumerable<global::CyveTor.Client.Win.Migrator.Commands.Migrate.Source.Statistics.SourceDbStatisticsGroup> GetAllStatisticsGroups(global::System.Threading.CancellationToken token)
+        public global::System.Collections.Generic.IEnumerable<global::ManicTime.Client.Win.Migrator.Commands.Migrate.Source.Statistics.SourceDbStatisticsGroup> GetAllStatisticsGroups(global::System.Threading.CancellationToken token)
         {
             using (ConnectionFactory2.Create(StringTable.Get(15626), null))
             using (global::System.Data.SqlServerCe.SqlCeConnection connection = ConnectionFactory.CreateConnection(this, token))
@@ -49,7 +49,7 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
                 foreach (object[] row in CommandBuilder.ExecuteReader(connection, "SELECT Id, GroupId, TimeFrom, TimeTo, UpdatedAtUTC, IsActive FROM StatisticsGroup", global::System.Array.Empty<global::System.Collections.Generic.KeyValuePair<string, object>>()))
                 {
                     token.ThrowIfCancellationRequested();
-                    yield return new global::CyveTor.Client.Win.Migrator.Commands.Migrate.Source.Statistics.SourceDbStatisticsGroup
+                    yield return new global::ManicTime.Client.Win.Migrator.Commands.Migrate.Source.Statistics.SourceDbStatisticsGroup
                     {
                         Id = ValueReader.Read(row[0]),
                         GroupId = NullableValueReader.Read(row[1], null),
@@ -67,7 +67,7 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
         /// <summary>
         /// Returns only groups that are still open, meaning rows whose TimeTo is NULL.
         /// </summary>
-        public global::System.Collections.Generic.IEnumerable<global::CyveTor.Client.Win.Migrator.Commands.Migrate.Source.Statistics.SourceDbGroupStatisticsGroup> GetAllGroupStatisticsGroups(global::System.Threading.CancellationToken token)
+        public global::System.Collections.Generic.IEnumerable<global::ManicTime.Client.Win.Migrator.Commands.Migrate.Source.Statistics.SourceDbGroupStatisticsGroup> GetAllGroupStatisticsGroups(global::System.Threading.CancellationToken token)
         {
             using (ConnectionFactory2.Create(StringTable.Get(15421), null))
             using (global::System.Data.SqlServerCe.SqlCeConnection connection = ConnectionFactory.CreateConnection(this, token))
@@ -79,7 +79,7 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
                 foreach (object[] row in CommandBuilder.ExecuteReader(connection, "SELECT GroupId\r\n                                    \tFROM StatisticsGroup \r\n                                    \tWHERE TimeTo IS NULL \r\n                                    \tORDER BY UpdatedAtUTC DESC", global::System.Array.Empty<global::System.Collections.Generic.KeyValuePair<string, object>>()))
                 {
                     token.ThrowIfCancellationRequested();
-                    yield return new global::CyveTor.Client.Win.Migrator.Commands.Migrate.Source.Statistics.SourceDbGroupStatisticsGroup
+                    yield return new global::ManicTime.Client.Win.Migrator.Commands.Migrate.Source.Statistics.SourceDbGroupStatisticsGroup
                     {
                         GroupId = ValueReader.Read(row[0]),
                         GroupName = ValueReader.Read(row[1]),

@@ -135,7 +135,7 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
         /// This is a lazy iterator over the timeline table. The connection's lifetime follows the
         /// enumeration.
         /// </summary>
-        public IEnumerable<SourceTimeline> GetTimelines(CancellationToken cancellationToken)
+        public IEnumerable<SourceTimeline> ReadTimelines(CancellationToken cancellationToken)
         {
             using (var connection = OpenConnection(cancellationToken))
             {
@@ -167,7 +167,7 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
         /// <summary>
         /// This is a lazy iterator; the seven columns are mapped in table order from 0 to 6.
         /// </summary>
-        public IEnumerable<SourceFreshBooksDailyTimeEntryPerProjectDocument> GetFreshBooksDailyTimeEntryPerProjectDocuments(CancellationToken cancellationToken)
+        public IEnumerable<SourceFreshBooksDailyTimeEntryPerProjectDocument> ReadFreshBooksDailyTimeEntryPerProjectDocuments(CancellationToken cancellationToken)
         {
             using (var connection = OpenConnection(cancellationToken))
             {

@@ -4,7 +4,6 @@ using System.Data.SqlServerCe;
 using System.Linq;
 using System.Threading;
 using ManicTime.Client.Win.Migrator.Core;
-using ManicTime.Shared;
 
 namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
 {

@@ -6,15 +6,24 @@ using Shared.Storage.Databases;
 using Shared.Storage.Databases.Sql.Timelines;
 using Shared.Storage.Databases.Sql.Timelines.Dto;
 using Shared.Storage.DocumentDb;
-using CyveTor.Client.Win.Migrator.Commands.Migrate.Source;
-using Shared.Storage.Databases.Sql.Timelines.Dto.Attributes;
+using ManicTime.Client.Win.Migrator.Commands.Migrate.Source;
+using ManicTime.Client.Win.Migrator.Commands.Migrate.Target.Plugins;
 
-namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Target.Core
+namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Target.Core
 {
     public class TargetCoreDatabase
     {
         private readonly SqlDocumentDatabase sqlDocumentDatabase;
         private readonly ISqlTimelineDatabaseProvider sqlTimelineDatabase;
+
+        public TargetCoreDatabase(SqlDocumentDatabase sqlDocumentDatabase, ISqlTimelineDatabaseProvider sqlTimelineDatabase)
+        {
+            this.sqlDocumentDatabase = sqlDocumentDatabase;
+            this.sqlTimelineDatabase = sqlTimelineDatabase;
+            sqlDocumentDatabase.Configure(ChangeLogDto.Configuration);
+            sqlDocumentDatabase.Configure(DocumentConfiguration.Create<StringPair>().WithName("Environment"));
+            sqlDocumentDatabase.Configure(DocumentConfiguration.Create<ViewTimeline>().KeyProtection(x => x.TimelineId));
+        }
 
         public async Task<SqlChangeLog> GetChangeLogAsync(IDatabaseTransaction transaction, string changeLogKey, CancellationToken cancellationToken)
         {
@@ -55,7 +64,7 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Target.Core
             using (Performance.Measure("Create Enviornment Document"))
             {
                 return sqlDocumentDatabase
-                    .CreateAsync(transaction, new StringPair { EnvironmentId = environmentId }, cancellationToken);
+                    .CreateAsync(transaction, new StringPair { First = environmentId }, cancellationToken);
             }
         }
 
@@ -68,7 +77,7 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Target.Core
         {
             // A timeline whose key is not local yields a null view and nothing is written, so
             // callers must handle a null result.
-            if (GettersHelper.IsLocalKey(sourceTimeline, timelineKey, migrationInfo,
+            if (TimelinePluginsHelper.MigrateTargetValues(sourceTimeline, timelineKey, migrationInfo,
                 out var sourceTimelineKey,
                 out var timelineName,
                 out var description,
@@ -82,16 +91,16 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Target.Core
             {
                 var result = new ViewTimeline
                 {
-                    Id = sourceTimeline.Id,
-                    SourceTimelineKey = sourceTimelineKey,
-                    Description = description,
-                    TimelineTypeName = sourceTimeline.TimelineTypeName,
-                    TimelineSystemKey = (string.IsNullOrEmpty(sourceTimeline.SystemKey) ? null : sourceTimeline.SystemKey),
-                    TimelineAssociationWithComputerId = GettersHelper.TimelineAssociationWithComputerKey(sourceTimeline),
-                    TimelineComputer = GettersHelper.TimelineComputerName(sourceTimeline),
-                    TimelineName = timelineName,
-                    TimelineColor = sourceTimeline.Color,
-                    Attributes = attributes
+                    TimelineId = sourceTimeline.TimelineId,
+                    TimelineKey = sourceTimelineKey,
+                    SchemaName = description,
+                    BaseSchemaName = sourceTimeline.GenericTypeName,
+                    SourceType = (string.IsNullOrEmpty(sourceTimeline.SourceTypeName) ? null : sourceTimeline.SourceTypeName),
+                    UpdateInterval = sourceTimeline.UpdateInterval,
+                    DisplayName = sourceTimeline.DisplayName,
+                    SourceAddress = timelineName,
+                    DisplayOrder = sourceTimeline.DisplayOrder,
+                    Properties = attributes
                 };
                 return sqlDocumentDatabase.CreateAsync(transaction, result, cancellationToken);
             }

@@ -2,7 +2,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Shared.Storage.DocumentDb;
 
-namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Target.Statistics
+namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Target.Statistics
 {
     /// <summary>
     /// Stores statistics groups as documents and registers how a group is keyed, named on disk and

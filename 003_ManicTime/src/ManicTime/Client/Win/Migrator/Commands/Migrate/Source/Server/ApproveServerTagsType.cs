@@ -1,4 +1,3 @@
-using ManicTime.Client.Win.Migrator.Commands.Migrate.Target.Attributes;
 using System.Xml.Serialization;
 
 namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source.Server

@@ -1,5 +1,3 @@
-using ManicTime.Client.Win.Migrator.Commands.Migrate.Target.Enums;
-using ManicTime.Client.Win.Migrator.Commands.Migrate.Source.Poco;
 using Shared.Storage.Sqlite;
 
 namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source.Timesheets

@@ -24,9 +24,9 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Target.Plugins
             viewTimelineKey = timelineKey;
 
             //mandatory
-            var schemaNameSource = sourceTimeline.SchemaName;
+            var schemaNameSource = sourceTimeline.TypeName;
             sourceAddress = sourceTimeline.SourceAddress;
-            schemaName = sourceTimeline.SchemaName;
+            schemaName = sourceTimeline.TypeName;
             
             //optional
             properties = null;
@@ -39,13 +39,13 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Target.Plugins
                     // Only this case can return false, which tells the caller to skip the
                     // timeline. It also rewrites the key and the address.
                     return ServerTimelineHelper.MigrateTargetValues(sourceTimeline, out viewTimelineKey, out sourceAddress, migrationInfo);
-                case SchemaConst.ExchangeConversationHistoryCallsSchemaName:
+                case SchemaConst.SkypeCallsSchemaName:
                     return SkypeCallsHelper.MigrateTargetValues(out schemaName);
                 case "OutlookCalendarTimeline":
                     return OutlookCalendarHelper.MigrateTargetValues(sourceTimeline.TextData, out properties);
                 case "MovesTimeline":
                     return MovesHelper.MigrateTargetValues(sourceTimeline.TextData, out properties);
-                case SchemaConst.SkypeCallsSchemaName:
+                case SchemaConst.ExchangeConversationHistoryCallsSchemaName:
                     return ExchangeConversationHistoryCallsHelper.MigrateTargetValues(sourceTimeline.TextData, out properties);
                 case SchemaConst.GoogleCalendarSchemaName:
                     // This case replaces the timeline key with a value read from the timeline's

@@ -16,9 +16,9 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Target.TagSource
             // Only entries that survive When are converted; each is paired with its source id so
             // callers can map old ids to new ones.
             return sourceDatabaseReader
-                .ReadTagSourceInstanceDocuments(cancellationToken)
+                .GetTagSourceInstanceDocuments(cancellationToken)
                 .When(sourceDatabaseReader, migrationInfo, cancellationToken)
-                .Select(entry => Tuple.Create(entry.GetId(), Create(entry)))
+                .Select(entry => Tuple.Create(entry.DocumentId, Create(entry)))
                 .ToArray();
         }
 
@@ -27,7 +27,7 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Target.TagSource
             // Cache documents are read once into an array so each map entry can search them
             // without re-reading the database.
             var sourceTagSourceInstanceCacheDocuments = sourceDatabaseReader
-                .ReadTagSourceInstanceCacheDocuments(cancellationToken)
+                .GetTagSourceInstanceCacheDocuments(cancellationToken)
                 .ToArray();
 
             return migratedTagSourceInstanceIdMap
@@ -35,7 +35,7 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Target.TagSource
                 {
                     // A migrated instance with no cache document yields null here, and that null
                     // is filtered out below instead of failing.
-                    var source = sourceTagSourceInstanceCacheDocuments.FirstOrDefault(c => c.GetId() == kvp.Key);
+                    var source = sourceTagSourceInstanceCacheDocuments.FirstOrDefault(c => c.TagSourceInstanceId == kvp.Key);
                     return Create(source, kvp.Value);
                 })
                 .Where(l => l != null)
@@ -50,16 +50,16 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Target.TagSource
         {
             foreach (var item in source)
             {
-                var type = item.GetType1();
+                var type = item.ServiceProviderId;
                 SourceTagSourceInstanceDocument converted;
                 switch (type)
                 {
                     case DataSourceTypeId.Project:
-                        converted = item.ToProjectTagSourceSpecifics(migrationInfo);
+                        converted = ServerTags.ServerTagsHelper.MigrateDocument(item, migrationInfo);
                         break;
 
                     case DataSourceTypeId.ManicTimeFile:
-                        converted = item.ToManicTimeFileTagSourceSpecifics(sourceDatabaseReader, cancellationToken);
+                        converted = FreshBooks.FreshBooksHelper.MigrateDocument(item, sourceDatabaseReader, cancellationToken);
                         break;
 
                     default:
@@ -80,17 +80,11 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Target.TagSource
 
         private static TagSourceInstanceDocument Create(SourceTagSourceInstanceDocument source)
         {
-            var document = new TagSourceInstanceDocument();
-            document.Id = source.GetId();
-            document.Name = source.GetName();
-            document.Type = source.GetType1();
-            document.LastChanged = source.GetLastChangedInUtc();
-
-            // A null data string is replaced by an empty string before deserializing.
-            var json = source.GetData() ?? string.Empty;
-            document.Data = JsonConvert.DeserializeObject<ExpandoObject>(json, JsonSerializerSettingsFactory.Create());
-
-            return document;
+            // A null data string is replaced by an empty string before deserializing. The id and the
+            // write time are given by the new store when the document is saved.
+            var json = source.SerializedSettings ?? string.Empty;
+            return new TagSourceInstanceDocument(0, source.ServiceProviderId, source.Name, source.StartingTags, source.IsApprovedTagSource,
+                JsonConvert.DeserializeObject<ExpandoObject>(json, JsonSerializerSettingsFactory.Create()), default(DateTime), null);
         }
 
         private static TagCombinationListDto Create(SourceTagSourceInstanceCacheDocument source, int migratedTagSourceInstanceId)
@@ -104,11 +98,11 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Target.TagSource
             // The cache is stored under the new instance id, not the id it had in the source
             // database.
             document.TagSourceInstanceId = migratedTagSourceInstanceId;
-            var entries = source.GetEntries()
-                .Select(e => new TagCombinationDto(e.GetTags(), e.GetDurationInSeconds()));
+            var entries = source.Tags
+                .Select(e => new TagCombinationDto(e.Tags, 0));
             // Materialized here so the deferred Select is evaluated once.
             document.TagCombinations = entries.ToArray();
-            document.UnknownDuration = source.GetUnknownDurationInSeconds();
+            document.UnknownDuration = 0;
 
             return document;
         }

@@ -1,5 +1,4 @@
 using ManicTime.Client.Win.Migrator.Commands.Migrate.Source.Timesheets;
-using ManicTime.Client.Win.Migrator.Commands.Migrate.Target.Plugins.FreshBooks.Enums;
 using Shared.Storage.Sqlite;
 
 namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source.Plugins.FreshBooks

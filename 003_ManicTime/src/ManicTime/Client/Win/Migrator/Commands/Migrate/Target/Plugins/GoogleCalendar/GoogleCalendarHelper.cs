@@ -10,16 +10,16 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Target.Plugins.GoogleCa
             out string viewTimelineKey,
             out Dictionary<string, object> properties)
         {
-            // The view key comes from the parsed Username, so it replaces the key that was passed
+            // The view key comes from the parsed TimelineKey, so it replaces the key that was passed
             // in.
             var sourceTextDataTarget = GoogleCalendarTextData.FromXml(textData);
 
-            viewTimelineKey = sourceTextDataTarget.Username;
+            viewTimelineKey = sourceTextDataTarget.TimelineKey;
 
             var propertiesTemp = new Dictionary<string, object>();
 
             propertiesTemp.Add("Name", sourceTextDataTarget.CalendarName);
-            propertiesTemp.Add("Username", sourceTextDataTarget.ColorId);
+            propertiesTemp.Add("Username", sourceTextDataTarget.GroupColor);
 
             properties = propertiesTemp;
 

@@ -14,8 +14,8 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Target.Plugins.Moves
 
             var propertiesTemp = new Dictionary<string, object>();
 
-            propertiesTemp.Add("Location", sourceTextDataTarget.Location);
-            propertiesTemp.Add("Username", sourceTextDataTarget.Username);
+            propertiesTemp.Add("Location", sourceTextDataTarget.MovesData);
+            propertiesTemp.Add("Username", sourceTextDataTarget.Credential);
 
             properties = propertiesTemp;
 

@@ -18,10 +18,10 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Target.TagSource.FreshB
 			SourceDatabaseReader sourceDatabaseReader,
 			System.Threading.CancellationToken cancellationToken)
 		{
-			var sourceSettings = (SourceFreshBooksTagSourceSettings)JsonConvert.DeserializeObject(document.Settings, typeof(SourceFreshBooksTagSourceSettings));
+			var sourceSettings = (SourceFreshBooksTagSourceSettings)JsonConvert.DeserializeObject(document.SerializedSettings, typeof(SourceFreshBooksTagSourceSettings));
 
 			// All daily entries are read here, whatever project list the settings hold.
-			var documentsSource = sourceDatabaseReader.GetAllDailyTimeEntriesPerProject(cancellationToken);
+			var documentsSource = sourceDatabaseReader.GetFreshBooksDailyTimeEntryPerProjectDocuments(cancellationToken);
 
 			var settings = new FreshBooksTagSourceSettings
 			{
@@ -36,12 +36,12 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Target.TagSource.FreshB
 				GroupByOption = sourceSettings.GroupByOption,
 				Documents = documentsSource.Select(x => new FreshBooksDailyTimeEntryPerProjectDocument
 				{
-					Index = x.Date + "_Project_" + x.ProjectId,
+					Index = x.Index1 + "_Project_" + x.Index2,
 					PluginOwnedTimeEntryIds = x.PluginOwnedTimeEntryIds
 				}).ToArray()
 			};
 
-			document.Settings = JsonConvert.SerializeObject(settings, JsonSerializerSettingsFactory.Create());
+			document.SerializedSettings = JsonConvert.SerializeObject(settings, JsonSerializerSettingsFactory.Create());
 
 			return document;
 		}

@@ -15,17 +15,17 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Target.TagSource.Server
 			SourceTagSourceInstanceDocument document,
 			MigrationInfo migrationInfo)
 		{
-			var sourceSettings = (SourceServerTagSourceSettings)JsonConvert.DeserializeObject(document.Settings, typeof(SourceServerTagSourceSettings));
+			var sourceSettings = (SourceServerTagSourceSettings)JsonConvert.DeserializeObject(document.SerializedSettings, typeof(SourceServerTagSourceSettings));
 
 			ServerTagSourceSettings settings;
 			// Only the device that created the server tag source keeps it. Its settings are reset
 			// to an empty tag.
-			if (migrationInfo.DeviceId == sourceSettings.CreatedByDeviceId)
+			if (migrationInfo.PrimarySourceServerId == sourceSettings.ServerId)
 				settings = new ServerTagSourceSettings(tag: string.Empty);
 			else
 				return null;
 
-			document.Settings = JsonConvert.SerializeObject(settings, JsonSerializerSettingsFactory.Create());
+			document.SerializedSettings = JsonConvert.SerializeObject(settings, JsonSerializerSettingsFactory.Create());
 
 			return document;
 		}
