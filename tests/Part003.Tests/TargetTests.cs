@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using System.Threading.Tasks;
 using ManicTime.Client.Win.Migrator.Commands.Migrate;
 using ManicTime.Client.Win.Migrator.Commands.Migrate.Source;
 using ManicTime.Client.Win.Migrator.Commands.Migrate.Target.ActiveTag;
@@ -62,16 +63,17 @@ public class TargetTests : IDisposable
     }
 
     [Fact]
-    public void Documents_AreUpsertedUnderTheirConfiguredKey()
+    public async Task Documents_AreUpsertedUnderTheirConfiguredKey()
     {
         var tagSources = new TagSourceInstanceDatabase(documents);
-        var first = tagSources.SaveAsync(new TagSourceInstanceDocument { Name = "Jira" }, CancellationToken.None).Result;
-        var again = tagSources.SaveAsync(new TagSourceInstanceDocument { Name = "JIRA", ServiceProviderId = "x" }, CancellationToken.None).Result;
+        var first = await tagSources.SaveAsync(new TagSourceInstanceDocument { Name = "Jira" }, CancellationToken.None);
+        var again = await tagSources.SaveAsync(new TagSourceInstanceDocument { Name = "JIRA", ServiceProviderId = "x" }, CancellationToken.None);
         var statistics = new StatisticsDatabase(documents);
-        var groups = new[] { "a", "b" }.Select(n => statistics.SaveAsync(new StatisticsGroupDto(n, 0, 0, null, null, null), CancellationToken.None).Result).ToArray();
+        var groups = new[] { await statistics.SaveAsync(new StatisticsGroupDto("a", 0, 0, null, null, null), CancellationToken.None),
+            await statistics.SaveAsync(new StatisticsGroupDto("b", 0, 0, null, null, null), CancellationToken.None) };
         var lastActiveTags = new LastActiveTagDatabase(documents);
-        lastActiveTags.UpdateLastStopwatchTagAsync(new LastStopwatchTag(new[] { "t1" }, null), CancellationToken.None).Wait();
-        lastActiveTags.UpdateLastStopwatchTagAsync(new LastStopwatchTag(new[] { "t2" }, null), CancellationToken.None).Wait();
+        await lastActiveTags.UpdateLastStopwatchTagAsync(new LastStopwatchTag(new[] { "t1" }, null), CancellationToken.None);
+        await lastActiveTags.UpdateLastStopwatchTagAsync(new LastStopwatchTag(new[] { "t2" }, null), CancellationToken.None);
 
         // a key stored already (names compare lower-case) replaces that document and keeps its id
         Assert.Equal(1, first.TagSourceInstanceId);
@@ -88,19 +90,19 @@ public class TargetTests : IDisposable
     }
 
     [Fact]
-    public void ChangeLog_TablesAreMadeOnFirstUse_AndSequencesAreSet()
+    public async Task ChangeLog_TablesAreMadeOnFirstUse_AndSequencesAreSet()
     {
-        using (var transaction = sql.GetSqlDatabase().BeginTransactionAsync(CancellationToken.None).Result)
+        using (var transaction = await sql.GetSqlDatabase().BeginTransactionAsync(CancellationToken.None))
         {
-            var timeline = new TimelineService(documents).CreateTimelineAsync(transaction, "ApplicationTimeline", CancellationToken.None).Result;
-            var changeLog = core.GetChangeLogAsync(transaction, timeline.TimelineKey, CancellationToken.None).Result;
+            var timeline = await new TimelineService(documents).CreateTimelineAsync(transaction, "ApplicationTimeline", CancellationToken.None);
+            var changeLog = await core.GetChangeLogAsync(transaction, timeline.TimelineKey, CancellationToken.None);
             changeLog.LastChangeId = 7;
-            Assert.Equal(7, core.UpdateChangeLogAsync(transaction, changeLog, CancellationToken.None).Result.LastChangeId);
-            core.CreateContentRowAsync(transaction, timeline.TimelineKey, 1, new byte[] { 42 }, CancellationToken.None).Wait();
-            core.CreateChangeRowAsync(transaction, timeline.TimelineKey, 7, 1, CancellationToken.None).Wait();
-            core.SetSequenceAsync(transaction, "changes", 3, CancellationToken.None).Wait();
-            core.SetSequenceAsync(transaction, "changes", 4, CancellationToken.None).Wait();
-            Assert.Null(core.GetChangeLogAsync(transaction, "missing", CancellationToken.None).Result);
+            Assert.Equal(7, (await core.UpdateChangeLogAsync(transaction, changeLog, CancellationToken.None)).LastChangeId);
+            await core.CreateContentRowAsync(transaction, timeline.TimelineKey, 1, new byte[] { 42 }, CancellationToken.None);
+            await core.CreateChangeRowAsync(transaction, timeline.TimelineKey, 7, 1, CancellationToken.None);
+            await core.SetSequenceAsync(transaction, "changes", 3, CancellationToken.None);
+            await core.SetSequenceAsync(transaction, "changes", 4, CancellationToken.None);
+            Assert.Null(await core.GetChangeLogAsync(transaction, "missing", CancellationToken.None));
             transaction.Commit();
 
             Assert.Equal(1, changeLog.Id);
@@ -112,15 +114,15 @@ public class TargetTests : IDisposable
     }
 
     [Fact]
-    public void ViewTimeline_IsMappedFromTheSourceTimeline_AndSkippedWhereItsHelperSaysSo()
+    public async Task ViewTimeline_IsMappedFromTheSourceTimeline_AndSkippedWhereItsHelperSaysSo()
     {
         var migrationInfo = new MigrationInfo();
-        using (var transaction = sql.GetSqlDatabase().BeginTransactionAsync(CancellationToken.None).Result)
+        using (var transaction = await sql.GetSqlDatabase().BeginTransactionAsync(CancellationToken.None))
         {
-            var view = core.CreateViewTimelineAsync(transaction,
-                new SourceTimeline(5, "ApplicationTimeline", "Apps", 2, "Base", "", "here", 60, null), "key5", migrationInfo, CancellationToken.None).Result;
-            var server = core.CreateViewTimelineAsync(transaction,
-                new SourceTimeline(6, "ServerTimeline", "Remote", 3, "Base", "src", "99,k,x", 60, null), "key6", migrationInfo, CancellationToken.None).Result;
+            var view = await core.CreateViewTimelineAsync(transaction,
+                new SourceTimeline(5, "ApplicationTimeline", "Apps", 2, "Base", "", "here", 60, null), "key5", migrationInfo, CancellationToken.None);
+            var server = await core.CreateViewTimelineAsync(transaction,
+                new SourceTimeline(6, "ServerTimeline", "Remote", 3, "Base", "src", "99,k,x", 60, null), "key6", migrationInfo, CancellationToken.None);
             transaction.Commit();
 
             Assert.Equal(new object[] { 5, "key5", "ApplicationTimeline", "Base", "Apps", 2, null, "here", 60 },

@@ -56,7 +56,17 @@ namespace Shared.Storage.Timesheets
 namespace Shared.Storage.AppSettings
 {
     /// <summary>
-    /// The migrated client settings, one document.
+    /// One setting of the client, stored under its name.
+    /// </summary>
+    public class Setting
+    {
+        public string Name { get; set; }
+        public object Value { get; set; }
+    }
+
+    /// <summary>
+    /// The client settings, one document per setting: saving a set adds its settings and replaces
+    /// those of the same name, and leaves the others.
     /// </summary>
     public class SettingsDatabase
     {
@@ -65,12 +75,13 @@ namespace Shared.Storage.AppSettings
         public SettingsDatabase(DocumentDatabase documentDatabase)
         {
             this.documentDatabase = documentDatabase;
-            documentDatabase.Configure(DocumentConfiguration.Create<DynamicSettings>().WithName("Settings"));
+            documentDatabase.Configure(DocumentConfiguration.Create<Setting>().PrimaryKey(x => x.Name, name => name));
         }
 
-        public Task<DynamicSettings> SaveAsync(DynamicSettings settings, CancellationToken cancellationToken)
+        public async Task SaveAsync(DynamicSettings settings, CancellationToken cancellationToken)
         {
-            return documentDatabase.CreateAsync(settings, cancellationToken);
+            foreach (var setting in settings.Values)
+                await documentDatabase.CreateAsync(new Setting { Name = setting.Key, Value = setting.Value }, cancellationToken).ConfigureAwait(false);
         }
     }
 }

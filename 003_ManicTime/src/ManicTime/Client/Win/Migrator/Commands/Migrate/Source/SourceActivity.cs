@@ -1,4 +1,5 @@
 using System;
+using Finkit.ManicTime.Shared.Database;
 
 namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
 {
@@ -43,6 +44,23 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
             this.startTime = startTime;
             this.endTime = endTime;
             this.textData = textData;
+        }
+
+        /// <summary>
+        /// One row of GetActivities' SELECT: id, key, timeline, start and end (UTC), group key, group
+        /// durations, properties, flags. The row holds the group's key, not its id, and no group
+        /// list, so both links stay null.
+        /// </summary>
+        public static SourceActivity Read(SourceDataReader record)
+        {
+            return new SourceActivity(
+                record.GetInt32(0),
+                record.GetString(1),
+                null,
+                null,
+                new DateTimeOffset(DateTime.SpecifyKind(record.GetDateTime(3), DateTimeKind.Utc)),
+                new DateTimeOffset(DateTime.SpecifyKind(record.GetDateTime(4), DateTimeKind.Utc)),
+                record.GetString(7));
         }
     }
 }

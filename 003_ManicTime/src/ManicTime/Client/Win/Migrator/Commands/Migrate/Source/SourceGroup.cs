@@ -1,3 +1,5 @@
+using Finkit.ManicTime.Shared.Database;
+
 namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
 {
     /// <summary>
@@ -60,6 +62,24 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
         {
             return  new SourceGroup(GroupId, DisplayName, Color, Icon16, Icon32, 
                 null, TextData, Key, DeleteWhenNotUsed, SkipColor);
+        }
+
+        /// <summary>
+        /// One row of SELECT * FROM Groups, columns in table order.
+        /// </summary>
+        public static SourceGroup Read(SourceDataReader record)
+        {
+            return new SourceGroup(
+                record.GetInt32(0),
+                record.GetString(1),
+                record.GetInt32(2),
+                record.IsDBNull(3) ? null : (byte[])record.GetValue(3),
+                record.IsDBNull(4) ? null : (byte[])record.GetValue(4),
+                record.IsDBNull(5) ? (int?)null : record.GetInt32(5),
+                record.GetString(6),
+                record.GetString(7),
+                record.GetBoolean(8),
+                record.GetBoolean(9));
         }
     }
 }

@@ -1,3 +1,8 @@
+using System;
+using System.Globalization;
+using System.Linq;
+using Finkit.ManicTime.Shared.Database;
+
 namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
 {
     /// <summary>
@@ -25,5 +30,18 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
         public int? Color { get; }
 
         public int[] GroupIds { get; }
+
+        /// <summary>
+        /// One row of SELECT * FROM GroupLists: the list's id and its key, which is the ids of its
+        /// groups joined by commas.
+        /// </summary>
+        public static SourceGroupList Read(SourceDataReader record)
+        {
+            var groupIds = (record.GetString(1) ?? string.Empty)
+                .Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries)
+                .Select(id => int.Parse(id.Trim(), CultureInfo.InvariantCulture))
+                .ToArray();
+            return new SourceGroupList(record.GetInt32(0), false, null, groupIds);
+        }
     }
 }

@@ -1,3 +1,5 @@
+using Finkit.ManicTime.Shared.Database;
+
 namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
 {
     /// <summary>
@@ -36,5 +38,21 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
         public int UpdateInterval { get; }
 
         public string TextData { get; }
+
+        public const string TableName = "Timelines";
+
+        public SourceTimeline(int id, int version, string name, string color, string guid, string lastEndTime, string folderName)
+            : this(id, null, name, 0, null, null, null, 0, null)
+        {
+        }
+
+        /// <summary>
+        /// One row of SELECT * FROM Timelines, columns in constructor order.
+        /// </summary>
+        public static SourceTimeline Read(SourceDataReader record)
+        {
+            return new SourceTimeline(record.GetInt32(0), record.GetString(1), record.GetString(2), record.GetInt32(3),
+                record.GetString(4), record.GetString(5), record.GetString(6), record.GetInt32(7), record.GetString(8));
+        }
     }
 }

@@ -181,5 +181,7 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source.QuickBooksExport
         this._billable=value;
         }
         }
+
+        public const string SettingsKey = "QuickBooksExportSettings";
     }
 }

@@ -23,5 +23,7 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source.RecentSearch
         this._searches=value;
         }
         }
+
+        public const string SettingsKey = "RecentSearches";
     }
 }

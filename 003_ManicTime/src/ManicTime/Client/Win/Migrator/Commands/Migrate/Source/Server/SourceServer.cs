@@ -90,5 +90,20 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source.Server
         this._approveServerTagsType=value;
         }
         }
+
+        public const string TableName = "Servers";
+
+        public string Guid { get; set; }
+
+        public SourceServer()
+        {
+        }
+
+        public SourceServer(int id, string name, string url, string guid, long? version, string lastConnected)
+        {
+            ServerId = id;
+            Url = url;
+            Guid = guid;
+        }
     }
 }

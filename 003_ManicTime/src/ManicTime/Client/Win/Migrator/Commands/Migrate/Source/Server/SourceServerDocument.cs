@@ -31,5 +31,18 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source.Server
         this._serverId=value;
         }
         }
+
+        public const string TableName = "ServerDocuments";
+
+        public long LastChangeTime { get; set; }
+
+        public SourceServerDocument()
+        {
+        }
+
+        public SourceServerDocument(int id, int serverId, string key, string data, string createdAt, string modifiedAt)
+        {
+            ServerId = serverId;
+        }
     }
 }

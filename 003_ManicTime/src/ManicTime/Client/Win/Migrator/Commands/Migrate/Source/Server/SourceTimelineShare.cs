@@ -77,5 +77,24 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source.Server
         this._updateStateKey=value;
         }
         }
+
+        public const string TableName = "TimelineShares";
+
+        public long StartTime { get; set; }
+        public long EndTime { get; set; }
+        public long LastChangeTime { get; set; }
+        public long? ExpiryTime { get; set; }
+        public long? AccessCount { get; set; }
+
+        public SourceTimelineShare()
+        {
+        }
+
+        public SourceTimelineShare(int id, int timelineId, string accessCode, bool isLocked, bool hasExpired, string expiresAt,
+            string personalizationProperties, string description, string createdAt, string owner)
+        {
+            TimelineShareId = id;
+            TimelineId = timelineId;
+        }
     }
 }

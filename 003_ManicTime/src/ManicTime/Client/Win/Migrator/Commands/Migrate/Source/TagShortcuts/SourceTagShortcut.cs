@@ -1,3 +1,6 @@
+using Finkit.ManicTime.Shared.Database;
+using Newtonsoft.Json;
+
 namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source.TagShortcuts
 {
     /// <summary>
@@ -47,6 +50,14 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source.TagShortcuts
         {
         this._key=value;
         }
+        }
+
+        /// <summary>
+        /// One row of SELECT * FROM TagShortcuts: id, the shortcut as JSON.
+        /// </summary>
+        public static SourceTagShortcut Read(SourceDataReader record)
+        {
+            return JsonConvert.DeserializeObject<SourceTagShortcut>(record.GetString(1), JsonSerializerSettingsFactory.Create());
         }
     }
 }

@@ -1,3 +1,5 @@
+using Newtonsoft.Json;
+
 namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source.TagSource
 {
     /// <summary>
@@ -48,6 +50,22 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source.TagSource
         {
         this._tagSourceInstanceId=value;
         }
+        }
+
+        public const string TableName = "TagSourceInstanceCaches";
+
+        public SourceTagSourceInstanceCacheDocument()
+        {
+        }
+
+        /// <summary>
+        /// The cached tag list (documentData, JSON) of the tag source with the given index.
+        /// </summary>
+        public SourceTagSourceInstanceCacheDocument(int tagSourceIndex, int subIndex, string tagSourceName, string tagSourceGuid,
+            string documentGuid, string documentData, string documentDescription, string documentCacheId, long isInCache)
+        {
+            TagSourceInstanceId = tagSourceIndex;
+            Tags = documentData == null ? null : JsonConvert.DeserializeObject<SourceTagSourceItem[]>(documentData);
         }
     }
 }

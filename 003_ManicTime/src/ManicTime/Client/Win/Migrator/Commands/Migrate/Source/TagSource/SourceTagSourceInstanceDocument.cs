@@ -56,5 +56,23 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source.TagSource
             get { return _documentId; }
             set { _documentId = value; }
         }
+
+        public const string TableName = "TagSourceInstances";
+
+        public SourceTagSourceInstanceDocument()
+        {
+        }
+
+        /// <summary>
+        /// One stored tag source: its index, its kind (the service provider id), name and settings.
+        /// </summary>
+        public SourceTagSourceInstanceDocument(int tagSourceIndex, int subIndex, string tagSourceName, string tagSourceGuid,
+            string documentGuid, string documentData, string documentDescription)
+        {
+            DocumentId = tagSourceIndex;
+            Name = tagSourceName;
+            ServiceProviderId = tagSourceGuid;
+            SerializedSettings = documentData;
+        }
     }
 }

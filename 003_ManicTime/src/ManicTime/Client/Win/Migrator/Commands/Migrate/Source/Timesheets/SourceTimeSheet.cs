@@ -1,3 +1,5 @@
+using Finkit.ManicTime.Shared.Database;
+using Newtonsoft.Json;
 using Oblatix.ManicTime.Shared.TimeSheet;
 
 namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source.Timesheets
@@ -81,6 +83,14 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source.Timesheets
         {
             get { return _nameTranslationKey; }
             set { _nameTranslationKey = value; }
+        }
+
+        /// <summary>
+        /// One row of SELECT * FROM TimeSheets: id, the sheet as JSON, deleted flag.
+        /// </summary>
+        public static SourceTimeSheet Read(SourceDataReader record)
+        {
+            return JsonConvert.DeserializeObject<SourceTimeSheet>(record.GetString(1), JsonSerializerSettingsFactory.Create());
         }
     }
 }

@@ -1,3 +1,5 @@
+using Newtonsoft.Json;
+
 namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source.Plugins.FreshBooks
 {
     /// <summary>
@@ -47,6 +49,41 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source.Plugins.FreshBoo
         {
         this._index2=value;
         }
+        }
+
+        public const string TableName = "FreshBooksDailyTimeEntryPerProjectDocument";
+
+        public string Key { get; set; }
+        public int DocumentId { get; set; }
+
+        /// <summary>
+        /// The day of the entries (Index1) and the project (Index2), under the names the tag
+        /// source's settings use.
+        /// </summary>
+        public string Date { get => Index1; set => Index1 = value; }
+        public string ProjectId { get => Index2; set => Index2 = value; }
+
+        public string UserId { get; set; }
+        public string StartDateTime { get; set; }
+        public string EndDateTime { get; set; }
+        public string Description { get; set; }
+        public long LastChangeTime { get; set; }
+
+        public SourceFreshBooksDailyTimeEntryPerProjectDocument()
+        {
+        }
+
+        /// <summary>
+        /// The row's id and its stored JSON (the entry ids and the two indexes).
+        /// </summary>
+        public SourceFreshBooksDailyTimeEntryPerProjectDocument(int id, int settingsId, string accessToken, string refreshToken,
+            string createdAt, string modifiedAt, string jsonDictionary)
+        {
+            DocumentId = id;
+            if (jsonDictionary != null)
+            {
+                JsonConvert.PopulateObject(jsonDictionary, this);
+            }
         }
     }
 }

@@ -14,5 +14,9 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source.Plugins.GoogleCa
         public string TimelineKey { get; set; }
 
         public string[] CalendarsToShow { get; set; }
+
+        public string CalendarName { get; set; }
+
+        public static GoogleCalendarTextData FromXml(string xml) => TextDataXml.Read<GoogleCalendarTextData>(xml);
     }
 }

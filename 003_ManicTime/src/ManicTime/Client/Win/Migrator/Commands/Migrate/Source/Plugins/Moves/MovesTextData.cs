@@ -11,5 +11,7 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source.Plugins.Moves
         public string Credential { get; set; }
 
         public string MovesData { get; set; }
+
+        public static MovesTextData FromXml(string xml) => TextDataXml.Read<MovesTextData>(xml);
     }
 }

@@ -29,5 +29,11 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source.Plugins.OutlookC
         /// Nullable so "not set" stays distinct from false.
         /// </summary>
         public bool? UseCategories { get; set; }
+
+        public string ApplicationName { get; set; }
+
+        public int TimelineColor { get; set; }
+
+        public static OutlookCalendarTextData FromXml(string xml) => TextDataXml.Read<OutlookCalendarTextData>(xml);
     }
 }

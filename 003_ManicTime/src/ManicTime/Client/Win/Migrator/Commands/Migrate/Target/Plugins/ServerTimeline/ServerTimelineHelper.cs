@@ -36,7 +36,7 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Target.Plugins.ServerTi
 
             // The referenced local timeline must already be mapped to a target key, so it has to
             // be migrated before this one.
-            var sub1 = migrationInfo.SourceTimelineIdToTargetTimelineMap
+            var sub1 = migrationInfo.SourceTimelineIdAndTimelineKeyInfo
                 .TryGetValue(sourceTimelineId, out var targetTimelineKey);
 
             if (!sub1)
@@ -51,14 +51,14 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Target.Plugins.ServerTi
             timelineKey = sourceTimelineKey;
 
             // A key already taken by an existing view timeline is not linked a second time.
-            if (migrationInfo.SourceTimelineIdToTargetTimelineMap.Values.Any(x => x.TimelineKey == sourceTimelineKey))
+            if (migrationInfo.ViewTimelines.Any(x => x.TimelineKey == sourceTimelineKey))
             {
                 return false;
             }
 
             // For example, "12,abc,x" with id 12 mapped to "K" gives the address "K,abc" and the
             // key "abc".
-            sourceAddress = $"{targetTimelineKey.TimelineKey},{timelineKey}";
+            sourceAddress = $"{targetTimelineKey},{timelineKey}";
 
             return true;
         }
