@@ -1,3 +1,5 @@
+using Finkit.ManicTime.Shared.Database;
+
 namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source.Statistics
 {
     /// <summary>
@@ -30,6 +32,26 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source.Statistics
         {
         this._operator=value;
         }
+        }
+
+        public int GroupId { get; set; }
+        public string Value { get; set; }
+        public string StatisticsKey { get; set; }
+        public string GroupKey { get; set; }
+
+        /// <summary>
+        /// One row of GetGroupStatistics: statistics id, start, end, statistics key, group key, group
+        /// duration (kept as Value).
+        /// </summary>
+        public static SourceDbGroupStatistics Read(SourceDataReader record)
+        {
+            return new SourceDbGroupStatistics
+            {
+                GroupStatisticsId = record.GetInt32(0),
+                StatisticsKey = record.GetString(3),
+                GroupKey = record.GetString(4),
+                Value = record.GetString(5)
+            };
         }
     }
 }

@@ -1,3 +1,5 @@
+using Finkit.ManicTime.Shared.Database;
+
 namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source.Statistics
 {
     /// <summary>
@@ -60,6 +62,19 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source.Statistics
         {
         this._folderId=value;
         }
+        }
+
+        public int GroupName { get; set; }
+        public string DateHour { get; set; }
+        public string GroupChangedAt { get; set; }
+
+        /// <summary>
+        /// One row of GetGroupStatisticsGroup (statistics key, group key, group duration); none of
+        /// its columns has a member here.
+        /// </summary>
+        public static SourceDbGroupStatisticsGroup Read(SourceDataReader record)
+        {
+            return new SourceDbGroupStatisticsGroup();
         }
     }
 }

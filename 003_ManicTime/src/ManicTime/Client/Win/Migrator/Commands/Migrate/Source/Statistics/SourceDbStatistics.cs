@@ -1,3 +1,5 @@
+using Finkit.ManicTime.Shared.Database;
+
 namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source.Statistics
 {
     /// <summary>
@@ -109,6 +111,21 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source.Statistics
         {
         this._timelineId=value;
         }
+        }
+
+        public int Id { get; set; }
+        public string Time { get; set; }
+        public int Type { get; set; }
+        public string Value { get; set; }
+        public int CreatedAtUTC { get; set; }
+        public string Timezone { get; set; }
+
+        /// <summary>
+        /// One row of GetStatistics: statistics key (kept as Name), start, end.
+        /// </summary>
+        public static SourceDbStatistics Read(SourceDataReader record)
+        {
+            return new SourceDbStatistics { Name = record.GetString(0) };
         }
     }
 }

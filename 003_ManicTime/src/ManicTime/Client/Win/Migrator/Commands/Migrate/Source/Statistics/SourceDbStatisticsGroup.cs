@@ -1,3 +1,5 @@
+using Finkit.ManicTime.Shared.Database;
+
 namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source.Statistics
 {
     /// <summary>
@@ -120,6 +122,28 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source.Statistics
         {
         this._timelineId=value;
         }
+        }
+
+        public int Id { get; set; }
+        public string GroupId { get; set; }
+        public int TimeFrom { get; set; }
+        public int TimeTo { get; set; }
+        public string UpdatedAtUTC { get; set; }
+        public int IsActive { get; set; }
+        public int CreatedAtUTC { get; set; }
+        public string Timezone { get; set; }
+
+        /// <summary>
+        /// One row of GetStatisticsGroups: statistics id, statistics key, group key, group id, group
+        /// name.
+        /// </summary>
+        public static SourceDbStatisticsGroup Read(SourceDataReader record)
+        {
+            return new SourceDbStatisticsGroup
+            {
+                StatisticsGroupId = record.GetInt32(0),
+                Name = record.GetString(4)
+            };
         }
     }
 }

@@ -1,3 +1,5 @@
+using Finkit.ManicTime.Shared.Database;
+
 namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source.Statistics
 {
     /// <summary>
@@ -59,6 +61,28 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source.Statistics
         {
         this._folderId=value;
         }
+        }
+
+        public int TimelineId { get; set; }
+        public int GroupId { get; set; }
+        public string Value { get; set; }
+        public long Duration { get; set; }
+        public string StatisticsKey { get; set; }
+        public string FolderKey { get; set; }
+
+        /// <summary>
+        /// One row of GetTopStatistics: statistics id, start, end, statistics key, folder key, folder
+        /// duration.
+        /// </summary>
+        public static SourceDbTopStatistics Read(SourceDataReader record)
+        {
+            return new SourceDbTopStatistics
+            {
+                TopStatisticsId = record.GetInt32(0),
+                StatisticsKey = record.GetString(3),
+                FolderKey = record.GetString(4),
+                Duration = record.IsDBNull(5) ? 0 : (long)record.GetInt32(5)
+            };
         }
     }
 }
