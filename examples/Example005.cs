@@ -1,4 +1,6 @@
 using System;
+using System.IO;
+using System.Linq;
 using Finkit.ManicTime.Shared.AppSettings;
 using Finkit.ManicTime.Shared.Plugins.ServiceProviders.Manager;
 using HostStandIn;
@@ -20,6 +22,8 @@ namespace Examples
                 Console.Error.WriteLine("usage: Examples.exe 005 APP_SETTINGS_COMMON_DIR PLUGIN_COMMON_DIR PLUGIN_LOCAL_DIR < lines");
                 return 2;
             }
+            // The host hands plug-ins full paths; the rules-file watcher compares against them.
+            args = args.Select(Path.GetFullPath).ToArray();
             var container = new ServiceContainer();
             container.RegisterInstance<IGlobalAppSettingsSnapshot>(new AppSettingsSnapshot(args[0]));
             container.RegisterInstance(new PluginContext { CommonDataDirectoryPath = args[1], DataDirectoryPath = args[2] });

@@ -3,7 +3,7 @@ using System;
 /// <summary>
 /// Marker for the services the migration hands around as one task context.
 /// </summary>
-internal interface IMigrationTask
+public interface IMigrationTask
 {
 }
 

@@ -146,11 +146,11 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Target.Server
     /// </summary>
     public class SettingsServerDto
     {
-        public string ServerId { get; set; }
         public string Url { get; set; }
         public string Username { get; set; }
         public string Password { get; set; }
         public bool SyncTagsFromServer { get; set; }
+        public bool IsPrimary { get; set; }
     }
 }
 

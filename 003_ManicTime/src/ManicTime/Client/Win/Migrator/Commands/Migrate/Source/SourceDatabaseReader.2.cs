@@ -26,12 +26,12 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
                 // enough for cancellation to arrive.
                 cancellationToken.ThrowIfCancellationRequested();
                 var command =
-                    $"SELECT {SourceLastPomodoroTag.SettingsKey} " +
+                    $"SELECT {SourceLastDurationKeyValuePair.ValueColumnName} " +
                     $"FROM {SourceSettingDatabaseEntry.TableName} " +
-                    $"WHERE {SourceLastDurationKeyValuePair.KeyColumnName} = {SourceLastPomodoroTag.SettingsKey}";
+                    $"WHERE {SourceLastDurationKeyValuePair.KeyColumnName} = @{nameof(SourceLastPomodoroTag.SettingsKey)}";
                 var json
                     = connection.ExecuteScalar<string>(
-                        sql: command);
+                        sql: command, parameters: new[] { new KeyValuePair<string, object>(nameof(SourceLastPomodoroTag.SettingsKey), SourceLastPomodoroTag.SettingsKey) });
                 // A null scalar is passed through as null instead of being handed to the
                 // deserializer. The same shared serializer settings are used for every settings
                 // document so they are read consistently.
@@ -52,12 +52,12 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
             {
                 cancellationToken.ThrowIfCancellationRequested();
                 var command =
-                    $"SELECT {SourceRecentSearches.SettingsKey} " +
+                    $"SELECT {SourceLastDurationKeyValuePair.ValueColumnName} " +
                     $"FROM {SourceSettingDatabaseEntry.TableName} " +
-                    $"WHERE {SourceLastDurationKeyValuePair.KeyColumnName} = {SourceRecentSearches.SettingsKey}";
+                    $"WHERE {SourceLastDurationKeyValuePair.KeyColumnName} = @{nameof(SourceRecentSearches.SettingsKey)}";
                 var json
                     = connection.ExecuteScalar<string>(
-                        sql: command);
+                        sql: command, parameters: new[] { new KeyValuePair<string, object>(nameof(SourceRecentSearches.SettingsKey), SourceRecentSearches.SettingsKey) });
                 return
                     json == null
                         ? null
@@ -75,12 +75,12 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
             {
                 cancellationToken.ThrowIfCancellationRequested();
                 var command =
-                    $"SELECT {SourceQuickBooksExportSettings.SettingsKey} " +
+                    $"SELECT {SourceLastDurationKeyValuePair.ValueColumnName} " +
                     $"FROM {SourceSettingDatabaseEntry.TableName} " +
-                    $"WHERE {SourceLastDurationKeyValuePair.KeyColumnName} = {SourceQuickBooksExportSettings.SettingsKey}";
+                    $"WHERE {SourceLastDurationKeyValuePair.KeyColumnName} = @{nameof(SourceQuickBooksExportSettings.SettingsKey)}";
                 var json
                     = connection.ExecuteScalar<string>(
-                        sql: command);
+                        sql: command, parameters: new[] { new KeyValuePair<string, object>(nameof(SourceQuickBooksExportSettings.SettingsKey), SourceQuickBooksExportSettings.SettingsKey) });
                 return
                     json == null
                         ? null

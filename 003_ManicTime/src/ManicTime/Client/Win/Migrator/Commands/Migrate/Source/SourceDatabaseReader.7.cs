@@ -33,7 +33,7 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
                 // Cancellation is checked only once, before connecting. A long read is not
                 // interrupted here between rows.
                 cancellationToken.ThrowIfCancellationRequested();
-                using (var connection = Connect(cancellationToken))
+                using (var connection = OpenConnection(cancellationToken))
                 using (var enumerator = connection.Query(query).GetEnumerator())
                 {
                     while (enumerator.MoveNext())
@@ -41,8 +41,8 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
                         var values = enumerator.Current;
                         // Each row builds a new serializer settings object, so rows do not share
                         // settings state.
-                        var document = JsonConvert.DeserializeObject<SourceFreshBooksDailyTimeEntryPerProjectDocument>(values[0] as string, JsonSerializerSettingsFactory.Create());
-                        document.Key = values[1] as string;
+                        var document = JsonConvert.DeserializeObject<SourceFreshBooksDailyTimeEntryPerProjectDocument>(values[1] as string, JsonSerializerSettingsFactory.Create());
+                        document.Key = values[0] as string;
                         // A null id, or one not typed as decimal, becomes 0. Values outside the
                         // int range throw OverflowException only in a checked context; otherwise
                         // they wrap.

@@ -70,11 +70,7 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
                 {
                     while (reader.Read())
                     {
-                        var timeline = new SourceTimeline
-                        {
-                            TimelineId = reader.GetInt32(0),
-                            ComputerName = reader.GetString(1),
-                        };
+                        var timeline = SourceTimeline.Read(reader);
 
                         yield return timeline;
                     }
@@ -152,11 +148,7 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
                 {
                     while (reader.Read())
                     {
-                        var timeline = new SourceGroupList
-                        {
-                            GroupListId = reader.GetInt32(0),
-                            GroupKey = reader.GetString(1),
-                        };
+                        var timeline = SourceGroupList.Read(reader);
 
                         yield return timeline;
                     }

@@ -80,11 +80,17 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Target.TagSource
 
         private static TagSourceInstanceDocument Create(SourceTagSourceInstanceDocument source)
         {
-            // A null data string is replaced by an empty string before deserializing. The id and the
-            // write time are given by the new store when the document is saved.
+            var document = new TagSourceInstanceDocument();
+            document.Name = source.Name;
+            document.ServiceProviderId = source.ServiceProviderId;
+            document.StartingTags = source.StartingTags;
+            document.IsApprovedTagSource = source.IsApprovedTagSource;
+
+            // A null data string is replaced by an empty string before deserializing.
             var json = source.SerializedSettings ?? string.Empty;
-            return new TagSourceInstanceDocument(0, source.ServiceProviderId, source.Name, source.StartingTags, source.IsApprovedTagSource,
-                JsonConvert.DeserializeObject<ExpandoObject>(json, JsonSerializerSettingsFactory.Create()), default(DateTime), null);
+            document.Settings = JsonConvert.DeserializeObject<ExpandoObject>(json, JsonSerializerSettingsFactory.Create());
+
+            return document;
         }
 
         private static TagCombinationListDto Create(SourceTagSourceInstanceCacheDocument source, int migratedTagSourceInstanceId)
