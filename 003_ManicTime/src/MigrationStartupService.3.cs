@@ -50,7 +50,7 @@ internal partial class MigrationStartupService : IStartupService
         {
             EnumerableHelper.Each(
                 this.sourceDatabaseReader.GetGroupLists(sourceGroupListIds, cancellationToken),
-                groupList => sourceGroupLists[groupList.Id] = groupList);
+                groupList => sourceGroupLists[groupList.GroupListId] = groupList);
             var missingGroupListIds = sourceGroupListIds
                 .Where(id => !sourceGroupLists.ContainsKey(id))
                 .ToArray();
@@ -78,7 +78,7 @@ internal partial class MigrationStartupService : IStartupService
         {
             EnumerableHelper.Each(
                 this.sourceDatabaseReader.GetGroups(sourceGroupIds, cancellationToken),
-                group => sourceGroups[group.Id] = group);
+                group => sourceGroups[group.GroupId] = group);
             var missingGroupIds = sourceGroupIds
                 .Where(id => !sourceGroups.ContainsKey(id))
                 .ToArray();
@@ -103,7 +103,7 @@ internal partial class MigrationStartupService : IStartupService
         {
             EnumerableHelper.Each(
                 this.sourceDatabaseReader.GetFolders(sourceFolderIds, cancellationToken),
-                folder => sourceFolders[folder.Id] = folder);
+                folder => sourceFolders[folder.FolderId] = folder);
             var missingFolderIds = sourceFolderIds
                 .Where(id => !sourceFolders.ContainsKey(id))
                 .ToArray();
@@ -193,7 +193,7 @@ internal partial class MigrationStartupService : IStartupService
                 continue;
             }
 
-            sourceActivityIdsToNewActivityIdMap[sourceActivity.Id] = shortLog.EntityId;
+            sourceActivityIdsToNewActivityIdMap[sourceActivity.ActivityId] = shortLog.EntityId;
         }
 
         return shortLogs.ToArray();
@@ -266,8 +266,8 @@ internal partial class MigrationStartupService : IStartupService
             int existingId = groupListHashesToNewGroupListIdMap[hash];
             // Removing the list from the loaded set makes a later activity with the same list take
             // the already-moved path above instead of emitting it again.
-            sourceGroupLists.Remove(sourceGroupList.Id);
-            sourceGroupListIdsToNewGroupListIdMap[sourceGroupList.Id] = existingId;
+            sourceGroupLists.Remove(sourceGroupList.GroupListId);
+            sourceGroupListIdsToNewGroupListIdMap[sourceGroupList.GroupListId] = existingId;
             return true;
         }
 
@@ -277,8 +277,8 @@ internal partial class MigrationStartupService : IStartupService
             randomSequence, EntityTypes.GroupList, lastTimelineItemId, listChangeLogEntityValues);
         shortLogs.Add(shortLog);
         groupListHashesToNewGroupListIdMap[hash] = shortLog.EntityId;
-        sourceGroupLists.Remove(sourceGroupList.Id);
-        sourceGroupListIdsToNewGroupListIdMap[sourceGroupList.Id] = shortLog.EntityId;
+        sourceGroupLists.Remove(sourceGroupList.GroupListId);
+        sourceGroupListIdsToNewGroupListIdMap[sourceGroupList.GroupListId] = shortLog.EntityId;
 
         return true;
     }
@@ -310,8 +310,8 @@ internal partial class MigrationStartupService : IStartupService
         shortLogs.Add(shortLog);
         // Removing the folder after emitting it ensures each folder yields at most one change;
         // later references resolve through the id map.
-        sourceFoldersMap.Remove(sourceFolder.Id);
-        sourceFolderIdsToNewFolderIdMap[sourceFolder.Id] = shortLog.EntityId;
+        sourceFoldersMap.Remove(sourceFolder.FolderId);
+        sourceFolderIdsToNewFolderIdMap[sourceFolder.FolderId] = shortLog.EntityId;
 
         return true;
     }

@@ -7,6 +7,7 @@ using ManicTime.Client.Win.Migrator.Commands.Migrate;
 using ManicTime.Client.Win.Migrator.Commands.Migrate.Source;
 using ManicTime.Client.Win.Migrator.Commands.Migrate.Target.Core;
 using ManicTime.Client.Win.Migrator.Commands.Migrate.Target.Server;
+using Oblatix.ManicTime.Shared;
 using Oblatix.ManicTime.Shared.StartupServices;
 using Shared.Storage.Timelines;
 using Shared.Storage.Timelines.ChangeLogs;
@@ -84,7 +85,7 @@ internal partial class MigrationStartupService : IStartupService
     private static IEnumerable<SourceTimeline> OrderTimelines(IEnumerable<SourceTimeline> timelines)
     {
         return timelines
-            .OrderBy(DelegateCache.TimelineKey ?? (DelegateCache.TimelineKey = DelegateCache.Instance.TimelineSortKey))
+            .OrderBy(DelegateCache.TimelineKey ?? (DelegateCache.TimelineKey = DelegateCache.Instance.GetApplicationTimelineStatus))
             .ThenBy(DelegateCache.TimelineSecondaryKey ?? (DelegateCache.TimelineSecondaryKey = DelegateCache.Instance.TimelineIdKey));
     }
 

@@ -133,8 +133,6 @@ namespace System.Data.SqlServerCe
 
         public int FieldCount => reader.FieldCount;
 
-        public object this[int ordinal] => GetValue(ordinal);
-
         public bool Read()
         {
             return reader.Read();

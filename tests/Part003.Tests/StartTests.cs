@@ -93,21 +93,20 @@ public class StartTests : ProgramTestBase
         CreateSampleSource(SourcePath);
         var sourceBytes = File.ReadAllBytes(SourcePath);
 
-        Run("migrate");
+        Assert.Equal(0, Run("migrate"));
 
         var output = Output.ToString();
         Assert.Contains("<SourceDatabaseCheckedMessage>", output);
         Assert.Contains(Environment.NewLine + "2" + Environment.NewLine, output);
         Assert.Equal(sourceBytes, File.ReadAllBytes(Path.Combine(ExeFolder, SourceFileName + "<TargetFileSuffix>")));
-        // The new store lies where the connection-string setting points, until a completed
-        // migration moves it into the database folder.
-        var target = MigrationResult.Completed ? Path.Combine(Folder, "Password") : Path.Combine(ExeFolder, "Password<TargetFileSuffix>");
-        using (var connection = new SqliteConnection("Data Source=" + target + ";Mode=ReadOnly;Pooling=False"))
+        // The new store, made where the connection-string setting points, is moved into the
+        // database folder; the first migration step wrote the source's database id into it.
+        using (var connection = new SqliteConnection("Data Source=" + Path.Combine(Folder, "Password") + ";Mode=ReadOnly;Pooling=False"))
         using (var command = connection.CreateCommand())
         {
             connection.Open();
-            command.CommandText = "SELECT COUNT(*) FROM sqlite_master WHERE name = 'documents'";
-            Assert.Equal(1L, command.ExecuteScalar());
+            command.CommandText = "SELECT json FROM documents WHERE type = 'Environment'";
+            Assert.Contains("5f0c6a52-3c1e-4f57-9a43-2b1d0c7e9a10", (string)command.ExecuteScalar());
         }
     }
 

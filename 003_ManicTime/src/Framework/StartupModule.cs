@@ -5,9 +5,12 @@ using Oblatix.ManicTime.Shared.DeviceInformation;
 using Oblatix.ManicTime.Shared.StartupServices;
 using Shared.Storage;
 using Shared.Storage.DatabaseInitialization;
+using Shared.Storage.Databases.Sql.Timelines;
 using Shared.Storage.Sqlite;
 using Shared.Storage.Sqlite.DocumentDb;
 using Shared.Storage.Sqlite.Sequences;
+using Shared.Storage.Timelines;
+using Shared.Storage.Timelines.ChangeLogs.Indexes.EntityKey;
 
 namespace ManicTime.Client.Win.Migrator.Modules
 {
@@ -31,7 +34,9 @@ namespace ManicTime.Client.Win.Migrator.Modules
             builder.RegisterType<SqliteDocumentDatabaseProvider>().SingleInstance();
             builder.RegisterType<SqliteSequence>().SingleInstance();
             builder.RegisterType<DeviceInfoReader>().As<IDeviceInfoReader>().SingleInstance();
-            // pending (TARGET): ISqlTimelineDatabaseProvider, ITimelineService, IChangeLogEntityKeyIndexDatabase
+            builder.RegisterType<SqlTimelineDatabaseProvider>().As<ISqlTimelineDatabaseProvider>().SingleInstance();
+            builder.RegisterType<TimelineService>().As<ITimelineService>().SingleInstance();
+            builder.RegisterType<ChangeLogEntityKeyIndexDatabase>().As<IChangeLogEntityKeyIndexDatabase>().SingleInstance();
         }
     }
 }

@@ -8,6 +8,11 @@ using System.Threading;
 using System.Threading.Tasks;
 using ManicTime.Client.Win.Migrator.Commands.Migrate;
 using ManicTime.Client.Win.Migrator.Commands.Migrate.Source;
+using ManicTime.Client.Win.Migrator.Commands.Migrate.Target.RecentSearch;
+using ManicTime.Client.Win.Migrator.Commands.Migrate.Target.TagSource;
+using Oblatix.ManicTime.Shared.AppSettings;
+using Shared.Storage.AppSettings;
+using Shared.Storage.QuickBooksSettings;
 using Newtonsoft.Json;
 using Shared.Storage.Databases.Sql.Timelines;
 using Shared.Storage.Serialization.Dtos;
@@ -331,4 +336,49 @@ internal static class TimelineWriter
     {
         return new SqlChangeLog { Id = id, Key = changeLog.Key, FirstSequence = changeLog.FirstSequence, LastSequence = changeLog.LastSequence, LastChangeId = changeLog.LastChangeId };
     }
+}
+
+internal static class SelfHolder017
+{
+    public static DynamicSettings Get() => new DynamicSettings();
+}
+
+internal static class SettingsTargetWriter
+{
+    public static Task SaveAsync(SettingsDatabase database, DynamicSettings settings, CancellationToken cancellationToken) => database.SaveAsync(settings, cancellationToken);
+}
+
+internal static class RecentSearchTargetWriter
+{
+    public static Task<RecentSearches> SaveAsync(RecentSearchesDatabase database, RecentSearches recentSearches, CancellationToken cancellationToken) => database.SaveAsync(recentSearches, cancellationToken);
+}
+
+internal static class QuickBooksSettingsTargetWriter
+{
+    public static Task<QuickBooksSettings> SaveAsync(QuickBooksSettingsDatabase database, QuickBooksSettings settings, CancellationToken cancellationToken) => database.SaveAsync(settings, cancellationToken);
+}
+
+internal static class TagSourceInstanceSourceReader
+{
+    public static Tuple<int, TagSourceInstanceDocument>[] Read(SourceDatabaseReader reader, MigrationInfo migrationInfo, CancellationToken cancellationToken) => TagSourceHelper.CreateTagSourceInstanceDocuments(reader, migrationInfo, cancellationToken);
+}
+
+internal static class TagCombinationSourceReader
+{
+    public static TagCombinationListDto[] Read(SourceDatabaseReader reader, Dictionary<int, int> migratedTagSourceInstanceIdMap, CancellationToken cancellationToken) => TagSourceHelper.CreateTagSourceInstanceCacheDocuments(reader, migratedTagSourceInstanceIdMap, cancellationToken);
+}
+
+internal static class TagSourceInstanceTargetWriter
+{
+    public static Task<TagSourceInstanceDocument> SaveAsync(TagSourceInstanceDatabase database, TagSourceInstanceDocument document, CancellationToken cancellationToken) => database.SaveAsync(document, cancellationToken);
+}
+
+internal static class TagCombinationTargetWriter
+{
+    public static Task<TagCombinationListDto> SaveAsync(TagCombinationListDatabase database, TagCombinationListDto combination, CancellationToken cancellationToken) => database.SaveAsync(combination, cancellationToken);
+}
+
+internal static class TagSourceInstanceDocumentAccessor
+{
+    public static int GetId(TagSourceInstanceDocument document) => document.TagSourceInstanceId;
 }

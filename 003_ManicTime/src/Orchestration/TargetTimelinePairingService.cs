@@ -15,6 +15,14 @@ internal partial class MigrationStartupService : IStartupService
     /// </summary>
     private TimelinePairing TargetTimelinePairingService => new TimelinePairing(this);
 
+    internal sealed partial class DelegateCache
+    {
+        internal int TimelineIdKey(SourceTimeline timeline)
+        {
+            return timeline.TimelineId;
+        }
+    }
+
     internal sealed class TimelinePairing
     {
         private readonly MigrationStartupService owner;

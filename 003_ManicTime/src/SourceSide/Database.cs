@@ -125,29 +125,17 @@ namespace Finkit.ManicTime.Shared.Database
 namespace Finkit.ManicTime.Shared.Storage
 {
     /// <summary>
-    /// Times a named block of work; the block ends when the returned scope is disposed.
+    /// Scope of a named reading; the migrator keeps no timings, so it records nothing.
     /// </summary>
     public sealed class ExecutionProfiler : IDisposable
     {
-        private readonly System.Diagnostics.Stopwatch stopwatch = System.Diagnostics.Stopwatch.StartNew();
-
-        public string Name { get; }
-
-        private ExecutionProfiler(string name)
-        {
-            Name = name;
-        }
-
-        public TimeSpan Elapsed => stopwatch.Elapsed;
-
         public static ExecutionProfiler Start(string name)
         {
-            return new ExecutionProfiler(name);
+            return new ExecutionProfiler();
         }
 
         public void Dispose()
         {
-            stopwatch.Stop();
         }
     }
 

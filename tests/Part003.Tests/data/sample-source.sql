@@ -44,3 +44,47 @@ CREATE TABLE Statistics (StatisticsId INT PRIMARY KEY, StartDate DATETIME, EndDa
 CREATE TABLE TimeSheets (TimeSheetId INT PRIMARY KEY, Data NTEXT, IsDeleted BIT);
 CREATE TABLE TagShortcuts (Id INT PRIMARY KEY, Data NTEXT);
 CREATE TABLE documentcontent (sid NVARCHAR(256), content NTEXT, documentId NUMERIC);
+
+-- Rows the source readings need (settings documents, a plug-in timeline, statistics, timesheets,
+-- a tag shortcut, servers and tag sources).
+INSERT INTO DatabaseSettings VALUES
+  ('PinnedActivityTags', '{"PinnedTags":[{"Tags":["work","mail"],"Notes":"inbox"}]}'),
+  ('LastActiveTagController', '{"ActiveTags":["work"],"IsRunning":false}'),
+  ('StopwatchLastActiveTag', '{"Tags":["work"],"Notes":"stopwatch"}'),
+  ('TimerLastDurations', '{"DurationList":[{"Key":"Break","Value":"00:05:00"}]}'),
+  ('LastPomodoroTag', '{"WorkTag":{"Tags":["work"],"Notes":null},"BreakTag":{"Tags":["break"],"Notes":null}}'),
+  ('RecentSearches', '{"Searches":[{"SearchText":"notes","TimelineId":1},{"SearchText":"gone","TimelineId":9}]}'),
+  ('QuickBooksExportSettings', '{"JobItem":"J1","JobText":"Job","IsItemUnderJob":true,"Billable":1}'),
+  ('JsonRenamedFoldersKeyValuePair', '[{"Key":"Editors","Value":"Text editors"}]'),
+  ('OldRenamedFolderBrowsers', 'Web browsers');
+
+INSERT INTO Timelines VALUES
+  (3, 'GoogleCalendarTimeline', 'Calendar', 3, 'GoogleCalendarTimeline', 'Plugin', NULL, 15,
+    '<GoogleCalendarTextData><GroupColor>3</GroupColor><TimelineKey>calendar-work</TimelineKey><CalendarName>Work</CalendarName></GoogleCalendarTextData>');
+
+INSERT INTO Statistics VALUES (1, '2020-01-31 00:00:00', '2020-02-01 00:00:00', 'Day', 1, 1800, 1, 1800, NULL);
+
+INSERT INTO TimeSheets VALUES
+  (1, '{"Name":"Weekly","DateRangeViewSave":{"DateRangeType":1,"From":0,"To":0},"ColumnsViewSave":{"IncludeComments":true,"ColumnTypes":[0,1]},"TimelineSelectViewSave":{"SelectedTimelines":["1","9"]},"RoundViewSave":{"EnableRounding":true,"RoundingPrecision":15},"UseTimeFormat":true}', 0),
+  (2, '{"Name":"Deleted"}', 1);
+
+INSERT INTO TagShortcuts VALUES (1, '{"Key":"w","TagGroups":["work"],"Notes":null}');
+
+CREATE TABLE Servers (Id INT PRIMARY KEY, Version BIGINT, Name NVARCHAR(256), Url NVARCHAR(1024), Guid NVARCHAR(64), LastConnected NVARCHAR(64));
+INSERT INTO Servers VALUES (1, 3, 'Office', 'http://127.0.0.1:8080', '0d6f3b1e-2a44-4c1f-8e57-3f2b9a6c1d20', '2020-01-31T09:00:00');
+
+CREATE TABLE TagSourceInstances (TagSourceIndex INT, SubIndex INT, TagSourceName NVARCHAR(256), TagSourceGuid NVARCHAR(64),
+  DocumentGuid NVARCHAR(64), DocumentData NTEXT, DocumentDescription NVARCHAR(256));
+INSERT INTO TagSourceInstances VALUES
+  (1, 0, 'Server projects', 'Project', '7b1e9d2c-5a3f-4e8b-9c61-0f2d4a7e3b10', '{"ServerId":1}', 'Projects of the office server'),
+  (2, 0, 'Clients', 'List', '3c8a1f6e-9b2d-4d47-a5e0-6e1b7c9d2f31', '{"Items":["Acme"]}', 'Client list');
+CREATE TABLE TagSourceInstanceCaches (TagSourceIndex INT, SubIndex INT, TagSourceName NVARCHAR(256), TagSourceGuid NVARCHAR(64),
+  DocumentGuid NVARCHAR(64), DocumentData NTEXT, DocumentDescription NVARCHAR(256), DocumentCacheId NVARCHAR(64), IsInCache BIGINT);
+INSERT INTO TagSourceInstanceCaches VALUES
+  (2, 0, 'Clients', 'List', '3c8a1f6e-9b2d-4d47-a5e0-6e1b7c9d2f31', '[{"Tags":["Acme","support"],"Notes":null}]', 'Client list', 'c2', 1);
+INSERT INTO documentcontent VALUES ('DailyTimeEntryPerProject', '{"PluginOwnedTimeEntryIds":["7"],"Index1":"2020-01-31","Index2":"42"}', 1);
+
+-- Rows the migration flow's rules need: group 4 repeats group 1 (same key, same folder), and group
+-- list 2 holds groups that map onto the same new groups as list 1.
+INSERT INTO Groups VALUES (4, 'Text editor', 255, NULL, NULL, 1, NULL, hex('Text editor'), 0, 0);
+INSERT INTO GroupLists VALUES (2, '4,2');

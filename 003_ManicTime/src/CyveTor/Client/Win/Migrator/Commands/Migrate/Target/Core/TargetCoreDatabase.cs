@@ -22,7 +22,14 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Target.Core
             this.sqlTimelineDatabase = sqlTimelineDatabase;
             sqlDocumentDatabase.Configure(ChangeLogDto.Configuration);
             sqlDocumentDatabase.Configure(DocumentConfiguration.Create<StringPair>().WithName("Environment"));
-            sqlDocumentDatabase.Configure(DocumentConfiguration.Create<ViewTimeline>().KeyProtection(x => x.TimelineId));
+            sqlDocumentDatabase.Configure(DocumentConfiguration.Create<ViewTimeline>()
+                .KeyProtection(x => x.TimelineId)
+                .UseAtomicSave((view, metadata) =>
+                {
+                    view.Timestamp = metadata.Timestamp;
+                    view.UpdatedUtcTime = metadata.LastWriteUtcTime;
+                    return view;
+                }));
         }
 
         public async Task<SqlChangeLog> GetChangeLogAsync(IDatabaseTransaction transaction, string changeLogKey, CancellationToken cancellationToken)
