@@ -59,10 +59,6 @@ namespace Finkit.ManicTime.Shared.Database
             this.reader = reader;
         }
 
-        public int FieldCount => reader.FieldCount;
-
-        public object this[int ordinal] => reader.GetValue(ordinal);
-
         public bool Read() => reader.Read();
 
         public bool IsDBNull(int ordinal) => reader.IsDBNull(ordinal);
@@ -77,7 +73,7 @@ namespace Finkit.ManicTime.Shared.Database
 
         public DateTime GetDateTime(int ordinal) => ValueConversion.To<DateTime>(reader.GetValue(ordinal));
 
-        public new IEnumerator<object[]> GetEnumerator()
+        public IEnumerator<object[]> GetEnumerator()
         {
             while (reader.Read())
             {
@@ -86,8 +82,6 @@ namespace Finkit.ManicTime.Shared.Database
                 yield return values;
             }
         }
-
-        IEnumerator<object[]> IEnumerable<object[]>.GetEnumerator() => GetEnumerator();
 
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
 

@@ -57,10 +57,8 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source.Plugins.FreshBoo
         public int DocumentId { get; set; }
 
         /// <summary>
-        /// The day of the entries (Index1) and the project (Index2), under the names the tag
-        /// source's settings use.
+        /// The project of the entries, which Index2 holds.
         /// </summary>
-        public string Date { get => Index1; set => Index1 = value; }
         public string ProjectId { get => Index2; set => Index2 = value; }
 
         public string UserId { get; set; }
