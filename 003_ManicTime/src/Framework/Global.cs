@@ -37,20 +37,11 @@ internal class Pair<T1, T2>
     public T2 Item2 { get; }
 }
 
-internal class Triple<T1, T2, T3>
+internal class Triple<T1, T2, T3> : ManicTime.Client.Win.Migrator.Core.Trio<T1, T2, T3>
 {
-    public Triple(T1 item1, T2 item2, T3 item3)
+    public Triple(T1 item1, T2 item2, T3 item3) : base(item1, item2, item3)
     {
-        Item1 = item1;
-        Item2 = item2;
-        Item3 = item3;
     }
-
-    public T1 Item1 { get; }
-
-    public T2 Item2 { get; }
-
-    public T3 Item3 { get; }
 }
 
 /// <summary>
