@@ -45,12 +45,12 @@ namespace Examples
 
             var type = GoogleCalendarLoaderPlugin.TimelineTypeName;
             var source = registry.SourceTypes.Single();
-            Console.WriteLine("registered: timeline factory {0}, entity factory {1} ({2}), handler {3}, source type {4} ({5}, help {6}), editor {7}, services {8} {9}",
+            Console.WriteLine("registered: timeline type {10}, timeline factory {0}, entity factory {1} ({2}), handler {3}, source type {4} ({5}, help {6}), editor {7}, services {8} {9}",
                 registry.TimelineFactories.ContainsKey(type), registry.EntityFactories.ContainsKey(type),
                 registry.EntityFactories[type]().GetType().Name, registry.ActivityFetchers[type].GetType().Name,
                 source.Name, source.RecordingMode, source.HelpTopic, registry.TimelineEditors.ContainsKey(type),
                 container.IsRegistered<GoogleCalendarService>() ? "GoogleCalendarService" : "-",
-                container.IsRegistered<GoogleCalendarImporter>() ? "GoogleCalendarImporter" : "-");
+                container.IsRegistered<GoogleCalendarImporter>() ? "GoogleCalendarImporter" : "-", registry.TimelineTypes.Any(t => t.TypeName == type));
 
             // A new timeline: the editor page shows, then the user presses Authorize.
             var page = (AddGoogleCalendarTimelineViewModel)registry.TimelineEditors[type]();

@@ -43,6 +43,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar
 
             timelineTypeRegistry.RegisterTimelineFactory(TimelineTypeName, () => new GoogleCalendarTimeline(timelineType,
                 TimelineTypeName, ((x) => x.Name)));
+            timelineTypeRegistry.RegisterTimelineType(timelineType);
             // Entities for this timeline type start as a SingleGroupActivity with no group.
             timelineTypeRegistry.RegisterTimelineEntityFactory(TimelineTypeName,
                 () => new SingleGroupActivity(null));

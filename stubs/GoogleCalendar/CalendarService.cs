@@ -166,9 +166,17 @@ namespace Google.Apis.Calendar.v3.Data
 
     public class EventDateTime
     {
-        /// <summary>Set for a timed event; an all-day event has only Date.</summary>
+        /// <summary>RFC 3339 text, set for a timed event; an all-day event has only Date.</summary>
         [JsonProperty("dateTime")]
-        public virtual System.DateTime? DateTime { get; set; }
+        public virtual string DateTimeRaw { get; set; }
+
+        /// <summary>DateTimeRaw as local time.</summary>
+        [JsonIgnore]
+        public virtual System.DateTime? DateTime
+        {
+            get => DateTimeRaw == null ? (System.DateTime?)null : System.DateTime.Parse(DateTimeRaw, System.Globalization.CultureInfo.InvariantCulture);
+            set => DateTimeRaw = value?.ToString("o");
+        }
 
         /// <summary>yyyy-mm-dd, set for an all-day event.</summary>
         [JsonProperty("date")]

@@ -26,12 +26,10 @@ namespace Finkit.ManicTime.Plugins.Timelines
         /// <param name="flag">Passed by 001 only; its meaning is not known here, so it is not used.</param>
         public TimelineType(object context, string typeName, Func<string> getDisplayName, bool flag = false)
         {
-            Context = context;
             TypeName = typeName;
             this.getDisplayName = getDisplayName;
         }
 
-        public object Context { get; }
         public string TypeName { get; }
         public string DisplayName => getDisplayName();
     }
@@ -49,13 +47,11 @@ namespace Finkit.ManicTime.Plugins.Timelines
         {
             TimelineType = timelineType;
             TypeName = typeName;
-            GenericTypeName = genericTypeName;
             this.getDefaultDisplayName = getDefaultDisplayName;
         }
 
         public TimelineType TimelineType { get; }
         public string TypeName { get; set; }
-        public string GenericTypeName { get; }
         public string Name { get; set; }
         public string Title { get => Name; set => Name = value; }
         public string DisplayName => string.IsNullOrEmpty(Name) ? getDefaultDisplayName(this) : Name;

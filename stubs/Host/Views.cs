@@ -31,13 +31,8 @@ namespace Finkit.ManicTime.Client.Views
 
     public class WizardMessages
     {
-        public Exception Error { get; private set; }
-        public string Text { get; private set; }
-
         public void SetError(Exception error, string text)
         {
-            Error = error;
-            Text = text;
         }
     }
 
@@ -60,7 +55,6 @@ namespace Finkit.ManicTime.Client.Views
         public string HelpTopic { get; set; }
         public string HelpLink { get => HelpTopic; set => HelpTopic = value; }
         public WizardMessages Messages { get; } = new WizardMessages();
-        public MessageButtons? ClosedWith { get; private set; }
 
         public bool IsBusy
         {
@@ -94,7 +88,9 @@ namespace Finkit.ManicTime.Client.Views
 
         public void Cancel() => OnCancel();
 
-        public void Close(MessageButtons result) => ClosedWith = result;
+        public void Close(MessageButtons result)
+        {
+        }
 
         protected virtual void OnCancel()
         {

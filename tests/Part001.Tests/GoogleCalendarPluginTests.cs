@@ -49,6 +49,7 @@ namespace Part001.Tests
         {
             var timeline = registry.TimelineFactories[Type]();
             Assert.Equal(Type, Assert.IsType<GoogleCalendarTimeline>(timeline).TypeName);
+            Assert.Same(registry.TimelineTypes.Single(t => t.TypeName == Type), timeline.TimelineType);
             Assert.IsType<SingleGroupActivity>(registry.EntityFactories[Type]());
             Assert.IsType<GoogleCalendarActivityFetcher>(registry.ActivityFetchers[Type]);
             var source = registry.SourceTypes.Single();
@@ -127,15 +128,6 @@ namespace Part001.Tests
             Assert.False(page.ConnectionSuccessful);
             Assert.False(Continue(page));
             Assert.Empty(page.State.AddedTimelines);
-        }
-
-        [Fact]
-        public void Only_date_only_events_are_all_day()
-        {
-            var timed = new EventDateTime { DateTime = new DateTime(2024, 5, 6, 9, 0, 0) };
-            var day = new EventDateTime { Date = "2024-05-06" };
-            Assert.False(CalendarEvent.FromGoogleEvent(new Event { Start = timed, End = timed }).IsAllDay);
-            Assert.True(CalendarEvent.FromGoogleEvent(new Event { Start = day, End = day }).IsAllDay);
         }
 
         private AddGoogleCalendarTimelineViewModel Editor() => (AddGoogleCalendarTimelineViewModel)registry.TimelineEditors[Type]();

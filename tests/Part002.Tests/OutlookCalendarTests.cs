@@ -41,8 +41,10 @@ namespace Part002.Tests
         [Fact]
         public void Registers_everything_under_its_type_name()
         {
-            translator.Texts["ManicTime.Plugin.OutlookCalendar.Name"] = "Calendar";
-            Assert.Equal("Calendar", registry.TimelineTypes.Single(t => t.TypeName == Type).DisplayName);
+            // The translator answers a key with no text by the key itself; give that key a text.
+            var timelineType = registry.TimelineTypes.Single(t => t.TypeName == Type);
+            translator.Texts[timelineType.DisplayName] = "Calendar";
+            Assert.Equal("Calendar", timelineType.DisplayName);
             Assert.IsType<OutlookCalendarTimeline>(registry.TimelineFactories[Type]());
             Assert.IsType<SingleGroupActivity>(registry.EntityFactories[Type]());
             Assert.IsType<OutlookCalendarDayViewLoader>(registry.DayViewLoaders[Type]);

@@ -1,6 +1,5 @@
 namespace ClientPlugins.Timelines.OutlookCalendar.Properties
 {
-    using System.Globalization;
     using System.Resources;
 
     /// <summary>Strongly typed access to Resources.resx.</summary>
@@ -11,9 +10,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar.Properties
         internal static ResourceManager ResourceManager =>
             resourceManager ?? (resourceManager = new ResourceManager("ClientPlugins.Timelines.OutlookCalendar.Properties.Resources", typeof(Resources).Assembly));
 
-        internal static CultureInfo Culture { get; set; }
-
         /// <summary>The title a new timeline gets: "Outlook calendar".</summary>
-        internal static string DefaultTimelineTitle => ResourceManager.GetString("DefaultTimelineTitle", Culture);
+        internal static string DefaultTimelineTitle => ResourceManager.GetString("DefaultTimelineTitle");
     }
 }

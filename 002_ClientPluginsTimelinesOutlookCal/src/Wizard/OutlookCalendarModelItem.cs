@@ -42,14 +42,14 @@ namespace ClientPlugins.Timelines.OutlookCalendar.Wizard
             }
         }
 
-        /// <summary>
-        /// The empty delegate lets the event be raised with no null check even before anything
-        /// subscribes.
-        /// </summary>
         public bool IsSelected { get => IsChecked; set => IsChecked = value; }
 
         public OutlookCalendarFolder Folder { get => OutlookCalendarFolder; set => OutlookCalendarFolder = value; }
 
+        /// <summary>
+        /// The empty delegate lets the event be raised with no null check even before anything
+        /// subscribes.
+        /// </summary>
         public event PropertyChangedEventHandler PropertyChanged = delegate { };
         protected void OnPropertyChanged(string propertyName)
         {
