@@ -52,10 +52,17 @@ public class MigrationTests : ProgramTestBase
     public void Migrate_CarriesEveryStepIntoTheNewStore_AndCompletes()
     {
         CreateSampleSource(SourcePath);
+        var sourceBytes = File.ReadAllBytes(SourcePath);
 
         Assert.Equal(0, Run("migrate"));
 
+        // The configuration step checked the source and copied it with its progress share.
+        var output = Output.ToString();
+        Assert.Contains("<SourceDatabaseCheckedMessage>", output);
+        Assert.Contains(Environment.NewLine + "2" + Environment.NewLine, output);
+        Assert.Equal(sourceBytes, File.ReadAllBytes(Path.Combine(ExeFolder, SourceFileName + "<TargetFileSuffix>")));
         Assert.True(MigrationResult.Completed);
+        Assert.Contains("5f0c6a52-3c1e-4f57-9a43-2b1d0c7e9a10", (string)Query("SELECT json FROM documents WHERE type = 'Environment'")[0][0]);
         Assert.Equal(new[]
         {
             "ChangeLog", "Environment", "LastActiveTagController", "LastPomodoroTag", "LastStopwatchTag", "LastTimerDurations",
@@ -67,14 +74,19 @@ public class MigrationTests : ProgramTestBase
             Query("SELECT json_extract(json, '$.SchemaName') FROM documents WHERE type = 'Timeline' ORDER BY id").Select(r => r[0]));
         Assert.Equal("calendar-work", Query("SELECT json_extract(json, '$.TimelineKey') FROM documents WHERE type = 'ViewTimeline' AND id = 3")[0][0]);
         var key = (string)Query("SELECT key FROM documents WHERE type = 'Timeline' AND id = 1")[0][0];
-        var changes = Query($"SELECT CAST(content AS TEXT) FROM \"content_{key}\" ORDER BY content_id").Select(r => (string)r[0]).ToArray();
-        Assert.Equal(3, changes.Length);
-        Assert.Contains("\"Name\":\"notes.txt\"", changes[0]);
-        Assert.Contains("\"Title\":\"notes.txt\"", changes[0]);
-        Assert.Equal(3L, Query($"SELECT COUNT(*) FROM \"changes_{key}\"")[0][0]);
-        Assert.Equal(3L, Query($"SELECT json_extract(json, '$.LastChangeId') FROM documents WHERE type = 'ChangeLog' AND key = '{key}'")[0][0]);
+        // Each activity follows its group, and each group its folder (the group without one goes alone).
+        var changes = Query($"SELECT json_extract(CAST(content AS TEXT), '$[0].EntityType') || ' ' || json_extract(CAST(content AS TEXT), '$[0].Values.Name') FROM \"content_{key}\" ORDER BY content_id")
+            .Select(r => (string)r[0]).ToArray();
+        Assert.Equal(new[] { "Folder Editors", "Group Text editor", "Activity notes.txt", "Folder Browsers", "Group Web browser", "Activity example.org",
+            "Group Terminal", "Activity shell" }, changes);
+        var activity = (string)Query($"SELECT CAST(content AS TEXT) FROM \"content_{key}\" WHERE content_id = 3")[0][0];
+        Assert.Contains("\"GroupId\":2,", activity);
+        Assert.Contains("\"Title\":\"notes.txt\"", activity);
+        Assert.Equal(8L, Query($"SELECT COUNT(*) FROM \"changes_{key}\"")[0][0]);
+        Assert.Equal(8L, Query($"SELECT json_extract(json, '$.LastChangeId') FROM documents WHERE type = 'ChangeLog' AND key = '{key}'")[0][0]);
         Assert.Equal(3L, Query($"SELECT COUNT(*) FROM entity_key_index WHERE entity_type = 'Activity' AND entity_key = '{key}'")[0][0]);
-        Assert.Equal("http://127.0.0.1:8080", Query("SELECT json_extract(json, '$.Value.Url') FROM documents WHERE type = 'Setting' AND key LIKE 'Server/%'")[0][0]);
+        // The server with no URL is skipped.
+        Assert.Equal("http://127.0.0.1:8080", Query("SELECT json_extract(json, '$.Value.Url') FROM documents WHERE type = 'Setting' AND key LIKE 'Server/%'").Single()[0]);
     }
 
     [Fact]

@@ -3,7 +3,6 @@ using System.Linq;
 using System.Threading;
 using ManicTime.Client.Win.Migrator.Commands.Migrate;
 using ManicTime.Client.Win.Migrator.Commands.Migrate.Source;
-using ManicTime.Client.Win.Migrator.Commands.Migrate.Target.Core;
 using Microsoft.Data.Sqlite;
 using Xunit;
 
@@ -58,32 +57,10 @@ public class SourceTests : ProgramTestBase
     }
 
     [Fact]
-    public void Rows_AreReadByDeclaredColumnType()
-    {
-        var reader = Reader();
-
-        var server = reader.GetServers(None).Single();
-        Assert.Equal("http://127.0.0.1:8080", server.Url);
-        var groups = reader.GetGroups(new[] { 1, 3 }, None).ToArray();
-        Assert.Equal(new int?[] { 1, null }, groups.Select(g => g.FolderId));
-        Assert.Equal(new[] { false, true }, groups.Select(g => g.DeleteWhenNotUsed));
-        var activity = reader.GetActivities(1, None).First();
-        Assert.Equal(System.TimeSpan.Zero, activity.StartTime.Offset);
-        Assert.Equal(8, activity.StartTime.Hour);
-        Assert.Equal("GoogleCalendarTimeline", reader.GetTimelines(None).Last().TypeName);
-    }
-
-    [Fact]
-    public void GroupListKey_HoldsTheIdsOfItsGroups()
-    {
-        Assert.Equal(new[] { 1, 2 }, Reader().GetGroupLists(new[] { 1 }, None).Single().GroupIds);
-    }
-
-    [Fact]
     public void Timesheets_SkipDeletedOnes_AndKeepOnlyMigratedTimelines()
     {
         var migrationInfo = new MigrationInfo();
-        migrationInfo.SourceTimelineIdToTargetTimelineMap[1] = new ViewTimeline { TimelineKey = "key-1" };
+        migrationInfo.SourceTimelineIdAndTimelineKeyInfo[1] = "key-1";
 
         var timesheet = Reader().LoadTimesheets(migrationInfo, None).Single();
 

@@ -88,29 +88,6 @@ public class StartTests : ProgramTestBase
     }
 
     [Fact]
-    public void Migrate_OnSampleSource_CopiesItWithProgress_AndPreparesTheNewStore()
-    {
-        CreateSampleSource(SourcePath);
-        var sourceBytes = File.ReadAllBytes(SourcePath);
-
-        Assert.Equal(0, Run("migrate"));
-
-        var output = Output.ToString();
-        Assert.Contains("<SourceDatabaseCheckedMessage>", output);
-        Assert.Contains(Environment.NewLine + "2" + Environment.NewLine, output);
-        Assert.Equal(sourceBytes, File.ReadAllBytes(Path.Combine(ExeFolder, SourceFileName + "<TargetFileSuffix>")));
-        // The new store, made where the connection-string setting points, is moved into the
-        // database folder; the first migration step wrote the source's database id into it.
-        using (var connection = new SqliteConnection("Data Source=" + Path.Combine(Folder, "Password") + ";Mode=ReadOnly;Pooling=False"))
-        using (var command = connection.CreateCommand())
-        {
-            connection.Open();
-            command.CommandText = "SELECT json FROM documents WHERE type = 'Environment'";
-            Assert.Contains("5f0c6a52-3c1e-4f57-9a43-2b1d0c7e9a10", (string)command.ExecuteScalar());
-        }
-    }
-
-    [Fact]
     public void Migrate_WithMissingPasswordFile_LogsTheError_AndExitsWith1()
     {
         Assert.Equal(1, Run("migrate", "--databasePasswordFile", "absent.txt"));

@@ -51,13 +51,16 @@ internal static class Trace
 {
     public static IDisposable Block(string name)
     {
-        return new BlockScope();
+        return new EmptyScope();
     }
+}
 
-    private sealed class BlockScope : IDisposable
+/// <summary>
+/// A scope that records nothing: the migrator keeps no timings or log scopes.
+/// </summary>
+internal sealed class EmptyScope : IDisposable
+{
+    public void Dispose()
     {
-        public void Dispose()
-        {
-        }
     }
 }

@@ -10,6 +10,7 @@ using ManicTime.Client.Win.Migrator.Commands.Migrate;
 using ManicTime.Client.Win.Migrator.Commands.Migrate.Source;
 using ManicTime.Client.Win.Migrator.Commands.Migrate.Target.RecentSearch;
 using ManicTime.Client.Win.Migrator.Commands.Migrate.Target.TagSource;
+using ManicTime.Client.Win.Migrator.Infrastructure.ConsoleWriting;
 using Oblatix.ManicTime.Shared.AppSettings;
 using Shared.Storage.AppSettings;
 using Shared.Storage.QuickBooksSettings;
@@ -29,16 +30,9 @@ internal static class Profiler
     public static IDisposable Measure(string name, object data) => new EmptyScope();
 }
 
-internal sealed class EmptyScope : IDisposable
-{
-    public void Dispose()
-    {
-    }
-}
-
 internal static class Logger
 {
-    public static void Info(string message) => Console.WriteLine(message);
+    public static void Info(string message) => MigratorConsoleWriter.Write(new ConsoleEntry.Info(message));
 }
 
 internal static class LogWriter

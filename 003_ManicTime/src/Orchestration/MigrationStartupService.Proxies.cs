@@ -43,8 +43,28 @@ internal partial class MigrationStartupService : IStartupService
 
     internal static class ActivityBatchSource
     {
+        /// <summary>
+        /// The timeline's activities, each with the id of its group: the group with the activity's
+        /// group key in one of the timeline's folders, else the first group with that key.
+        /// </summary>
         internal static IEnumerable<SourceActivity> Read(SourceDatabaseReader reader, int timelineId, CancellationToken cancellationToken)
-            => reader.GetActivities(timelineId, cancellationToken);
+        {
+            var folderIds = new HashSet<int>(reader.GetFolders(timelineId, cancellationToken).Select(folder => folder.FolderId));
+            var groupIds = new Dictionary<string, int?>();
+            foreach (var activity in reader.GetActivities(timelineId, cancellationToken))
+            {
+                int? groupId = null;
+                if (activity.GroupKey != null && !groupIds.TryGetValue(activity.GroupKey, out groupId))
+                {
+                    var groups = reader.GetGroups(new[] { activity.GroupKey }, cancellationToken).ToArray();
+                    groupId = groupIds[activity.GroupKey] = (groups.FirstOrDefault(group => group.FolderId.HasValue && folderIds.Contains(group.FolderId.Value))
+                        ?? groups.FirstOrDefault())?.GroupId;
+                }
+
+                yield return new SourceActivity(activity.ActivityId, activity.DisplayName, groupId, activity.GroupListId,
+                    activity.StartTime, activity.EndTime, activity.TextData);
+            }
+        }
     }
 
     internal static class ActivityImporter

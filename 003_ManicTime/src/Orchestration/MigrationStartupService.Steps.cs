@@ -85,8 +85,7 @@ internal partial class MigrationStartupService : IStartupService
                 Url = server.Url,
                 Username = server.Username,
                 Password = server.Password,
-                SyncTagsFromServer = server.SyncTagsFromServer,
-                IsPrimary = server.ServerId == migrationInfo.PrimarySourceServerId
+                SyncTagsFromServer = server.SyncTagsFromServer
             };
             if ((DelegateCache.ServerSettingsMissing ?? (DelegateCache.ServerSettingsMissing = DelegateCache.Instance.IsServerSettingsMissing))(settingsServer))
             {

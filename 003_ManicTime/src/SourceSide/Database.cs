@@ -46,7 +46,8 @@ namespace Finkit.ManicTime.Shared.Database
 
     /// <summary>
     /// A forward-only reader over a query's rows, read either with Read() and the typed getters or
-    /// by enumerating it, one object[] per row (NULL stays DBNull.Value, as the data reader gives it).
+    /// by enumerating it, one object[] per row (NULL as null, which the readers' casts to nullable
+    /// types and their ?? defaults expect).
     /// </summary>
     public sealed class SourceDataReader : IDisposable, IEnumerable<object[]>
     {
@@ -79,7 +80,7 @@ namespace Finkit.ManicTime.Shared.Database
             {
                 var values = new object[reader.FieldCount];
                 reader.GetValues(values);
-                yield return values;
+                yield return values.Select(value => value is DBNull ? null : value).ToArray();
             }
         }
 

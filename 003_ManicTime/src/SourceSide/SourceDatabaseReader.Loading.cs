@@ -124,7 +124,7 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
                     HideZeroResultColumns = sheet.ColumnsViewSave?.HideZeroResultColumns ?? false,
                     ColumnTypes = sheet.ColumnsViewSave?.ColumnTypes,
                     TimelineKeys = (sheet.TimelineSelectViewSave?.SelectedTimelines ?? new string[0])
-                        .Select(id => int.TryParse(id, out var timelineId) && migrationInfo.SourceTimelineIdToTargetTimelineMap.TryGetValue(timelineId, out var timeline) ? timeline.TimelineKey : null)
+                        .Select(id => int.TryParse(id, out var timelineId) && migrationInfo.SourceTimelineIdAndTimelineKeyInfo.TryGetValue(timelineId, out var timelineKey) ? timelineKey : null)
                         .Where(key => key != null)
                         .ToArray(),
                     EnableRounding = sheet.RoundViewSave?.EnableRounding ?? false,
@@ -236,8 +236,8 @@ internal static class RecentSearchSourceReader
         return new RecentSearches
         {
             Searches = (source.Searches ?? Enumerable.Empty<SourceRecentSearch>())
-                .Where(s => migrationInfo.SourceTimelineIdToTargetTimelineMap.ContainsKey(s.TimelineId))
-                .Select(s => new RecentSearch { SearchText = s.SearchText, TimelineKey = migrationInfo.SourceTimelineIdToTargetTimelineMap[s.TimelineId].TimelineKey })
+                .Where(s => migrationInfo.SourceTimelineIdAndTimelineKeyInfo.ContainsKey(s.TimelineId))
+                .Select(s => new RecentSearch { SearchText = s.SearchText, TimelineKey = migrationInfo.SourceTimelineIdAndTimelineKeyInfo[s.TimelineId] })
                 .ToArray()
         };
     }

@@ -15,15 +15,7 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
         private SourceTables SourceDatabase => new SourceTables(this);
 
         private static IEnumerable<object[]> Rows(SqlCeConnection connection, string sql, IEnumerable<KeyValuePair<string, object>> parameters)
-        {
-            using (var reader = connection.ExecuteReader(sql, parameters))
-            {
-                foreach (var row in reader)
-                {
-                    yield return row;
-                }
-            }
-        }
+            => Shared.Storage.Sqlite.SqliteConnectionHelper.EnumerateRows(connection.ExecuteReader(sql, parameters));
 
         internal static class ConnectionFactory
         {
@@ -80,15 +72,7 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
     public static class SourceConnectionExtensions
     {
         public static IEnumerable<object[]> Query(this SqlCeConnection connection, string sql)
-        {
-            using (var reader = connection.ExecuteReader(sql))
-            {
-                foreach (var row in reader)
-                {
-                    yield return row;
-                }
-            }
-        }
+            => Shared.Storage.Sqlite.SqliteConnectionHelper.EnumerateRows(connection.ExecuteReader(sql));
     }
 }
 

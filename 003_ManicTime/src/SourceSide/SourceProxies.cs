@@ -6,29 +6,22 @@ using ManicTime.Client.Win.Migrator.Commands.Migrate.Source.TagSource;
 using ManicTime.Client.Win.Migrator.Core;
 
 // The names under which the reader partials (and the migration steps) read row values, open scopes
-// and set fields. A stored NULL comes as DBNull.Value; each reader says what it makes of it.
+// and set fields. A stored NULL comes as null; each reader says what it makes of it.
 
 /// <summary>
 /// Named scopes around a reading or a step; the scope ends when disposed and records nothing.
 /// </summary>
 internal static class ConnectionFactory2
 {
-    public static IDisposable dun(string name, object state) => new Scope();
+    public static IDisposable dun(string name, object state) => new EmptyScope();
 
-    public static IDisposable Create(string name, object state) => new Scope();
+    public static IDisposable Create(string name, object state) => new EmptyScope();
 
-    public static IDisposable BeginScope(string name, object state) => new Scope();
+    public static IDisposable BeginScope(string name, object state) => new EmptyScope();
 
-    public static IDisposable Open(string name, object state) => new Scope();
+    public static IDisposable Open(string name, object state) => new EmptyScope();
 
-    public static IDisposable Start(string name, object state) => new Scope();
-
-    private sealed class Scope : IDisposable
-    {
-        public void Dispose()
-        {
-        }
-    }
+    public static IDisposable Start(string name, object state) => new EmptyScope();
 }
 
 internal static class ValueReader
@@ -97,10 +90,7 @@ internal static class azn
 internal static class ValueCombiner
 {
     public static DateTimeOffset Combine(DateTime localTime, DateTime utcTime)
-    {
-        var offset = TimeSpan.FromMinutes(Math.Round((localTime - utcTime).TotalMinutes));
-        return new DateTimeOffset(DateTime.SpecifyKind(localTime, DateTimeKind.Unspecified), offset);
-    }
+        => ManicTime.Client.Win.Migrator.Infrastructure.DateTimeHelper.CreateDateTimeOffset(localTime, utcTime);
 }
 
 /// <summary>

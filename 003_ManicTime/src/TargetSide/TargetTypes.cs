@@ -150,7 +150,6 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Target.Server
         public string Username { get; set; }
         public string Password { get; set; }
         public bool SyncTagsFromServer { get; set; }
-        public bool IsPrimary { get; set; }
     }
 }
 
@@ -161,13 +160,6 @@ internal static class Performance
 {
     public static IDisposable Measure(string name)
     {
-        return new NoScope();
-    }
-
-    private sealed class NoScope : IDisposable
-    {
-        public void Dispose()
-        {
-        }
+        return new EmptyScope();
     }
 }

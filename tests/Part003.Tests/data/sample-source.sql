@@ -72,6 +72,7 @@ INSERT INTO TagShortcuts VALUES (1, '{"Key":"w","TagGroups":["work"],"Notes":nul
 
 CREATE TABLE Servers (Id INT PRIMARY KEY, Version BIGINT, Name NVARCHAR(256), Url NVARCHAR(1024), Guid NVARCHAR(64), LastConnected NVARCHAR(64));
 INSERT INTO Servers VALUES (1, 3, 'Office', 'http://127.0.0.1:8080', '0d6f3b1e-2a44-4c1f-8e57-3f2b9a6c1d20', '2020-01-31T09:00:00');
+INSERT INTO Servers VALUES (2, NULL, 'Not set up', NULL, '7a1c2e90-5b3d-4f6e-9c8a-1d2e3f4a5b6c', NULL);
 
 CREATE TABLE TagSourceInstances (TagSourceIndex INT, SubIndex INT, TagSourceName NVARCHAR(256), TagSourceGuid NVARCHAR(64),
   DocumentGuid NVARCHAR(64), DocumentData NTEXT, DocumentDescription NVARCHAR(256));

@@ -38,14 +38,7 @@ namespace ManicTime.Client.Win.Migrator.Infrastructure.ConsoleWriting
         public static IDisposable BeginProgress(string title, object state)
         {
             Write(new ConsoleEntry.Info(title));
-            return new ProgressScope();
-        }
-
-        private sealed class ProgressScope : IDisposable
-        {
-            public void Dispose()
-            {
-            }
+            return new EmptyScope();
         }
     }
 }

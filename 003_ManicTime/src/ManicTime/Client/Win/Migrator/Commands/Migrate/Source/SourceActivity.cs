@@ -47,9 +47,14 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
         }
 
         /// <summary>
+        /// The key of the activity's group, as GetActivities reads it; the group id is resolved from it.
+        /// </summary>
+        public string GroupKey { get; private set; }
+
+        /// <summary>
         /// One row of GetActivities' SELECT: id, key, timeline, start and end (UTC), group key, group
         /// durations, properties, flags. The row holds the group's key, not its id, and no group
-        /// list, so both links stay null.
+        /// list: the key is kept, and both links stay null.
         /// </summary>
         public static SourceActivity Read(SourceDataReader record)
         {
@@ -60,7 +65,7 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
                 null,
                 new DateTimeOffset(DateTime.SpecifyKind(record.GetDateTime(3), DateTimeKind.Utc)),
                 new DateTimeOffset(DateTime.SpecifyKind(record.GetDateTime(4), DateTimeKind.Utc)),
-                record.GetString(7));
+                record.GetString(7)) { GroupKey = record.GetString(5) };
         }
     }
 }

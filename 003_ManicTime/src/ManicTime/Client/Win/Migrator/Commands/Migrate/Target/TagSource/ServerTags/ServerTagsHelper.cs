@@ -8,7 +8,7 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Target.TagSource.Server
 	public static class ServerTagsHelper
 	{
 		/// <summary>
-		/// Returns null when the source belongs to another device; callers must treat null as "skip
+		/// Returns null when the source belongs to another server; callers must treat null as "skip
 		/// this entry".
 		/// </summary>
 		public static SourceTagSourceInstanceDocument MigrateDocument(
@@ -18,7 +18,7 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Target.TagSource.Server
 			var sourceSettings = (SourceServerTagSourceSettings)JsonConvert.DeserializeObject(document.SerializedSettings, typeof(SourceServerTagSourceSettings));
 
 			ServerTagSourceSettings settings;
-			// Only the device that created the server tag source keeps it. Its settings are reset
+			// Only the primary server's tag source is kept. Its settings are reset
 			// to an empty tag.
 			if (migrationInfo.PrimarySourceServerId == sourceSettings.ServerId)
 				settings = new ServerTagSourceSettings(tag: string.Empty);
