@@ -13,9 +13,9 @@ namespace Examples
 {
     /// <summary>
     /// The host's part for 001: builds the plug-in, signs a new timeline's user in through the
-    /// registered editor, and prints the activities the registered handler fetches for the days
-    /// FROM..TO (yyyy-mm-dd, both included). The calendars come from GOOGLE_CALENDAR_FOLDER, the
-    /// signed-in account from GOOGLE_CALENDAR_ACCOUNT.
+    /// registered editor, and prints the activities the registered handler fetches from up to two of
+    /// its calendars for the days FROM..TO (yyyy-mm-dd, both included). The calendars come from
+    /// GOOGLE_CALENDAR_FOLDER, the signed-in account from GOOGLE_CALENDAR_ACCOUNT.
     /// </summary>
     public static class Example001
     {
@@ -66,8 +66,11 @@ namespace Examples
             Console.WriteLine("authorize: connected {0}, error {1}", page.ConnectionSuccessful, page.Error?.Message ?? "none");
             foreach (var calendar in page.CalendarList ?? new GoogleCalendarListItem[0])
                 Console.WriteLine("  calendar {0}", calendar.Id);
-            if (page.CalendarList == null || page.CalendarList.Length < 2)
+            if (page.CalendarList == null || page.CalendarList.Length == 0)
+            {
+                Console.WriteLine("no calendar: the signed-in account has none");
                 return 1;
+            }
 
             // Continue saves the timeline through WPF's dispatcher, which cannot run here.
             try
@@ -79,7 +82,7 @@ namespace Examples
                 Console.WriteLine("continue: stops at WPF's dispatcher ({0}: {1})", ex.GetType().Name, ex.Message);
             }
 
-            // What Continue would have saved: a timeline for the page's user and two of its calendars.
+            // What Continue would have saved: a timeline for the page's user and up to two of its calendars.
             var userId = (string)typeof(AddGoogleCalendarTimelineViewModel)
                 .GetField("userId", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(page);
             var timeline = (GoogleCalendarTimeline)registry.CreateTimeline(type, GoogleCalendarTimeline.SchemaName);

@@ -163,8 +163,8 @@ internal partial class MigrationStartupService : IStartupService {
             Dictionary<int, SourceFolder> folders = new();
 
             if (folderIds.Any()) {
-                // The map is keyed by the folder's FkId cast to int, not by Id, so that groups can
-                // find their folder through FkIdSourceFolder.
+                // The map is keyed by the folder's id, the id through which groups find their
+                // folder (FolderId).
                 folders.AddRange(sourceDatabaseReader.GetFolders(folderIds, cancellationToken).ToDictionary(o => (int)o.FolderId));
             }
 
@@ -207,20 +207,21 @@ internal partial class MigrationStartupService : IStartupService {
         var filteredFolders = sourceFolders
             .Select(o => o.FolderId)
             .Distinct()
-            .Where(o => filteredTagFolderIds.ContainsKey(o))
+            .Where(o => !filteredTagFolderIds.ContainsKey(o))
             .ToArray();
 
-        // If none of the usage types of these folders is in filteredTagFolderIds, no changes are
-        // produced at all.
+        // If every folder of the timeline was emitted before (as a built-in folder), no changes
+        // are produced at all.
         if (!filteredFolders.Any()) {
             return new Change[] { };
         }
 
         List<Change> changeList = new();
 
-        // Every source folder is visited. The lookup passed in keeps only the folders whose usage
-        // type passed the filter, and it is rebuilt on each iteration. The random sequence and the
-        // fallback id here are local copies, so changes to them do not reach the caller.
+        // Every source folder is visited. The lookup passed in keeps only the folders not emitted
+        // before, and it is rebuilt on each iteration; an emitted folder resolves through the id
+        // map. The random sequence and the fallback id here are local copies, so changes to them
+        // do not reach the caller.
         foreach (var sourceFolder in sourceFolders) {
             TryAddFolderChanges(
                 sourceServerPath,

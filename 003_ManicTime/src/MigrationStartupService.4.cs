@@ -19,7 +19,7 @@ internal partial class MigrationStartupService : IStartupService
     {
         var migrationInfo = new MigrationInfo();
 
-        // Order matters: core settings, including the data directory, are written before any step
+        // Order matters: core settings, including the instance name, are written before any step
         // that reads migration info or timelines, and completion is flagged only after every step
         // returns without throwing.
         await MigrateCoreAsync(cancellationToken).ConfigureAwait(false);
@@ -54,9 +54,9 @@ internal partial class MigrationStartupService : IStartupService
                 return;
             }
 
-            // The data directory is copied only when the old install was explicitly non-portable,
-            // or when portability is unknown and the old path equals the new default; a portable
-            // install keeps the new client's own location.
+            // The instance name is copied to a setting only when the old install's name is known
+            // not to be the default, or when that is unknown and the name equals the new default
+            // data directory; otherwise the new client keeps its own.
             if (!string.IsNullOrEmpty(databaseSettings.InstanceName)
                 && (databaseSettings.IsDefaultInstanceName == false
                     || (databaseSettings.IsDefaultInstanceName == null
@@ -69,7 +69,8 @@ internal partial class MigrationStartupService : IStartupService
                 }
             }
 
-            // Settings are committed as one unit, so a failure part-way leaves none of them saved.
+            // The environment document, carrying the source database's id, is created in its own
+            // transaction.
             using (var transaction = await sqlDatabase.BeginTransactionAsync(cancellationToken).ConfigureAwait(false))
             {
                 await targetCoreDatabase.CreateEnvironmentDocumentAsync(transaction, databaseSettings.DatabaseId, cancellationToken).ConfigureAwait(false);

@@ -61,7 +61,8 @@ internal partial class MigrationStartupService : IStartupService
 
     /// <summary>
     /// Builds the migration from the injected services. The source reader and the target SQL
-    /// database are created here, not injected, because both depend on the configured user id.
+    /// database are created here, not injected, because both are given the configured database
+    /// password.
     /// </summary>
     public MigrationStartupService(
         MigrateConfiguration configuration,
@@ -84,11 +85,11 @@ internal partial class MigrationStartupService : IStartupService
     {
         this.targetCoreDatabase = targetCoreDatabase;
 
-        // The source reader is bound to the configured source connection and user id. Every
+        // The source reader is bound to the configured source database path and password. Every
         // migration step reads through this one reader.
         sourceDatabaseReader = new SourceDatabaseReader(configuration.SourceDatabasePath, configuration.DatabasePassword);
-        // The target connection string is built from the global ClientId setting and the user id,
-        // so each user on this client gets a separate target database.
+        // The target connection string is the global ClientId setting (the new store's connection
+        // string); the password is handed on with it.
         sqlDatabase = targetDatabaseProvider.GetSqlDatabase(DatabaseFactory.BuildConnectionString(globalAppSettings.GetStringValue(GlobalAppSettings.ClientId), configuration.DatabasePassword));
         this.deviceInfoReader = deviceInfoReader;
         timelineService = targetTimelineService;

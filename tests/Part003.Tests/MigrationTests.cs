@@ -35,6 +35,16 @@ public class MigrationTests : ProgramTestBase
         }
     }
 
+    /// <summary>Each change of the timeline's change log: its entity id, type and name, and the folder or group it points at.</summary>
+    private string[] Changes(string schemaName)
+    {
+        var key = (string)Query($"SELECT key FROM documents WHERE type = 'Timeline' AND json_extract(json, '$.SchemaName') = '{schemaName}'")[0][0];
+        return Query("SELECT json_extract(j.value, '$.EntityId') || ' ' || json_extract(j.value, '$.EntityType') || ' ' || json_extract(j.value, '$.Values.Name')" +
+                " || ifnull(' in ' || ifnull(json_extract(j.value, '$.Values.FolderId'), json_extract(j.value, '$.Values.GroupId')), '')" +
+                $" FROM \"content_{key}\" c, json_each(CAST(c.content AS TEXT)) j ORDER BY c.content_id, j.key")
+            .Select(r => (string)r[0]).ToArray();
+    }
+
     private string[] DocumentTypes() => Query("SELECT DISTINCT type FROM documents ORDER BY type").Select(r => (string)r[0]).ToArray();
 
     private void ExecuteOnSource(string sql)
@@ -70,23 +80,37 @@ public class MigrationTests : ProgramTestBase
             "Timeline", "Timesheet", "ViewTimeline"
         }, DocumentTypes());
         // Application timeline first; the calendar's key comes from its plug-in helper.
-        Assert.Equal(new object[] { "ApplicationTimeline", "ComputerUsageTimeline", "GoogleCalendarTimeline" },
+        Assert.Equal(new object[] { "ApplicationTimeline", "ComputerUsageTimeline", "GoogleCalendarTimeline", "DocumentTimeline" },
             Query("SELECT json_extract(json, '$.SchemaName') FROM documents WHERE type = 'Timeline' ORDER BY id").Select(r => r[0]));
         Assert.Equal("calendar-work", Query("SELECT json_extract(json, '$.TimelineKey') FROM documents WHERE type = 'ViewTimeline' AND id = 3")[0][0]);
         var key = (string)Query("SELECT key FROM documents WHERE type = 'Timeline' AND id = 1")[0][0];
-        // Each activity follows its group, and each group its folder (the group without one goes alone).
-        var changes = Query($"SELECT json_extract(CAST(content AS TEXT), '$[0].EntityType') || ' ' || json_extract(CAST(content AS TEXT), '$[0].Values.Name') FROM \"content_{key}\" ORDER BY content_id")
-            .Select(r => (string)r[0]).ToArray();
-        Assert.Equal(new[] { "Folder Editors", "Group Text editor", "Activity notes.txt", "Folder Browsers", "Group Web browser", "Activity example.org",
-            "Group Terminal", "Activity shell" }, changes);
-        var activity = (string)Query($"SELECT CAST(content AS TEXT) FROM \"content_{key}\" WHERE content_id = 3")[0][0];
-        Assert.Contains("\"GroupId\":2,", activity);
-        Assert.Contains("\"Title\":\"notes.txt\"", activity);
+        // The timeline's folders first, then each activity after its group (the group without a folder goes alone).
+        Assert.Equal(new[] { "1 Folder Editors", "2 Folder Browsers", "3 Group Text editor in 1", "4 Activity notes.txt in 3", "5 Group Web browser in 2",
+            "6 Activity example.org in 5", "7 Group Terminal", "8 Activity shell in 7" }, Changes("ApplicationTimeline"));
+        Assert.Contains("\"Title\":\"notes.txt\"", (string)Query($"SELECT CAST(content AS TEXT) FROM \"content_{key}\" WHERE content_id = 4")[0][0]);
         Assert.Equal(8L, Query($"SELECT COUNT(*) FROM \"changes_{key}\"")[0][0]);
         Assert.Equal(8L, Query($"SELECT json_extract(json, '$.LastChangeId') FROM documents WHERE type = 'ChangeLog' AND key = '{key}'")[0][0]);
         Assert.Equal(3L, Query($"SELECT COUNT(*) FROM entity_key_index WHERE entity_type = 'Activity' AND entity_key = '{key}'")[0][0]);
         // The server with no URL is skipped.
         Assert.Equal("http://127.0.0.1:8080", Query("SELECT json_extract(json, '$.Value.Url') FROM documents WHERE type = 'Setting' AND key LIKE 'Server/%'").Single()[0]);
+    }
+
+    [Fact]
+    public void Migrate_WritesEachFolderOnce_KeepsTheCarriedServersTagSource_AndCarriesCachedDurations()
+    {
+        CreateSampleSource(SourcePath);
+
+        Assert.Equal(0, Run("migrate"));
+
+        // The built-in folders are written once, and the groups point at them.
+        Assert.Equal(new[] { "1 Folder Web sites", "2 Folder Files", "3 Group example.com in 1", "4 Activity example.com in 3",
+            "5 Group report.md in 2", "6 Activity report.md in 5" }, Changes("DocumentTimeline"));
+        // The URL-less server comes first but is not carried, so the carried one is primary and keeps its tag source.
+        Assert.Equal(new object[] { "Clients", "Server projects" },
+            Query("SELECT json_extract(json, '$.Name') FROM documents WHERE type = 'TagSourceInstanceDocument' ORDER BY key").Select(r => r[0]));
+        // Durations come from the cached document; an entry without one has 0.
+        Assert.Equal("{\"TagSourceInstanceId\":2,\"TagCombinations\":[{\"Tags\":[\"Acme\",\"support\"],\"DurationInSeconds\":5400},{\"Tags\":[\"Acme\"],\"DurationInSeconds\":0}],\"UnknownDuration\":600}",
+            Query("SELECT json FROM documents WHERE type = 'TagCombinationListDto'").Single()[0]);
     }
 
     [Fact]

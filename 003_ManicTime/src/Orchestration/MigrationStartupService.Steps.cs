@@ -22,11 +22,14 @@ internal partial class MigrationStartupService : IStartupService
     private static readonly ProfileLogger s_logger = new ProfileLogger();
 
     /// <summary>
-    /// The first source server is the primary one; a source without servers has none.
+    /// The carried source server (one with a URL) of the lowest id is the primary one; a source
+    /// without such a server has none.
     /// </summary>
     private Task PrepareAsync(MigrationInfo migrationInfo, CancellationToken cancellationToken)
     {
-        var primaryServer = sourceDatabaseReader.GetServers(cancellationToken).FirstOrDefault();
+        var primaryServer = sourceDatabaseReader.GetServers(cancellationToken)
+            .OrderBy(server => server.ServerId)
+            .FirstOrDefault(server => !DelegateCache.Instance.IsServerSettingsMissing(new SettingsServerDto { Url = server.Url }));
         migrationInfo.SetPrimaryServer(primaryServer?.ServerId);
         return Task.FromResult(true);
     }

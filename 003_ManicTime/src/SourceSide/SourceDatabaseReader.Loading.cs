@@ -195,8 +195,7 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.PinnedTags
     }
 }
 
-// added by SOURCE: the shapes in which the readers above hand tag shortcuts and pins to the
-// settings step.
+// The shapes in which the readers above hand tag shortcuts and pins to the settings step.
 namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Target.TagShortcuts
 {
     public class TagShortcut

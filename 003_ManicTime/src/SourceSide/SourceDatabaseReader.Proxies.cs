@@ -78,7 +78,7 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
 
 namespace Shared.Storage.Sqlite
 {
-    // added by SOURCE: only the source reader partials call it, on a source connection.
+    // Only the source reader partials call it, on a source connection.
     public static class SqliteConnectionHelper
     {
         public static SourceDataReader CreateCommand(SqlCeConnection connection, string sql, KeyValuePair<string, object>[] parameters)

@@ -1,15 +1,4 @@
-// Target side (the new store). For the container module (FRAME), all SingleInstance:
-//   Shared.Storage.StorageConfigurationService(GlobalAppSettings, SqliteSqlDatabaseProvider, SqliteDocumentDatabaseProvider)
-//   Shared.Storage.DatabaseInitialization.DatabaseInitializationService(SqliteSqlDatabaseProvider)
-//   Shared.Storage.Sqlite.SqliteConnectionStringFactory() as ISqliteConnectionStringFactory
-//   Shared.Storage.Sqlite.SqliteSqlDatabaseProvider() (AsSelf)
-//   Shared.Storage.Sqlite.DocumentDb.SqliteDocumentDatabaseProvider() (AsSelf)
-//   Shared.Storage.Sqlite.Sequences.SqliteSequence()
-//   Shared.Storage.Databases.Sql.Timelines.SqlTimelineDatabaseProvider() as ISqlTimelineDatabaseProvider
-//   Shared.Storage.Timelines.TimelineService(SqlDocumentDatabase) as ITimelineService
-//   Shared.Storage.Timelines.ChangeLogs.Indexes.EntityKey.ChangeLogEntityKeyIndexDatabase() as IChangeLogEntityKeyIndexDatabase
-//   SqlDocumentDatabase(SqliteDocumentDatabaseProvider, SqliteSequence), AsSelf + As<DocumentDatabase>
-//   TargetCoreDatabase(SqlDocumentDatabase, ISqlTimelineDatabaseProvider); the stores take DocumentDatabase.
+// Target side (the new store): the storage start-up services.
 using System.Threading;
 using System.Threading.Tasks;
 using Oblatix.ManicTime.Shared.AppSettings;

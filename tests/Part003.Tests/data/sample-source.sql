@@ -71,21 +71,32 @@ INSERT INTO TimeSheets VALUES
 INSERT INTO TagShortcuts VALUES (1, '{"Key":"w","TagGroups":["work"],"Notes":null}');
 
 CREATE TABLE Servers (Id INT PRIMARY KEY, Version BIGINT, Name NVARCHAR(256), Url NVARCHAR(1024), Guid NVARCHAR(64), LastConnected NVARCHAR(64));
-INSERT INTO Servers VALUES (1, 3, 'Office', 'http://127.0.0.1:8080', '0d6f3b1e-2a44-4c1f-8e57-3f2b9a6c1d20', '2020-01-31T09:00:00');
-INSERT INTO Servers VALUES (2, NULL, 'Not set up', NULL, '7a1c2e90-5b3d-4f6e-9c8a-1d2e3f4a5b6c', NULL);
+INSERT INTO Servers VALUES (1, NULL, 'Not set up', NULL, '7a1c2e90-5b3d-4f6e-9c8a-1d2e3f4a5b6c', NULL);
+INSERT INTO Servers VALUES (2, 3, 'Office', 'http://127.0.0.1:8080', '0d6f3b1e-2a44-4c1f-8e57-3f2b9a6c1d20', '2020-01-31T09:00:00');
 
 CREATE TABLE TagSourceInstances (TagSourceIndex INT, SubIndex INT, TagSourceName NVARCHAR(256), TagSourceGuid NVARCHAR(64),
   DocumentGuid NVARCHAR(64), DocumentData NTEXT, DocumentDescription NVARCHAR(256));
 INSERT INTO TagSourceInstances VALUES
-  (1, 0, 'Server projects', 'Project', '7b1e9d2c-5a3f-4e8b-9c61-0f2d4a7e3b10', '{"ServerId":1}', 'Projects of the office server'),
+  (1, 0, 'Server projects', 'Project', '7b1e9d2c-5a3f-4e8b-9c61-0f2d4a7e3b10', '{"ServerId":2}', 'Projects of the office server'),
+  (3, 0, 'Old projects', 'Project', '5d2f8a1b-6c4e-4f90-8b3a-2e7c9d1f4a62', '{"ServerId":1}', 'Projects of the server never set up'),
   (2, 0, 'Clients', 'List', '3c8a1f6e-9b2d-4d47-a5e0-6e1b7c9d2f31', '{"Items":["Acme"]}', 'Client list');
 CREATE TABLE TagSourceInstanceCaches (TagSourceIndex INT, SubIndex INT, TagSourceName NVARCHAR(256), TagSourceGuid NVARCHAR(64),
   DocumentGuid NVARCHAR(64), DocumentData NTEXT, DocumentDescription NVARCHAR(256), DocumentCacheId NVARCHAR(64), IsInCache BIGINT);
 INSERT INTO TagSourceInstanceCaches VALUES
-  (2, 0, 'Clients', 'List', '3c8a1f6e-9b2d-4d47-a5e0-6e1b7c9d2f31', '[{"Tags":["Acme","support"],"Notes":null}]', 'Client list', 'c2', 1);
+  (2, 0, 'Clients', 'List', '3c8a1f6e-9b2d-4d47-a5e0-6e1b7c9d2f31', '{"Tags":[{"Tags":["Acme","support"],"Notes":null,"DurationInSeconds":5400},{"Tags":["Acme"],"Notes":null}],"UnknownDurationInSeconds":600}', 'Client list', 'c2', 1);
 INSERT INTO documentcontent VALUES ('DailyTimeEntryPerProject', '{"PluginOwnedTimeEntryIds":["7"],"Index1":"2020-01-31","Index2":"42"}', 1);
 
 -- Rows the migration flow's rules need: group 4 repeats group 1 (same key, same folder), and group
 -- list 2 holds groups that map onto the same new groups as list 1.
 INSERT INTO Groups VALUES (4, 'Text editor', 255, NULL, NULL, 1, NULL, hex('Text editor'), 0, 0);
 INSERT INTO GroupLists VALUES (2, '4,2');
+
+-- A document timeline: its two built-in folders (web sites, files), a group in each, an activity each.
+INSERT INTO Timelines VALUES (4, 'DocumentTimeline', 'Documents', 4, 'DocumentTimeline', 'Local', NULL, 0, NULL);
+INSERT INTO Folders VALUES (3, 'Web sites', 100, hex('WebSite'), 4), (4, 'Files', 200, hex('File'), 4);
+INSERT INTO Groups VALUES
+  (5, 'example.com', 1, NULL, NULL, 3, NULL, hex('example.com'), 0, 0),
+  (6, 'report.md', 2, NULL, NULL, 4, NULL, hex('report.md'), 0, 0);
+INSERT INTO Activities VALUES
+  (4, 'example.com', 4, '2020-01-31 08:00:00', '2020-01-31 08:10:00', 5, NULL, NULL, 0),
+  (5, 'report.md', 4, '2020-01-31 08:10:00', '2020-01-31 08:20:00', 6, NULL, NULL, 0);

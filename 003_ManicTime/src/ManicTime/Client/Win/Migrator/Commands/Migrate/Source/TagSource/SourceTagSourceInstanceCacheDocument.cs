@@ -15,6 +15,9 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source.TagSource
 
         private int _tagSourceInstanceId;
 
+        [JsonProperty("UnknownDurationInSeconds")]
+        private long _unknownDurationInSeconds;
+
         /// <summary>
         /// Null when no list was stored; an empty array means a cached list with no entries.
         /// </summary>
@@ -59,13 +62,30 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source.TagSource
         }
 
         /// <summary>
-        /// The cached tag list (documentData, JSON) of the tag source with the given index.
+        /// The cached document (documentData, JSON: its entries under Tags, each with its tags and
+        /// DurationInSeconds, and UnknownDurationInSeconds) of the tag source with the given index.
         /// </summary>
         public SourceTagSourceInstanceCacheDocument(int tagSourceIndex, int subIndex, string tagSourceName, string tagSourceGuid,
             string documentGuid, string documentData, string documentDescription, string documentCacheId, long isInCache)
         {
+            if (documentData != null)
+            {
+                JsonConvert.PopulateObject(documentData, this);
+            }
             TagSourceInstanceId = tagSourceIndex;
-            Tags = documentData == null ? null : JsonConvert.DeserializeObject<SourceTagSourceItem[]>(documentData);
+        }
+
+        public SourceTagSourceItem[] GetEntries()
+        {
+            return this._tags;
+        }
+
+        /// <summary>
+        /// The duration the cached document holds for no entry; 0 when it holds none.
+        /// </summary>
+        public long GetUnknownDurationInSeconds()
+        {
+            return this._unknownDurationInSeconds;
         }
     }
 }

@@ -1,3 +1,5 @@
+using Newtonsoft.Json;
+
 namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source.TagSource
 {
     /// <summary>
@@ -8,6 +10,9 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source.TagSource
         private string[] _tags;
 
         private string _notes;
+
+        [JsonProperty("DurationInSeconds")]
+        private long _durationInSeconds;
 
         /// <summary>
         /// Each element is one tag; order is kept as read.
@@ -33,6 +38,19 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source.TagSource
         {
         this._notes=value;
         }
+        }
+
+        public string[] GetTags()
+        {
+            return this._tags;
+        }
+
+        /// <summary>
+        /// The entry's duration as the cached document holds it; 0 when it holds none.
+        /// </summary>
+        public long GetDurationInSeconds()
+        {
+            return this._durationInSeconds;
         }
     }
 }

@@ -104,11 +104,11 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Target.TagSource
             // The cache is stored under the new instance id, not the id it had in the source
             // database.
             document.TagSourceInstanceId = migratedTagSourceInstanceId;
-            var entries = source.Tags
-                .Select(e => new TagCombinationDto(e.Tags, 0));
+            var entries = source.GetEntries()
+                .Select(e => new TagCombinationDto(e.GetTags(), e.GetDurationInSeconds()));
             // Materialized here so the deferred Select is evaluated once.
             document.TagCombinations = entries.ToArray();
-            document.UnknownDuration = 0;
+            document.UnknownDuration = source.GetUnknownDurationInSeconds();
 
             return document;
         }
