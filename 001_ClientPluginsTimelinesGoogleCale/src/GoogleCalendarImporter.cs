@@ -37,8 +37,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar
                         // from 10:00 becomes 10:00 to 12:00.
                         activity.SetStartTime(calEvt.StartTime < from ? from : calEvt.StartTime);
                         activity.SetEndTime(calEvt.EndTime > to ? to : calEvt.EndTime);
-                        // Every activity is marked full-day regardless of calEvt.IsAllDay.
-                        activity.SetIsFullDay(true);
+                        activity.SetIsFullDay(calEvt.IsAllDay);
 
                         // A new group object is built per activity; the calendar Id as unique key
                         // ties them to one calendar.

@@ -37,7 +37,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar
 
         /// <summary>
         /// Maps an Outlook category colour index (0 to 25) to an opaque ARGB value. Any other index
-        /// throws, which aborts reading the category list in GetEvents.
+        /// throws, which ends reading the category list in GetEvents.
         /// </summary>
         public static int MapOutlookColorToColor(int outlookColor) {
             switch (outlookColor) {
@@ -168,8 +168,8 @@ namespace ClientPlugins.Timelines.OutlookCalendar
 
                 object outlookNspNamespace = CallMethod(outLook, "GetNamespace", BindingFlags.InvokeMethod, "MAPI");
 
-                // Categories are optional. On a COM failure, events fall back to each calendar's
-                // default group.
+                // Categories are optional. On a COM failure or a category without a known colour,
+                // events fall back to each calendar's default group.
                 try
                 {
                     IEnumerable outlookCategories = (IEnumerable) CallMethod(outlookNspNamespace, "Categories", BindingFlags.GetProperty);
@@ -184,13 +184,14 @@ namespace ClientPlugins.Timelines.OutlookCalendar
                     }
                     Marshal.ReleaseComObject(outlookCategories);
                 }
-                catch (COMException)
+                catch (Exception e) when (e is COMException || e is ArgumentException)
                 {
                 }
 
                 // Asks Outlook for items overlapping the range: they start no later than 'to' and
                 // end no earlier than 'from'. The loop below refilters exactly.
-                string restrictionFilter = "[Start] <= '" + to.ToString("MM/dd/yyyy HH:mm") + "' AND [End] >= '" + from.ToString("MM/dd/yyyy HH:mm") + "'";
+                // Dates are written in the user's short date and time format, which Outlook parses.
+                string restrictionFilter = "[Start] <= '" + to.ToString("g") + "' AND [End] >= '" + from.ToString("g") + "'";
 
 
                 foreach (OutlookCalendar outlookCalendar in outlookCalendars)
@@ -233,8 +234,8 @@ namespace ClientPlugins.Timelines.OutlookCalendar
 
                         // Timed events must overlap the range strictly and have start <= end.
                         // All-day events qualify only when they start on or before the date of
-                        // 'from'.
-                        if ((!allDayEvent && start < to && end > from && start <= end) || (allDayEvent && start.Date <= from.Date))
+                        // 'from' and end after 'from'.
+                        if ((!allDayEvent && start < to && end > from && start <= end) || (allDayEvent && start.Date <= from.Date && end > from))
                         {
                             String eventName = (string) CallMethod(restrictedEvent, "Subject", BindingFlags.GetProperty);
                             string location = (string) CallMethod(restrictedEvent, "Location", BindingFlags.GetProperty);
@@ -296,6 +297,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar
                         restrictedEvent = CallMethod(restrictedEvents, "GetNext", BindingFlags.InvokeMethod);
                     }
 
+                    Marshal.ReleaseComObject(restrictedEvents);
                     Marshal.ReleaseComObject(folderItems);
 
                     Marshal.ReleaseComObject(outlookItems);

@@ -10,8 +10,8 @@ namespace Plugins.Socket
         {
             return
                 DocumentSocketServer.IsPrivate(process.ProcessName)
-                ? ApplicationStatus.Active
-                : ApplicationStatus.Inactive;
+                ? ApplicationStatus.Inactive
+                : ApplicationStatus.Active;
         }
         #endregion IApplicationStatusProvider Members
     }

@@ -1,5 +1,6 @@
 using System;
 using System.Timers;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using WebSocketSharp.Server;
 using WebSocketSharp;
@@ -22,7 +23,7 @@ namespace Plugins.Socket
         public DocumentSocketServer()
         {
             _port = 9880;
-            DocumentCache = new Dictionary<string, BrowserMessageContainer>();
+            DocumentCache = new ConcurrentDictionary<string, BrowserMessageContainer>();
 
             var timer = new System.Timers.Timer
             {
@@ -37,7 +38,7 @@ namespace Plugins.Socket
         #endregion Constructors
 
         #region Fields
-        private static Dictionary<string, BrowserMessageContainer> _documentCache;
+        private static ConcurrentDictionary<string, BrowserMessageContainer> _documentCache;
         private int _port;
         private WebSocketServer _server;
 
@@ -52,7 +53,7 @@ namespace Plugins.Socket
         /// <value>
         /// The document cache.
         /// </value>
-        public static Dictionary<string, BrowserMessageContainer> DocumentCache
+        public static ConcurrentDictionary<string, BrowserMessageContainer> DocumentCache
         {
             get
             {

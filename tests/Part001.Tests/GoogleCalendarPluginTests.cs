@@ -70,7 +70,7 @@ namespace Part001.Tests
             Assert.Equal(new DateTime(2024, 5, 6, 2, 0, 0), activities[0].EndLocalTime);
             Assert.Equal("d\n\nLocation: Room", activities[0].Description);
             Assert.Equal(new DateTime(2024, 5, 8), activities[1].EndLocalTime);
-            Assert.All(activities, a => Assert.True(a.IsFullDay));
+            Assert.Equal(new[] { false, true }, activities.Select(a => a.IsFullDay));
             Assert.Equal(new[] { "Work a FF102030", "Home b FFFFFFFF" }, activities.Select(a => $"{a.Group.Name} {a.Group.Id} {a.Group.Color:X8}"));
             Assert.Equal(new[] { "Trip" }, Fetch("u1", "b").Select(a => a.Name));
             Assert.ThrowsAny<Exception>(() => Fetch("never-signed-in", "a"));
@@ -115,6 +115,15 @@ namespace Part001.Tests
             Assert.True(Continue(page));
             Assert.Same(timeline, page.State.UpdatedTimelines.Single());
             Assert.Empty(page.State.AddedTimelines);
+
+            // A user whose credential is gone: the listing's error is shown on the page.
+            timeline.UserId = "revoked";
+            page = Editor();
+            page.State.Timeline = timeline;
+            page.OnViewLoaded(false);
+            Assert.True(SpinWait.SpinUntil(() => page.Error != null, 20000));
+            Assert.IsType<InvalidOperationException>(page.Error);
+            Assert.False(page.AuthorizeCommand.IsEnabled);
         }
 
         [Fact]
@@ -124,7 +133,8 @@ namespace Part001.Tests
             var page = Editor();
             page.AuthorizeCommand.Execute(null);
             Assert.True(SpinWait.SpinUntil(() => page.ConnectionStatusVisible, 20000));
-            Assert.NotNull(page.Error);
+            // The sign-in's own error, not one from listing calendars without a credential.
+            Assert.Contains("access_denied", page.Error?.Message);
             Assert.False(page.ConnectionSuccessful);
             Assert.False(Continue(page));
             Assert.Empty(page.State.AddedTimelines);

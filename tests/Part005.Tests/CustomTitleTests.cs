@@ -73,6 +73,7 @@ public class CustomTitleTests : IDisposable
     {
         Write(Common,
             "# comment\tline",
+            "ed\t(malformed\t$1",
             "ed\t^nomatch (.*)\t$1",
             "ed\t^(\\S+) - Ed$",
             "ED\t^(\\S+) \\[\t\t^(\\S+) \\[(.+)\\] - Ed$\t$2/$1",

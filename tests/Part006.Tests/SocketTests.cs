@@ -60,9 +60,9 @@ public class SocketTests
         Assert.Null(retriever.GetDocument(new ApplicationInfo { ProcessName = "opera" }));
         Assert.Null(retriever.GetDocument(new ApplicationInfo { ProcessName = "msedge" }));
 
-        Assert.Equal(ApplicationStatus.Active, Status(status, "chrome"));
-        Assert.Equal(ApplicationStatus.Inactive, Status(status, "firefox"));
-        Assert.Equal(ApplicationStatus.Inactive, Status(status, "msedge"));
+        Assert.Equal(ApplicationStatus.Inactive, Status(status, "chrome"));
+        Assert.Equal(ApplicationStatus.Active, Status(status, "firefox"));
+        Assert.Equal(ApplicationStatus.Active, Status(status, "msedge"));
     }
 
     [Fact]

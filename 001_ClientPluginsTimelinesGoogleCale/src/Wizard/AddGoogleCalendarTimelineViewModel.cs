@@ -144,7 +144,14 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
 					? Strings.ClientPlugins_Timelines_GoogleCalendar_AddGoogle_Title
 					: this.State.Timeline.Name;
 
-				await this.LoadCalendarsAsync();
+				try
+				{
+					await this.LoadCalendarsAsync();
+				}
+				catch (Exception ex)
+				{
+					this.Error = ex;
+				}
 			}
 
 			this.AuthorizeCommand.IsEnabled = isNewTimeline;
@@ -176,15 +183,17 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
 				this.cancellationTokenSource = null;
 			}
 
-			// Runs even after a failed or cancelled sign-in, so any error from listing calendars
-			// replaces the sign-in error shown in Error.
-			try
+			// Runs only with a credential, so a failed or cancelled sign-in keeps its error in Error.
+			if (this.userCredential != null)
 			{
-				await this.LoadCalendarsAsync();
-			}
-			catch (Exception ex)
-			{
-				this.Error = ex;
+				try
+				{
+					await this.LoadCalendarsAsync();
+				}
+				catch (Exception ex)
+				{
+					this.Error = ex;
+				}
 			}
 
 			this.NotifyPropertyChanged("UserDataAlreadyAvailable");
