@@ -64,7 +64,9 @@ public class MigrationTests : ProgramTestBase
         CreateSampleSource(SourcePath);
         var sourceBytes = File.ReadAllBytes(SourcePath);
 
-        Assert.Equal(0, Run("migrate"));
+        // Another reader holds the source open: the copy only reads it.
+        using (File.OpenRead(SourcePath))
+            Assert.Equal(0, Run("migrate"));
 
         // The configuration step checked the source and copied it with its progress share.
         var output = Output.ToString();

@@ -19,7 +19,7 @@ namespace ManicTime.Client.Win.Migrator.Infrastructure
             cancellationToken.ThrowIfCancellationRequested();
             // The source is opened before the destination, so a missing source fails without
             // creating or truncating the destination file.
-            using (var sourceStream = File.Open(sourceFileName, FileMode.Open))
+            using (var sourceStream = File.OpenRead(sourceFileName))
             {
                 cancellationToken.ThrowIfCancellationRequested();
                 // With overwrite false, CreateNew throws IOException if the destination exists,
