@@ -46,7 +46,7 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
             using (global::System.Data.SqlServerCe.SqlCeConnection connection = ConnectionFactory.CreateConnection(this, token))
             {
                 token.ThrowIfCancellationRequested();
-                foreach (object[] row in CommandBuilder.ExecuteReader(connection, "SELECT Id, GroupId, TimeFrom, TimeTo, UpdatedAtUTC, IsActive FROM StatisticsGroup", global::System.Array.Empty<global::System.Collections.Generic.KeyValuePair<string, object>>()))
+                foreach (object[] row in CommandBuilder.ExecuteReader(connection, "SELECT Id, GroupId, TimeFrom, TimeTo, UpdatedAtUTC, IsActive, CreatedAtUTC, Timezone FROM StatisticsGroup", global::System.Array.Empty<global::System.Collections.Generic.KeyValuePair<string, object>>()))
                 {
                     token.ThrowIfCancellationRequested();
                     yield return new global::ManicTime.Client.Win.Migrator.Commands.Migrate.Source.Statistics.SourceDbStatisticsGroup
@@ -76,7 +76,7 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
                 // Sorted newest UpdatedAtUTC first, so a consumer that takes the first row gets
                 // the most recently updated open group. A table with no open group yields an empty
                 // sequence rather than throwing.
-                foreach (object[] row in CommandBuilder.ExecuteReader(connection, "SELECT GroupId\r\n                                    \tFROM StatisticsGroup \r\n                                    \tWHERE TimeTo IS NULL \r\n                                    \tORDER BY UpdatedAtUTC DESC", global::System.Array.Empty<global::System.Collections.Generic.KeyValuePair<string, object>>()))
+                foreach (object[] row in CommandBuilder.ExecuteReader(connection, "SELECT GroupId, GroupName, DateHour, GroupChangedAt\r\n                                    \tFROM StatisticsGroup \r\n                                    \tWHERE TimeTo IS NULL \r\n                                    \tORDER BY UpdatedAtUTC DESC", global::System.Array.Empty<global::System.Collections.Generic.KeyValuePair<string, object>>()))
                 {
                     token.ThrowIfCancellationRequested();
                     yield return new global::ManicTime.Client.Win.Migrator.Commands.Migrate.Source.Statistics.SourceDbGroupStatisticsGroup

@@ -38,7 +38,7 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
                         ValueReader.ReadInt(item[0]),
                         KeyValueReader.Read(item[1]),
                         TextValueReader.Read(item[2]),
-                        lists[ValueReader.ReadInt(item[0])]);
+                        lists.TryGetValue(ValueReader.ReadInt(item[0]), out var groupIdsOfList) ? groupIdsOfList : Array.Empty<int>());
                 }
             }
         }

@@ -328,7 +328,7 @@ SELECT StatisticsKey, Groups.GroupKey, Statistics.GroupDuration FROM Statistics
                 var command = $@"
 SELECT Statistics.StatisticsId, Statistics.StatisticsKey, Groups.GroupKey, Groups.GroupId, Groups.Name FROM Statistics
     JOIN Groups ON Groups.GroupId = Statistics.GroupId
-    WHERE EndDate > StartDate / 1438";
+    WHERE EndDate > StartDate";
 
                 using (var statistics = connection.ExecuteReader(command))
                 {
