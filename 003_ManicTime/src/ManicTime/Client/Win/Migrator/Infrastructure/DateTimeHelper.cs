@@ -31,7 +31,7 @@ namespace ManicTime.Client.Win.Migrator.Infrastructure
 			if (!time.HasValue)
 				throw new ArgumentException("Time un-set");
 
-			return string.Format(CultureInfo.InvariantCulture, "CONVERT(DATETIME, '{0}', 126)", time);
+			return string.Format(CultureInfo.InvariantCulture, "CONVERT(DATETIME, '{0:yyyy'-'MM'-'dd'T'HH':'mm':'ss.fff}', 126)", time);
 		}
 
 		[NotNull]
@@ -43,7 +43,7 @@ namespace ManicTime.Client.Win.Migrator.Infrastructure
 			if (!time.HasValue)
 				throw new ArgumentException("Time un-set");
 
-			return string.Format(CultureInfo.InvariantCulture, "CONVERT(DATETIME, '{0}', 126)", time);
+			return string.Format(CultureInfo.InvariantCulture, "CONVERT(DATETIME, '{0:yyyy'-'MM'-'dd'T'HH':'mm':'ss.fff}', 126)", time);
 		}
 
 		public static DateTime ParseJsonDateTime([NotNull] this string time)

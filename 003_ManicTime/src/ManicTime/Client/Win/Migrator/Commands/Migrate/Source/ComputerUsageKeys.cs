@@ -43,13 +43,13 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
                 { PowerOff, powerOffKey }
             };
 
-            // Despite its name, this map is keyed by the raw key string and yields the hash for
-            // it.
+            // Despite its name, this map is keyed by the raw key string and yields the key's name
+            // after its prefix, e.g. Away.
             keyHashToDisplayNameDictionary = new Dictionary<string, string>();
-            keyHashToDisplayNameDictionary.Add(activeKey, Active);
-            keyHashToDisplayNameDictionary.Add(awayKey, Away);
-            keyHashToDisplayNameDictionary.Add(sessionLockedKey, SessionLocked);
-            keyHashToDisplayNameDictionary.Add(powerOffKey, PowerOff);
+            keyHashToDisplayNameDictionary.Add(activeKey, activeKey.Substring(keyPostfix.Length));
+            keyHashToDisplayNameDictionary.Add(awayKey, awayKey.Substring(keyPostfix.Length));
+            keyHashToDisplayNameDictionary.Add(sessionLockedKey, sessionLockedKey.Substring(keyPostfix.Length));
+            keyHashToDisplayNameDictionary.Add(powerOffKey, powerOffKey.Substring(keyPostfix.Length));
 
             // Hashes each raw key again, so the result maps a hash to the same hash for the four
             // built-in keys only.
