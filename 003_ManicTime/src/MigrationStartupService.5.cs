@@ -149,11 +149,14 @@ internal partial class MigrationStartupService : IStartupService
                             maxChangeId,
                             importState.Context.CancelToken);
                         // Only the first batch that yields changes sets firstSequence. Every batch
-                        // advances lastSequence and maxChangeId so the next import continues from
-                        // them.
-                        firstSequence = firstSequence ?? SequenceRangeFactory.FromChange(importedChanges.First());
-                        lastSequence = SequenceRangeFactory.FromChange(importedChanges.Last());
-                        maxChangeId = importedChanges.Max<Change>(DelegateCache.Instance.ChangeIdKey);
+                        // that yields changes advances lastSequence and maxChangeId so the next
+                        // import continues from them; a batch that yields none keeps them.
+                        if (importedChanges.Any())
+                        {
+                            firstSequence = firstSequence ?? SequenceRangeFactory.FromChange(importedChanges.First());
+                            lastSequence = SequenceRangeFactory.FromChange(importedChanges.Last());
+                            maxChangeId = importedChanges.Max<Change>(DelegateCache.Instance.ChangeIdKey);
+                        }
                         EnumerableHelper.Each(importedChanges, changeHandler);
                     }
 

@@ -55,9 +55,9 @@ internal partial class MigratorProgram
 
     private static Assembly FindAssemblyByPath()
     {
-        // The relative path is resolved against the current working directory, not the
-        // executable's folder.
-        var directory = Path.Combine("..", "ManicTime.Client.Win.ResourceLoader");
+        // The folder is found next to the executable's folder, whatever the current working
+        // directory.
+        var directory = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "ManicTime.Client.Win.ResourceLoader");
         var fileName = "Sqlite.dll";
         var dll = new FileInfo(Path.Combine(directory, "win-" + fileName));
 

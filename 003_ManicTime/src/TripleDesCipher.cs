@@ -13,9 +13,9 @@ internal static class TripleDesCipher
     var provider = new TripleDESCryptoServiceProvider();
     var key = Key.Select(c => (byte)c).ToArray();
     var transform = provider.CreateEncryptor(key, InitializationVector.Select(c => (byte)c).ToArray());
-    var input = Convert.FromBase64String(value);
+    var input = Encoding.UTF8.GetBytes(value);
     var output = transform.TransformFinalBlock(input, 0, input.Length);
-    return Encoding.UTF8.GetString(output);
+    return Convert.ToBase64String(output);
   }
 
   internal static string DecryptTripleDes(string value)
@@ -23,7 +23,7 @@ internal static class TripleDesCipher
     var provider = new TripleDESCryptoServiceProvider();
     var key = Key.Select(c => (byte)c).ToArray();
     var transform = provider.CreateDecryptor(key, InitializationVector.Select(c => (byte)c).ToArray());
-    var input = Encoding.UTF8.GetBytes(value);
-    return Convert.ToBase64String(transform.TransformFinalBlock(input, 0, input.Length));
+    var input = Convert.FromBase64String(value);
+    return Encoding.UTF8.GetString(transform.TransformFinalBlock(input, 0, input.Length));
   }
 }

@@ -82,7 +82,8 @@ public class MigrationTests : ProgramTestBase
         // Application timeline first; the calendar's key comes from its plug-in helper.
         Assert.Equal(new object[] { "ApplicationTimeline", "ComputerUsageTimeline", "GoogleCalendarTimeline", "DocumentTimeline" },
             Query("SELECT json_extract(json, '$.SchemaName') FROM documents WHERE type = 'Timeline' ORDER BY id").Select(r => r[0]));
-        Assert.Equal("calendar-work", Query("SELECT json_extract(json, '$.TimelineKey') FROM documents WHERE type = 'ViewTimeline' AND id = 3")[0][0]);
+        Assert.Equal(new object[] { "calendar-work", "{\"Name\":\"Work\",\"Username\":\"calendar-work\",\"ColorId\":3}" },
+            Query("SELECT json_extract(json, '$.TimelineKey'), json_extract(json, '$.Properties') FROM documents WHERE type = 'ViewTimeline' AND id = 3")[0]);
         var key = (string)Query("SELECT key FROM documents WHERE type = 'Timeline' AND id = 1")[0][0];
         // The timeline's folders first, then each activity after its group (the group without a folder goes alone).
         Assert.Equal(new[] { "1 Folder Editors", "2 Folder Browsers", "3 Group Text editor in 1", "4 Activity notes.txt in 3", "5 Group Web browser in 2",
@@ -99,8 +100,13 @@ public class MigrationTests : ProgramTestBase
     public void Migrate_WritesEachFolderOnce_KeepsTheCarriedServersTagSource_AndCarriesCachedDurations()
     {
         CreateSampleSource(SourcePath);
+        File.WriteAllText("password.txt", "secret");
 
-        Assert.Equal(0, Run("migrate"));
+        Assert.Equal(0, Run("migrate", "--databasePasswordFile", "password.txt"));
+
+        // A password was given: no empty-password warning; the source is still removed (no file-name setting).
+        Assert.DoesNotContain("Warning!", Output.ToString());
+        Assert.False(File.Exists(SourcePath));
 
         // The built-in folders are written once, and the groups point at them.
         Assert.Equal(new[] { "1 Folder Web sites", "2 Folder Files", "3 Group example.com in 1", "4 Activity example.com in 3",

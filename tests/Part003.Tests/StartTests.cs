@@ -95,6 +95,34 @@ public class StartTests : ProgramTestBase
     }
 
     [Fact]
+    public void ResourcesAssembly_IsLoadedFromBesideTheExecutablesFolder_WhateverTheCurrentFolder()
+    {
+        var folder = Path.Combine(ExeFolder, "..", "ManicTime.Client.Win.ResourceLoader");
+        Directory.CreateDirectory(folder);
+        File.Copy(Path.Combine(ExeFolder, "System.Data.SqlServerCe.dll"), Path.Combine(folder, "win-Sqlite.dll"), true);
+        try
+        {
+            var resolve = typeof(ApplicationController).Assembly.GetType("MigratorProgram").GetMethod("CurrentDomain_AssemblyResolve", BindingFlags.NonPublic | BindingFlags.Static);
+            Assert.NotNull(resolve.Invoke(null, new object[] { null, new ResolveEventArgs("Migrator.Resources") }));
+        }
+        finally
+        {
+            Directory.Delete(folder, true);
+        }
+    }
+
+    [Fact]
+    public void TripleDes_EncryptsPlainTextToBase64_AndDecryptsItBack()
+    {
+        var cipher = typeof(ApplicationController).Assembly.GetType("TripleDesCipher");
+        string Call(string name, string value) => (string)cipher.GetMethod(name, BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { value });
+
+        var encrypted = Call("EncryptTripleDes", "plain text, ü");
+        Assert.Equal("plain text, ü", Call("DecryptTripleDes", encrypted));
+        Convert.FromBase64String(encrypted);
+    }
+
+    [Fact]
     public void Migrate_OnAFileThatIsNoDatabase_FailsValidation_BeforeCopying()
     {
         File.WriteAllText(SourcePath, "not a database, just text long enough to fill a page header");

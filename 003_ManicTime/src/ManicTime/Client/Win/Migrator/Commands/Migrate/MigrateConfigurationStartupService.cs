@@ -115,9 +115,11 @@ public class MigrateConfigurationStartupService : IStartupService
       File.Move(_backupFilePath, _databasePassword);
       var isDatabasePasswordFolderNotConfigured = string.IsNullOrEmpty((string)appSettings.GetValue("<DatabaseFileNameSetting>"));
       
+      if (string.IsNullOrEmpty((string)appSettings.GetValue("<DatabasePasswordSetting>")))
+        MigratorConsoleWriter.Write(new ConsoleEntry.Info("Warning! Will be migrated database with empty password in this case. If you want to migrate database with some password configured, include properly --databasePasswordFile argument in migration commandline."));
+
       if (isDatabasePasswordFolderNotConfigured)
       {
-        MigratorConsoleWriter.Write(new ConsoleEntry.Info("Warning! Will be migrated database with empty password in this case. If you want to migrate database with some password configured, include properly --databasePasswordFile argument in migration commandline."));
         File.Delete(_sourceDatabasePath);
       }
       

@@ -19,7 +19,8 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Target.Plugins.GoogleCa
             var propertiesTemp = new Dictionary<string, object>();
 
             propertiesTemp.Add("Name", sourceTextDataTarget.CalendarName);
-            propertiesTemp.Add("Username", sourceTextDataTarget.GroupColor);
+            propertiesTemp.Add("Username", sourceTextDataTarget.TimelineKey);
+            propertiesTemp.Add("ColorId", sourceTextDataTarget.GroupColor);
 
             properties = propertiesTemp;
 

@@ -36,7 +36,7 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Target.TagSource.FreshB
 
 		public int GetProjectId()
 		{
-			return int.Parse(this.Index.Split('_')[1]);
+			return int.Parse(this.Index.Split('_')[2]);
 		}
 
 
