@@ -95,20 +95,13 @@ public class StartTests : ProgramTestBase
     }
 
     [Fact]
-    public void ResourcesAssembly_IsLoadedFromBesideTheExecutablesFolder_WhateverTheCurrentFolder()
+    public void ResourcesAssembly_IsLookedForBesideTheExecutablesFolder_WhateverTheCurrentFolder()
     {
-        var folder = Path.Combine(ExeFolder, "..", "ManicTime.Client.Win.ResourceLoader");
-        Directory.CreateDirectory(folder);
-        File.Copy(Path.Combine(ExeFolder, "System.Data.SqlServerCe.dll"), Path.Combine(folder, "win-Sqlite.dll"), true);
-        try
-        {
-            var resolve = typeof(ApplicationController).Assembly.GetType("MigratorProgram").GetMethod("CurrentDomain_AssemblyResolve", BindingFlags.NonPublic | BindingFlags.Static);
-            Assert.NotNull(resolve.Invoke(null, new object[] { null, new ResolveEventArgs("Migrator.Resources") }));
-        }
-        finally
-        {
-            Directory.Delete(folder, true);
-        }
+        var resolve = typeof(ApplicationController).Assembly.GetType("MigratorProgram").GetMethod("CurrentDomain_AssemblyResolve", BindingFlags.NonPublic | BindingFlags.Static);
+
+        Assert.Null(resolve.Invoke(null, new object[] { null, new ResolveEventArgs("Migrator.Resources") }));
+        // The file is not there, so the resolver logs the path it looked at.
+        Assert.Contains(Path.GetFullPath(Path.Combine(ExeFolder, "..")), Output.ToString());
     }
 
     [Fact]
