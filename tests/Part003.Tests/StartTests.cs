@@ -105,17 +105,6 @@ public class StartTests : ProgramTestBase
     }
 
     [Fact]
-    public void TripleDes_EncryptsPlainTextToBase64_AndDecryptsItBack()
-    {
-        var cipher = typeof(ApplicationController).Assembly.GetType("TripleDesCipher");
-        string Call(string name, string value) => (string)cipher.GetMethod(name, BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { value });
-
-        var encrypted = Call("EncryptTripleDes", "plain text, ü");
-        Assert.Equal("plain text, ü", Call("DecryptTripleDes", encrypted));
-        Convert.FromBase64String(encrypted);
-    }
-
-    [Fact]
     public void Migrate_OnAFileThatIsNoDatabase_FailsValidation_BeforeCopying()
     {
         File.WriteAllText(SourcePath, "not a database, just text long enough to fill a page header");

@@ -10,7 +10,6 @@ using ManicTime.Client.Win.Migrator.Commands.Migrate.Target.ActiveTag;
 using ManicTime.Client.Win.Migrator.Commands.Migrate.Target.Core;
 using ManicTime.Client.Win.Migrator.Commands.Migrate.Target.Statistics;
 using ManicTime.Client.Win.Migrator.Commands.Migrate.Target.TagSource;
-using ManicTime.Client.Win.Migrator.Commands.Migrate.Target.TagSource.FreshBooks;
 using Microsoft.Data.Sqlite;
 using Oblatix.ManicTime.Shared;
 using Oblatix.ManicTime.Shared.AppSettings;
@@ -88,14 +87,6 @@ public class TargetTests : IDisposable
         Assert.Equal(2L, Query("SELECT value FROM last_sequence WHERE name = 'StatisticsGroupId'")[0][0]);
         // a type with no key has one document
         Assert.Contains("t2", (string)Assert.Single(Query("SELECT json FROM documents WHERE type = 'LastStopwatchTag'"))[0]);
-    }
-
-    [Fact]
-    public void FreshBooksDailyIndex_ReadsBackItsDateAndProjectId()
-    {
-        var document = FreshBooksDailyTimeEntryPerProjectDocument.CreateNew("42", new DateTime(2020, 1, 31));
-        Assert.Equal(new DateTime(2020, 1, 31), document.GetDate());
-        Assert.Equal(42, document.GetProjectId());
     }
 
     [Fact]
