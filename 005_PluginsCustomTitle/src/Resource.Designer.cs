@@ -52,7 +52,7 @@ namespace Plugins.CustomTitle {
         /// </summary>
         internal static string Message {
             get {
-                return ResourceManager.GetString("Message", resourceCulture);
+                return ResourceManager.GetString("LogFormat", resourceCulture);
             }
         }
     }
