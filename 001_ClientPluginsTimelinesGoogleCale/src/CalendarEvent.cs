@@ -28,27 +28,27 @@ namespace ClientPlugins.Timelines.GoogleCalendar
             calEvent.Location = googleEvent.Location;
             calEvent.Description = googleEvent.Description;
 
-            DateTime? googleStartEventOffsetTime = googleEvent.Start.DateTime;
+            DateTime? googleEventTime = googleEvent.Start.DateTime;
             // IsAllDay is true for date-only events, which have no Start.DateTime, and false for
             // timed ones.
-            calEvent.IsAllDay = googleStartEventOffsetTime == null
+            calEvent.IsAllDay = googleEventTime == null
                 ? true
                 : false;
 
-            googleStartEventOffsetTime = googleEvent.Start.DateTime;
+            googleEventTime = googleEvent.Start.DateTime;
             // Date-only events have no DateTime, so the Date string is parsed; RoundtripKind keeps
             // any kind marker in the text instead of converting to local time.
-            calEvent.StartTime = googleStartEventOffsetTime == null
+            calEvent.StartTime = googleEventTime == null
                 ? DateTime.Parse(googleEvent.Start.Date, null,
                     System.Globalization.DateTimeStyles.RoundtripKind)
-                : googleStartEventOffsetTime.Value;
+                : googleEventTime.Value;
 
-            googleStartEventOffsetTime = googleEvent.End.DateTime;
+            googleEventTime = googleEvent.End.DateTime;
             // End is resolved the same way as start; a date-only end comes from End.Date.
-            calEvent.EndTime = googleStartEventOffsetTime == null
+            calEvent.EndTime = googleEventTime == null
                 ? DateTime.Parse(googleEvent.End.Date, null,
                     System.Globalization.DateTimeStyles.RoundtripKind)
-                : googleStartEventOffsetTime.Value;
+                : googleEventTime.Value;
 
             return calEvent;
         }
