@@ -18,10 +18,10 @@ namespace ClientPlugins.Timelines.GoogleCalendar
             service = googleCalendarService;
         }
 
-        public Activity[] GetEvents(string timelineKey, Func<Group> createGroup, Func<Activity> createActivity,
+        public Activity[] GetEvents(string userId, Func<Group> createGroup, Func<Activity> createActivity,
             string[] calendarIds, DateTime from, DateTime to)
         {
-            return service.GetEvents(timelineKey, from, to, calendarIds)
+            return service.GetEvents(userId, from, to, calendarIds)
                 .SelectMany(gcal => gcal.CalendarEvents
                     .Where(calEvt => calEvt.EndTime >= from && calEvt.StartTime <= to)
                     .Select(calEvt =>
