@@ -144,7 +144,7 @@ namespace Part001.Tests
 
         // The step Continue hands to WPF's dispatcher.
         private static bool Continue(AddGoogleCalendarTimelineViewModel page) => (bool)typeof(AddGoogleCalendarTimelineViewModel)
-            .GetMethod("ApplyChangesCore", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(page, null);
+            .GetMethod("ApplyChanges", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(page, null);
 
         private Activity[] Fetch(string userId, params string[] calendarIds)
         {

@@ -316,12 +316,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
 
 		private bool ApplyChangesOnUiThread()
 		{
-			return Application.Current.Dispatcher.Invoke(new Func<bool>(this.ApplyChangesCore));
-		}
-
-		private bool ApplyChangesCore()
-		{
-			return this.ApplyChanges();
+			return Application.Current.Dispatcher.Invoke(new Func<bool>(this.ApplyChanges));
 		}
 	}
 }
