@@ -239,7 +239,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
 		{
 			// Runs on a pool thread, then ApplyChangesOnUiThread marshals back to the dispatcher,
 			// because ApplyChanges sets bound properties and the wizard state.
-			return await Task.Factory.StartNew(new Func<bool>(this.ApplyChangesOnUiThread));
+			return await Task.Factory.StartNew(this.ApplyChangesOnUiThread);
 		}
 
 		public override bool IsLastPage
@@ -316,7 +316,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
 
 		private bool ApplyChangesOnUiThread()
 		{
-			return Application.Current.Dispatcher.Invoke(new Func<bool>(this.ApplyChanges));
+			return Application.Current.Dispatcher.Invoke(this.ApplyChanges);
 		}
 	}
 }
