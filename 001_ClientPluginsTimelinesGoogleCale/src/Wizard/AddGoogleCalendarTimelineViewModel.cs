@@ -217,11 +217,11 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
 				{
 					// Preselects calendars already saved on the timeline; ids no longer in the
 					// list are dropped when the timeline is next saved.
-					EnumerableHelper.Each(this.CalendarList, _ =>
+					EnumerableHelper.Each(this.CalendarList, calendar =>
 					{
-						if (timeline.CalendarsIds.Contains(_.Id))
+						if (timeline.CalendarsIds.Contains(calendar.Id))
 						{
-							_.IsSelected = true;
+							calendar.IsSelected = true;
 						}
 					});
 				}
@@ -284,7 +284,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
 
 			// A null list, before calendars load, counts as no selection and produces the same
 			// error.
-			var selectedCalendars = (this.CalendarList ?? new GoogleCalendarListItem[0]).Where(_ => _.IsSelected).ToArray();
+			var selectedCalendars = (this.CalendarList ?? new GoogleCalendarListItem[0]).Where(calendar => calendar.IsSelected).ToArray();
 			if (selectedCalendars.Any() == false)
 			{
 				this.Error = new ApplicationException(Strings.ClientPlugins_Timelines_GoogleCalendar_AddGoogle_CalendarOrUserMustBeSelected);
@@ -292,7 +292,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
 				return false;
 			}
 
-			timeline.CalendarsIds = selectedCalendars.Select(_ => _.Id).ToArray();
+			timeline.CalendarsIds = selectedCalendars.Select(calendar => calendar.Id).ToArray();
 
 			// A new timeline goes into AddedTimelines and an edited one into UpdatedTimelines, so
 			// both are written when the wizard finishes.
