@@ -166,13 +166,13 @@ namespace ClientPlugins.Timelines.OutlookCalendar
 
                 object outlookSession = CallMethod(outLook, "Session", BindingFlags.GetProperty);
 
-                object outlookNspNamespace = CallMethod(outLook, "GetNamespace", BindingFlags.InvokeMethod, "MAPI");
+                object mapiNamespace = CallMethod(outLook, "GetNamespace", BindingFlags.InvokeMethod, "MAPI");
 
                 // Categories are optional. On a COM failure or a category without a known colour,
                 // events fall back to each calendar's default group.
                 try
                 {
-                    IEnumerable outlookCategories = (IEnumerable) CallMethod(outlookNspNamespace, "Categories", BindingFlags.GetProperty);
+                    IEnumerable outlookCategories = (IEnumerable) CallMethod(mapiNamespace, "Categories", BindingFlags.GetProperty);
                     foreach (object outlookCategory in outlookCategories)
                     {
                         Group group = getNewGroup();
@@ -198,11 +198,11 @@ namespace ClientPlugins.Timelines.OutlookCalendar
                 {
                     // A null CalendarId means the default folder of the MAPI namespace; otherwise
                     // the folder is looked up by entry ID.
-                    object outlookItems = outlookCalendar.CalendarId == null
-                        ? CallMethod(outlookNspNamespace, "GetDefaultFolder", BindingFlags.InvokeMethod, 9)
+                    object outlookFolder = outlookCalendar.CalendarId == null
+                        ? CallMethod(mapiNamespace, "GetDefaultFolder", BindingFlags.InvokeMethod, 9)
                         : CallMethod(outlookSession, "GetFolderFromID", BindingFlags.InvokeMethod, outlookCalendar.CalendarId);
 
-                    object folderItems = CallMethod(outlookItems, "Items", BindingFlags.InvokeMethod);
+                    object folderItems = CallMethod(outlookFolder, "Items", BindingFlags.InvokeMethod);
 
                     // Each calendar gets its own default group, named and coloured after the
                     // calendar. TextData carries the calendar ID.
@@ -300,10 +300,10 @@ namespace ClientPlugins.Timelines.OutlookCalendar
                     Marshal.ReleaseComObject(restrictedEvents);
                     Marshal.ReleaseComObject(folderItems);
 
-                    Marshal.ReleaseComObject(outlookItems);
+                    Marshal.ReleaseComObject(outlookFolder);
                 }
 
-                Marshal.ReleaseComObject(outlookNspNamespace);
+                Marshal.ReleaseComObject(mapiNamespace);
                 Marshal.ReleaseComObject(outlookSession);
 
                 return result.ToArray();
