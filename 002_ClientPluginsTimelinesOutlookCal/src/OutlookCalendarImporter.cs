@@ -258,17 +258,16 @@ namespace ClientPlugins.Timelines.OutlookCalendar
                                 // group, named after whichever appears first. The colour comes
                                 // from the subject's hash, so it is stable only within one
                                 // process's hashing.
-                                String mapOfGroup = eventName;
-                                if (!groupsBySubject.ContainsKey(mapOfGroup.ToUpper()))
+                                if (!groupsBySubject.ContainsKey(eventName.ToUpper()))
                                 {
                                     Group group = getNewGroup();
-                                    group.Name = mapOfGroup;
+                                    group.Name = eventName;
                                     group.Id = group.Name;
-                                    group.Color = mapOfGroup.GetHashCode();
-                                    group.TextData = mapOfGroup;
-                                    groupsBySubject[mapOfGroup.ToUpper()] = group;
+                                    group.Color = eventName.GetHashCode();
+                                    group.TextData = eventName;
+                                    groupsBySubject[eventName.ToUpper()] = group;
                                 }
-                                activity.Group = groupsBySubject[mapOfGroup.ToUpper()];
+                                activity.Group = groupsBySubject[eventName.ToUpper()];
                             }
 
                             activity.Description = body;
