@@ -191,10 +191,10 @@ namespace ClientPlugins.Timelines.OutlookCalendar.Wizard
         {
             try
             {
-                var allCalendars = this.OutlookCalendars.Where(c => c.IsSelected).Select(ToCalendar).ToList();
+                var selectedCalendars = this.OutlookCalendars.Where(c => c.IsSelected).Select(ToCalendar).ToList();
                 // With nothing selected the method returns false without setting Error, so the
                 // status area appears with no exception to show.
-                if (allCalendars.Count() == 0)
+                if (selectedCalendars.Count() == 0)
                     return false;
 
                 OutlookCalendarTimeline timeline;
@@ -213,7 +213,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar.Wizard
                 // already replaced blank or unparsable text with "1". int.Parse still throws on
                 // values outside the int range, and the catch below reports that through Error.
                 timeline.SetUpdateInterval(TimeSpan.FromMinutes(string.IsNullOrWhiteSpace(this.UpdateInterval) ? 60 : int.Parse(this.UpdateInterval)));
-                timeline.OutlookCalendars = allCalendars;
+                timeline.OutlookCalendars = selectedCalendars;
                 timeline.UseCategories = this.UseCategories;
                 timeline.Description = "";
 
@@ -221,7 +221,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar.Wizard
                 // lands in the catch, so the page stays open and shows the error instead of saving
                 // a timeline that cannot load.
                 OutlookCalendarImporter.GetEvents(
-                    allCalendars,
+                    selectedCalendars,
                     this.UseCategories,
                     () => this.timelineEntityFactory.Create<Group>(timeline), 
                     () => this.timelineEntityFactory.Create<Activity>(timeline),
