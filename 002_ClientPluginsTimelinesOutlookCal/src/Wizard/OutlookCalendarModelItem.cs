@@ -32,7 +32,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar.Wizard
             {
                 // Compares references only, so assigning an equal but distinct folder still raises
                 // the change event.
-                if ((object)outlookCalendarFolder == (object)value)
+                if (outlookCalendarFolder == value)
                 {
                     return;
                 }
