@@ -47,7 +47,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar
             // The factory builds a new timeline each call, all sharing the one registered type;
             // the default display name is the type name.
             timelineTypeRegistry.RegisterTimelineFactory(TimelineTypeName, () => new OutlookCalendarTimeline(timelineType, TimelineTypeName,
-                LngName, timelineName => timelineName.TypeName));
+                LngName, timeline => timeline.TypeName));
             timelineTypeRegistry.RegisterTimelineType(timelineType);
 
             // Entities of this timeline are single-group activities, each created without a group.
