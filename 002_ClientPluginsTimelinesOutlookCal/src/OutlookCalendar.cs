@@ -11,10 +11,10 @@ namespace ClientPlugins.Timelines.OutlookCalendar
     /// </summary>
     public class OutlookCalendar
     {
+        public string Name { get; set; }
         /// <summary>
         /// Color is kept as the raw integer value of the calendar color.
         /// </summary>
-        public string Name { get; set; }
         public int Color { get; set; }
         public string OutlookCalendarId { get; set; }
 
