@@ -37,7 +37,7 @@ namespace Plugins.CustomTitle
                 if (!File.Exists(oldFilePath))
                     return;
 
-                if (File.ReadAllText(oldFilePath) == Resource.Message)
+                if (File.ReadAllText(oldFilePath) == Resource.DefaultRules)
                 {
                     File.Delete(oldFilePath);
                     return;
@@ -48,7 +48,7 @@ namespace Plugins.CustomTitle
                     EnsureDirectoryExists(newFilePath);
                     File.Copy(oldFilePath, newFilePath);
                 }
-                else if (File.ReadAllText(newFilePath) == Resource.Message)
+                else if (File.ReadAllText(newFilePath) == Resource.DefaultRules)
                 {
                     File.Delete(newFilePath);
                     File.Copy(oldFilePath, newFilePath);
@@ -69,7 +69,7 @@ namespace Plugins.CustomTitle
                     EnsureDirectoryExists(filePath);
                     // Writes the default resource text, which the migration check compares against
                     // to detect untouched files.
-                    File.WriteAllText(filePath, Resource.Message);
+                    File.WriteAllText(filePath, Resource.DefaultRules);
                     LogService.Instance.LogFormat("Custom Title: created rules file {0}", filePath);
                 }
             }

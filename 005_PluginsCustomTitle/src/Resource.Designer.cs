@@ -50,7 +50,7 @@ namespace Plugins.CustomTitle {
         /// <summary>
         ///   Looks up a localized string.
         /// </summary>
-        internal static string Message {
+        internal static string DefaultRules {
             get {
                 return ResourceManager.GetString("LogFormat", resourceCulture);
             }
