@@ -8,7 +8,9 @@ using Shared.Storage.Timelines;
 using Shared.Storage.Timelines.ChangeLogs;
 using Shared.Storage.Timelines.ChangeLogs.Indexes.EntityKey;
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
@@ -39,7 +41,7 @@ internal partial class MigrationStartupService : IStartupService
         {
             var importState = new TimelineImportState();
             importState.Context = context;
-            LogWriter2.Write(StringTable.Get(11314), TextFormatter.Format(ValueFormatter.Format(TimelineKeyProvider.GetKey(importState.Context.Timeline))));
+            Debug.WriteLine(StringTable.Get(11314) + importState.Context.Timeline.TimelineKey);
             // This check comes before the change log is loaded, so nothing is read or written for
             // a timeline with no processed items.
             if (processedCount == 0)
@@ -47,68 +49,65 @@ internal partial class MigrationStartupService : IStartupService
 
             // Integer division, so the share truncates. With a factor of 100, processedCount 3 and
             // totalCount 10, the share is 300 / 10 = 30.
-            importState.ReportProgress = SequenceFactory.CreateProgress(progressReport, processedCount, ConstantProvider.GetFactor(3) * processedCount / totalCount);
+            importState.ReportProgress = progressReport.GetReporter(processedCount, ConstantProvider.GetFactor(3) * processedCount / totalCount);
 
-            SqlChangeLog sqlChangeLog = await SqlChangeLogQuery.Load(
-                    targetCoreDatabase,
+            importState.ChangeLog = await targetCoreDatabase.GetChangeLogAsync(
                     importState.Context.Transaction,
-                    SourceKeyResolver.Resolve(importState.Context.Timeline),
+                    importState.Context.Timeline.TimelineKey,
                     importState.Context.CancelToken)
                 .ConfigureAwait(false);
 
-            importState.ChangeLog = sqlChangeLog;
             var recordIdMap = new Dictionary<int, int>();
             var entryIdMap = new Dictionary<int, int>();
             var keyIdMap = new Dictionary<int, int>();
             var nameMap = new Dictionary<int, string>();
-            importState.PendingChanges = ChangeIdentifierFactory.Create();
-            Dictionary<string, int> nameIdMap = KeyIndexBuilder.Create(KeyIndexSource.GetComparer());
-            Dictionary<string, int> keyNameIdMap = StringIndexBuilder.Create();
+            importState.PendingChanges = new ConcurrentQueue<Change>();
+            Dictionary<string, int> nameIdMap = new Dictionary<string, int>(StringComparer.Ordinal);
+            Dictionary<string, int> keyNameIdMap = new Dictionary<string, int>();
             importState.LastIndex = 0;
             importState.TotalDuration = 0;
-            importState.EntityKeys = EntityKeyFactory.Create();
+            importState.EntityKeys = new List<EntityKeyItem>();
             Action<Change> changeHandler = importState.EnqueueChange;
-            Change[] changes = ChangeLogReader.Read(
-                this,
-                SchemaNameReader.GetSchemaName(sourceTimeline),
-                TimelineKeyProvider.GetKey(importState.Context.Timeline),
+            Change[] changes = MigrateChangeLogs(
+                sourceTimeline.TypeName,
+                FindSchema(sourceTimeline.TypeName),
                 recordIdMap,
                 entryIdMap,
                 nameMap,
                 nameIdMap,
                 importState.Context.CancelToken);
 
-            // The first and last sequences and the highest change id are taken before the writer
-            // runs, because the writer continues numbering from lastSequence and maxChangeId.
+            // The first and last sequences and the highest change id are taken before
+            // MigrateFolderChanges runs, because it continues numbering from lastSequence and
+            // maxChangeId.
             Change firstChange = changes.FirstOrDefault();
-            RandomSequence firstSequence = firstChange == null ? null : RandomSequenceFactory.FromChange(firstChange);
+            RandomSequence firstSequence = firstChange == null ? null : firstChange.RandomSequence;
             Change lastChange = changes.LastOrDefault();
-            RandomSequence lastSequence = lastChange == null ? null : RandomSequenceFactory.FromChange(lastChange);
+            RandomSequence lastSequence = lastChange == null ? null : lastChange.RandomSequence;
             int maxChangeId = changes.Any()
                 ? changes.Max<Change>(DelegateCache.Instance.SelectChange)
                 : 0;
             EnumerableHelper.Each(changes, changeHandler);
 
-            Change[] writtenChanges = ChangeLogWriter.Write(
-                this,
-                SchemaNameReader.GetSchemaName(sourceTimeline),
-                SourceActivityResolver.Resolve(sourceTimeline),
+            Change[] writtenChanges = MigrateFolderChanges(
+                sourceTimeline.TypeName,
+                sourceTimeline.TimelineId,
                 recordIdMap,
                 lastSequence,
                 maxChangeId,
                 importState.Context.CancelToken);
 
-            // Written changes supply the first sequence only when the read step produced none, so
-            // the earliest known change always stays first.
+            // Written changes supply the first sequence only when MigrateChangeLogs produced none,
+            // so the earliest known change always stays first.
             if (firstSequence == null)
             {
                 Change firstWritten = writtenChanges.FirstOrDefault();
-                firstSequence = firstWritten == null ? null : RandomSequenceFactory.FromChange(firstWritten);
+                firstSequence = firstWritten == null ? null : firstWritten.RandomSequence;
             }
             Change lastWritten = writtenChanges.LastOrDefault();
-            // Falls back to the earlier sequence when the writer returns nothing, so later imports
-            // still continue from the last known change.
-            lastSequence = (lastWritten == null ? null : RandomSequenceFactory.FromChange(lastWritten)) ?? lastSequence;
+            // Falls back to the earlier sequence when MigrateFolderChanges returns nothing, so later
+            // imports still continue from the last known change.
+            lastSequence = (lastWritten == null ? null : lastWritten.RandomSequence) ?? lastSequence;
             maxChangeId = writtenChanges.Any()
                 ? writtenChanges.Max<Change>(DelegateCache.Instance.ChangeSortKey)
                 : maxChangeId;
@@ -119,7 +118,7 @@ internal partial class MigrationStartupService : IStartupService
             try
             {
                 IEnumerable<SourceActivity[]> batches = EnumerableHelper.Batch(
-                    ActivityBatchSource.Read(sourceDatabaseReader, SourceActivityResolver.Resolve(sourceTimeline), importState.Context.CancelToken),
+                    ReadActivitiesWithGroupIds(sourceDatabaseReader, sourceTimeline.TimelineId, importState.Context.CancelToken),
                     ConstantProvider.GetValue(17));
                 // Each batch is imported while the previous batch is still being saved. This
                 // overlap is why the flush task is awaited before the next save starts.
@@ -133,10 +132,9 @@ internal partial class MigrationStartupService : IStartupService
 
                     using (ConnectionFactory2.BeginScope(StringTable.Get(11291), null))
                     {
-                        Change[] importedChanges = ActivityImporter.Import(
-                            this,
-                            SchemaNameReader.GetSchemaName(sourceTimeline),
-                            TimelineKeyProvider.GetKey(importState.Context.Timeline),
+                        Change[] importedChanges = CollectActivityChanges(
+                            importState.Context.Timeline.TimelineKey,
+                            FindSchema(sourceTimeline.TypeName),
                             activities,
                             recordIdMap,
                             entryIdMap,
@@ -153,8 +151,8 @@ internal partial class MigrationStartupService : IStartupService
                         // import continues from them; a batch that yields none keeps them.
                         if (importedChanges.Any())
                         {
-                            firstSequence = firstSequence ?? SequenceRangeFactory.FromChange(importedChanges.First());
-                            lastSequence = SequenceRangeFactory.FromChange(importedChanges.Last());
+                            firstSequence = firstSequence ?? importedChanges.First().RandomSequence;
+                            lastSequence = importedChanges.Last().RandomSequence;
                             maxChangeId = importedChanges.Max<Change>(DelegateCache.Instance.ChangeIdKey);
                         }
                         EnumerableHelper.Each(importedChanges, changeHandler);
@@ -170,7 +168,7 @@ internal partial class MigrationStartupService : IStartupService
 
                     // The save runs in the background so the next batch can be read and imported
                     // meanwhile.
-                    flushTask = TaskRunner.Run(importState.SaveChangesAsync, importState.Context.CancelToken);
+                    flushTask = Task.Run(importState.SaveChangesAsync, importState.Context.CancelToken);
                     // Reopened so the read of the next batch is covered by its own scope.
                     activityScope = ConnectionFactory2.BeginScope(StringTable.Get(11305), null);
                 }
@@ -192,56 +190,53 @@ internal partial class MigrationStartupService : IStartupService
 
             using (ConnectionFactory2.BeginScope(StringTable.Get(11358), null))
             {
-                Tuple<int, int> counts = await ChangeLogSqlQuery.ExecuteAsync(
-                        this,
-                        importState.Context.Transaction,
-                        importState.PendingChanges,
+                Tuple<int, int> counts = await MigrateChangesAsync(
                         importState.LastIndex,
-                        ChangeLogIdProvider.GetId(importState.ChangeLog),
-                        ChangeLogIdFormatter.Format(ChangeLogBuilder.Build(importState.ChangeLog)),
+                        importState.PendingChanges,
+                        importState.ChangeLog.Id,
                         true,
+                        importState.Context.Transaction,
+                        importState.ChangeLog.Key,
                         importState.Context.CancelToken)
                     .ConfigureAwait(false);
-                // The pending count from the query decides below whether leftover entries are
-                // removed.
-                importState.LastIndex = ChangeCountReader.Read(counts);
+                // The last content row id written decides below whether the change log's
+                // sequence is stored.
+                importState.LastIndex = counts.Item1;
             }
 
-            ProgressTracker.Complete(importState.ReportProgress, processedCount);
+            importState.ReportProgress(processedCount);
 
             // The merged log is written only when at least one change was read, written or
             // imported.
             if (firstSequence != null)
             {
-                SqlChangeLog mergedChangeLog = TimelineWriter.Build(
-                    SequenceMerger.Merge(
-                        TimelineChangeMerger.Merge(ChangeLogBuilder.Build(importState.ChangeLog), firstSequence, lastSequence, null),
+                SqlChangeLog mergedChangeLog = SqlChangeLogFactory.Create(
+                    LastChangeIdMerger.Merge(
+                        SequenceRangeMerger.Merge(importState.ChangeLog, firstSequence, lastSequence, null),
                         maxChangeId),
-                    ChangeLogIdProvider.GetId(importState.ChangeLog));
-                importState.ChangeLog = await TimelineEntryWriter.WriteAsync(
-                        targetCoreDatabase,
+                    importState.ChangeLog.Id);
+                importState.ChangeLog = await targetCoreDatabase.UpdateChangeLogAsync(
                         importState.Context.Transaction,
                         mergedChangeLog,
                         importState.Context.CancelToken)
                     .ConfigureAwait(false);
             }
 
-            // Leftover entries are removed only when the query reported some still pending.
+            // The sequence is stored only when at least one content row was written.
             if (importState.LastIndex > 0)
             {
-                await ChangeLogQueryBuilder.ExecuteAsync(
-                        targetCoreDatabase,
+                await targetCoreDatabase.SetSequenceAsync(
                         importState.Context.Transaction,
-                        StringFormatter.Concat(
+                        string.Concat(
                             StringTable.Get(11268),
-                            ChangeLogIdFormatter.Format(ChangeLogBuilder.Build(importState.ChangeLog)),
+                            importState.ChangeLog.Key,
                             StringTable.Get(11498)),
                         importState.LastIndex,
                         importState.Context.CancelToken)
                     .ConfigureAwait(false);
             }
 
-            return Tuple.Create(ChangeLogBuilder.Build(importState.ChangeLog), EntityKeyItemsBuilder.Build(importState.EntityKeys));
+            return Tuple.Create((ChangeLog)importState.ChangeLog, importState.EntityKeys.ToArray());
         }
     }
 }

@@ -1,3 +1,4 @@
+using System.Diagnostics;
 using System.Threading;
 using System.Threading.Tasks;
 using Oblatix.ManicTime.Shared.StartupServices;
@@ -25,7 +26,7 @@ internal partial class MigrationStartupService : IStartupService
         // ends, including when a write throws or the token is cancelled.
         using (ConnectionFactory2.Create(StringTable.Get(11502), null))
         {
-            LogWriter.Write(MessageFormatter.Format(StringTable.Get(11487)));
+            Debug.WriteLine(StringTable.Get(11487));
 
             // Groups are loaded in full before any write, then created one at a time in load
             // order; an empty array writes nothing.
@@ -42,7 +43,7 @@ internal partial class MigrationStartupService : IStartupService
     {
         using (ConnectionFactory2.Create(StringTable.Get(11463), null))
         {
-            LogWriter.Write(MessageFormatter.Format(StringTable.Get(11441)));
+            Debug.WriteLine(StringTable.Get(11441));
 
             // Timesheets are read with the same migrationInfo that the activities step received,
             // and are written one by one after all are loaded.
@@ -59,7 +60,7 @@ internal partial class MigrationStartupService : IStartupService
     {
         using (ConnectionFactory2.Create(StringTable.Get(11417), null))
         {
-            LogWriter.Write(MessageFormatter.Format(StringTable.Get(11402)));
+            Debug.WriteLine(StringTable.Get(11402));
 
             // Each of the four records is optional in the source store; a null result is skipped
             // rather than written, so a store with none of them still completes this step.

@@ -2,10 +2,12 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
+using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using Oblatix.ManicTime.Shared.StartupServices;
 using ManicTime.Client.Win.Migrator.Commands.Migrate.Source;
+using Newtonsoft.Json;
 using Shared.Storage.Databases;
 using Shared.Storage.Databases.Sql.Timelines;
 using Shared.Storage.Serialization.Dtos;
@@ -20,7 +22,7 @@ internal partial class MigrationStartupService : IStartupService
     {
         internal Pair<int, Change[]> CreateChangePair(Change[] changes, int index)
         {
-            return SingletonHolder316.Create(index, changes);
+            return new Pair<int, Change[]>(index, changes);
         }
 
         /// <summary>
@@ -29,20 +31,20 @@ internal partial class MigrationStartupService : IStartupService
         /// </summary>
         internal Triple<int, Change[], byte[]> SerializeChangePair(Pair<int, Change[]> pair)
         {
-            return SingletonHolder320.Create(
-                SingletonHolder317.GetIndex(pair),
-                SingletonHolder318.GetChanges(pair),
-                SingletonHolder319.Serialize(SingletonHolder318.GetChanges(pair).Select<Change, ChangeDto>(ChangeDto.CreateFrom).ToArray()));
+            return new Triple<int, Change[], byte[]>(
+                pair.Item1,
+                pair.Item2,
+                Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(pair.Item2.Select<Change, ChangeDto>(ChangeDto.CreateFrom).ToArray())));
         }
 
         internal int ComputeChecksum(Triple<int, Change[], byte[]> item)
         {
-            return SingletonHolder321.Compute(item);
+            return item.Item1;
         }
 
         internal bool IsActivityChange(Change change)
         {
-            return StringMatcher.Matches(SingletonHolder273.GetTableName(change), EntityTypes.Activity);
+            return string.Equals(change.EntityType, EntityTypes.Activity);
         }
 
         /// <summary>
@@ -50,59 +52,52 @@ internal partial class MigrationStartupService : IStartupService
         /// </summary>
         internal bool HasValidActivityId(SourceActivity activity)
         {
-            int? id = SingletonHolder239.GetId(activity);
-            return NullableIntChecker.HasValue(ref id);
+            return activity.GroupId.HasValue;
         }
 
         internal int GetActivityId(SourceActivity activity)
         {
-            int? id = SingletonHolder239.GetId(activity);
-            return SingletonHolder200.GetValue(ref id);
+            return activity.GroupId.Value;
         }
 
         internal bool HasValidActivityParentId(SourceActivity activity)
         {
-            int? parentId = SingletonHolder238.GetParentId(activity);
-            return NullableIntChecker.HasValue(ref parentId);
+            return activity.GroupListId.HasValue;
         }
 
         internal int GetActivityParentId(SourceActivity activity)
         {
-            int? parentId = SingletonHolder238.GetParentId(activity);
-            return SingletonHolder200.GetValue(ref parentId);
+            return activity.GroupListId.Value;
         }
 
         internal IEnumerable<int> GetGroupIds(SourceGroupList groupList)
         {
-            return SingletonHolder250.GetGroupIds(groupList);
+            return groupList.GroupIds;
         }
 
         internal bool HasValidGroupId(SourceGroup group)
         {
-            int? id = SingletonHolder261.GetId(group);
-            return NullableIntChecker.HasValue(ref id);
+            return group.FolderId.HasValue;
         }
 
         internal int GetGroupId(SourceGroup group)
         {
-            int? id = SingletonHolder261.GetId(group);
-            return SingletonHolder200.GetValue(ref id);
+            return group.FolderId.Value;
         }
 
         internal int GetTimelineStatus(SourceTimeline timeline)
         {
-            // Status is 0 only when the timeline key equals this string-table entry; any other key
-            // gets ConstantProvider.Get(4).
-            return SelfHolder045.AreEqual(TimelineKeyReader.GetKey(timeline), StringTable.Get(12053))
+            // Status is 0 only when the timeline's type name equals this string-table entry; any
+            // other name gets ConstantProvider.Get(4).
+            return string.Equals(timeline.TypeName, StringTable.Get(12053))
                 ? 0
                 : ConstantProvider.Get(4);
         }
 
         internal int GetApplicationTimelineStatus(SourceTimeline timeline)
         {
-            // Status is 0 only for timelines whose schema name matches the formatted application
-            // schema.
-            return SelfHolder045.AreEqual(SchemaNameReader.GetSchemaName(timeline), TextFormatter.Format(ValueFormatter.Format(ChangeLogSchemas.Application)))
+            // Status is 0 only for timelines whose schema name is the application schema's name.
+            return string.Equals(timeline.TypeName, ChangeLogSchemas.Application.Name)
                 ? 0
                 : ConstantProvider.Get(4);
         }
@@ -137,9 +132,9 @@ internal partial class MigrationStartupService : IStartupService
         internal void EnqueueChange(Change change)
         {
             PendingChanges.Enqueue(change);
-            if (SingletonHolder300.Matches(SingletonHolder273.GetTableName(change), EntityTypes.Activity))
+            if (string.Equals(change.EntityType, EntityTypes.Activity))
             {
-                EntityKeys.Add(SingletonHolder377.Create(change, TimelineKeyProvider.GetKey(Context.Timeline)));
+                EntityKeys.Add(new EntityKeyItem(change.EntityType, Context.Timeline.TimelineKey, change.RandomSequence.StorageId, change.EntityId));
             }
         }
 
@@ -149,22 +144,21 @@ internal partial class MigrationStartupService : IStartupService
             {
                 // The insert joins the shared transaction and honours the context's cancel token,
                 // so a cancelled or failed batch is part of that one transaction.
-                var result = await ChangeLogSqlQuery.InsertAsync(
-                    Context.Owner,
-                    Context.Transaction,
-                    PendingChanges,
+                var result = await Context.Owner.MigrateChangesAsync(
                     LastIndex,
-                    ChangeLogIdProvider.GetId(ChangeLog),
-                    ChangeLogIdFormatter.Format(ChangeLogBuilder.Build(ChangeLog)),
+                    PendingChanges,
+                    ChangeLog.Id,
                     false,
+                    Context.Transaction,
+                    ChangeLog.Key,
                     Context.CancelToken).ConfigureAwait(false);
 
                 // The next batch continues from the index read back from this insert's result, so
                 // batches must be saved one after another, never concurrently.
-                LastIndex = ChangeCountReader.Read(result);
+                LastIndex = result.Item1;
                 // TotalDuration is a running total across all batches, so progress reports
                 // cumulative work rather than this batch's amount.
-                TotalDuration = TotalDuration + SingletonHolder384.Read(result);
+                TotalDuration = TotalDuration + result.Item2;
                 ReportProgress(TotalDuration);
             }
         }

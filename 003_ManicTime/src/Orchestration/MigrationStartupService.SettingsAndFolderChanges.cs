@@ -67,7 +67,7 @@ internal partial class MigrationStartupService : IStartupService {
         CancellationToken cancellationToken
     ) {
         using var _ = s_logger.LogProfileDebug($"Migration {nameof(MigrateChangeLogs)} Ok");
-        if (sourceServerPath.AreEquals(ChangeLogSchemas.Document)) {
+        if (string.Equals(sourceServerPath, ChangeLogSchemas.Document.Name)) {
             var folderTemplate = new {
                 fippFolderNameSourceKeys = new[] {
                     DocumentFolderKeys.WebSites,
@@ -119,7 +119,7 @@ internal partial class MigrationStartupService : IStartupService {
             return changeList.ToArray();
         }
 
-        if (sourceServerPath.AreEquals(ChangeLogSchemas.ComputerUsage)) {
+        if (string.Equals(sourceServerPath, ChangeLogSchemas.ComputerUsage.Name)) {
             var groupTemplate = new {
                 fippFolderNameSourceKeys = new[] {
                     ComputerUsageKeys.Active,
@@ -227,7 +227,7 @@ internal partial class MigrationStartupService : IStartupService {
                 sourceServerPath,
                 sourceFolder.FolderId,
                 filteredTagFolderIds,
-                sourceFolders.Where(o => o.FolderId.IsInIds(filteredFolders)).ToDictionary(o => o.FolderId),
+                sourceFolders.Where(o => filteredFolders.Contains(o.FolderId)).ToDictionary(o => o.FolderId),
                 changeList,
                 ref randomSequence,
                 ref dbFallbackId

@@ -18,6 +18,7 @@ using Shared.Storage.QuickBooksSettings;
 using Shared.Storage.Sqlite;
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
@@ -32,7 +33,7 @@ internal partial class MigrationStartupService : IStartupService
 	{
 		using (ConnectionFactory2.Open(StringTable.Get(11633), null))
 		{
-			LogWriter.Info(MessageFormatter.Format(StringTable.Get(11622)));
+			Debug.WriteLine(StringTable.Get(11622));
 			RecentSearches recentSearches = RecentSearchSourceReader.Read(sourceDatabaseReader, migrationInfo, cancellationToken);
 			// A null result means there is nothing to copy; the using block still disposes the
 			// connection on this early return.
@@ -40,7 +41,7 @@ internal partial class MigrationStartupService : IStartupService
 			{
 				return;
 			}
-			await RecentSearchTargetWriter.SaveAsync(recentSearchesDatabase, recentSearches, cancellationToken).ConfigureAwait(false);
+			await recentSearchesDatabase.SaveAsync(recentSearches, cancellationToken).ConfigureAwait(false);
 		}
 	}
 
@@ -48,14 +49,14 @@ internal partial class MigrationStartupService : IStartupService
 	{
 		using (ConnectionFactory2.Open(StringTable.Get(11585), null))
 		{
-			LogWriter.Info(MessageFormatter.Format(StringTable.Get(11562)));
+			Debug.WriteLine(StringTable.Get(11562));
 			QuickBooksSettings quickBooksSettings = QuickBooksSettingsSourceReader.Read(sourceDatabaseReader, cancellationToken);
 			// As above, a null result skips the save and nothing is written for these settings.
-			if ((object)quickBooksSettings == null)
+			if (quickBooksSettings == null)
 			{
 				return;
 			}
-			await QuickBooksSettingsTargetWriter.SaveAsync(quickBooksSettingsDatabase, quickBooksSettings, cancellationToken).ConfigureAwait(false);
+			await quickBooksSettingsDatabase.SaveAsync(quickBooksSettings, cancellationToken).ConfigureAwait(false);
 		}
 	}
 
@@ -63,15 +64,15 @@ internal partial class MigrationStartupService : IStartupService
 	{
 		using (ConnectionFactory2.Open(StringTable.Get(11529), null))
 		{
-			LogWriter.Info(MessageFormatter.Format(StringTable.Get(11524)));
-			DynamicSettings settings = SelfHolder017.Get();
+			Debug.WriteLine(StringTable.Get(11524));
+			DynamicSettings settings = new DynamicSettings();
 			// Each step takes the settings by reference and the next step sees its changes, so
 			// reordering these calls can change which value ends up saved.
 			MigrateSettings(migrationInfo, ref settings, cancellationToken);
 			ApplyStoredVersion(ref settings, cancellationToken);
 			ApplyTagShortcuts(ref settings, cancellationToken);
 			ApplyPinnedTags(ref settings, cancellationToken);
-			await SettingsTargetWriter.SaveAsync(settingsDatabase, settings, cancellationToken).ConfigureAwait(false);
+			await settingsDatabase.SaveAsync(settings, cancellationToken).ConfigureAwait(false);
 		}
 	}
 
@@ -79,27 +80,27 @@ internal partial class MigrationStartupService : IStartupService
 	{
 		using (ConnectionFactory2.Open(StringTable.Get(11758), null))
 		{
-			LogWriter.Info(MessageFormatter.Format(StringTable.Get(11743)));
-			Tuple<int, TagSourceInstanceDocument>[] tagPairs = TagSourceInstanceSourceReader.Read(sourceDatabaseReader, migrationInfo, cancellationToken);
-			Dictionary<int, int> tagIdMap = DictionaryFactory2.Create();
+			Debug.WriteLine(StringTable.Get(11743));
+			Tuple<int, TagSourceInstanceDocument>[] tagPairs = TagSourceHelper.CreateTagSourceInstanceDocuments(sourceDatabaseReader, migrationInfo, cancellationToken);
+			Dictionary<int, int> tagIdMap = new Dictionary<int, int>();
 			foreach (Tuple<int, TagSourceInstanceDocument> pair in tagPairs)
 			{
 				int tagId = pair.Item1;
 				TagSourceInstanceDocument document = pair.Item2;
 				// Sources are saved one at a time, each awaited, so the map grows in the order the
 				// reader returned them.
-				TagSourceInstanceDocument savedDocument = await TagSourceInstanceTargetWriter.SaveAsync(tagSourceInstanceDatabase, document, cancellationToken).ConfigureAwait(false);
-				// Records the old id against the id of the document as returned by the writer, not
+				TagSourceInstanceDocument savedDocument = await tagSourceInstanceDatabase.SaveAsync(document, cancellationToken).ConfigureAwait(false);
+				// Records the old id against the id of the document as returned by the store, not
 				// the one read from the source, so the map holds the ids given by the new store.
-				TagIdMapWriter.Add(tagIdMap, tagId, TagSourceInstanceDocumentAccessor.GetId(savedDocument));
+				tagIdMap[tagId] = savedDocument.TagSourceInstanceId;
 			}
 			// Combinations are read only after every tag source is saved, because the reader takes
 			// the filled map from old ids to new ids; running this before the loop above would
 			// hand it an empty map.
-			TagCombinationListDto[] combinations = TagCombinationSourceReader.Read(sourceDatabaseReader, tagIdMap, cancellationToken);
+			TagCombinationListDto[] combinations = TagSourceHelper.CreateTagSourceInstanceCacheDocuments(sourceDatabaseReader, tagIdMap, cancellationToken);
 			foreach (TagCombinationListDto combination in combinations)
 			{
-				await TagCombinationTargetWriter.SaveAsync(tagCombinationListDatabase, combination, cancellationToken).ConfigureAwait(false);
+				await tagCombinationListDatabase.SaveAsync(combination, cancellationToken).ConfigureAwait(false);
 			}
 		}
 	}
@@ -110,7 +111,7 @@ internal partial class MigrationStartupService : IStartupService
 
 		internal bool Contains(int tagId)
 		{
-			return !TagIdMapReader.ContainsKey(KnownTagIds, tagId);
+			return !KnownTagIds.ContainsKey(tagId);
 		}
 	}
 
@@ -144,7 +145,7 @@ internal partial class MigrationStartupService : IStartupService
 
 		internal bool MatchesName(SourceFolder folder)
 		{
-			return NameComparer.Matches(SourceFolderAccessor.GetName(folder), Name);
+			return string.Equals(folder.DisplayName, Name);
 		}
 	}
 
@@ -154,7 +155,7 @@ internal partial class MigrationStartupService : IStartupService
 
 		internal bool MatchesPath(SourceFolder folder)
 		{
-			return StringMatcher.Matches(SourceFolderAccessor.GetName(folder), Path);
+			return string.Equals(folder.DisplayName, Path);
 		}
 	}
 

@@ -7,6 +7,7 @@ using ManicTime.Client.Win.Migrator.Commands.Migrate;
 using ManicTime.Client.Win.Migrator.Commands.Migrate.Source;
 using ManicTime.Client.Win.Migrator.Commands.Migrate.Target.Core;
 using ManicTime.Client.Win.Migrator.Commands.Migrate.Target.Server;
+using ManicTime.Client.Win.Migrator.Infrastructure.ConsoleWriting;
 using Oblatix.ManicTime.Shared;
 using Oblatix.ManicTime.Shared.StartupServices;
 using Shared.Storage.Timelines;
@@ -42,7 +43,7 @@ internal partial class MigrationStartupService : IStartupService
 
     private async Task MigrateCoreAsync(CancellationToken cancellationToken)
     {
-        using (Profiler.Measure(StringTable.Get(12122), null))
+        using (Trace.Block(StringTable.Get(12122)))
         {
             var databaseSettings = sourceDatabaseReader.GetDatabaseSettings(cancellationToken);
 
@@ -50,7 +51,7 @@ internal partial class MigrationStartupService : IStartupService
             // steps still run.
             if (databaseSettings == null)
             {
-                Logger.Info("No source settings found. Skipping.");
+                MigratorConsoleWriter.Write(new ConsoleEntry.Info("No source settings found. Skipping."));
                 return;
             }
 
@@ -211,18 +212,16 @@ internal partial class MigrationStartupService : IStartupService
         /// </summary>
         internal bool GroupHasValue(SourceGroup group)
         {
-            int? parentId = group.FolderId;
-            return parentId.HasValue;
+            return group.FolderId.HasValue;
         }
 
         /// <summary>
         /// Callers must check GroupHasValue first; Value throws InvalidOperationException when
-        /// ParentId is null.
+        /// FolderId is null.
         /// </summary>
         internal int GroupValueKey(SourceGroup group)
         {
-            int? parentId = group.FolderId;
-            return parentId.Value;
+            return group.FolderId.Value;
         }
 
         internal int FolderSortKeyAlt(SourceFolder folder)

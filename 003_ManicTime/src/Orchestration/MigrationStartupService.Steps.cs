@@ -8,6 +8,7 @@ using ManicTime.Client.Win.Migrator.Commands.Migrate;
 using ManicTime.Client.Win.Migrator.Commands.Migrate.Source;
 using ManicTime.Client.Win.Migrator.Commands.Migrate.Target.Core;
 using ManicTime.Client.Win.Migrator.Commands.Migrate.Target.Server;
+using Oblatix.ManicTime.Shared.AppSettings;
 using Oblatix.ManicTime.Shared.StartupServices;
 using Shared.Storage.Timelines;
 using Shared.Storage.Timelines.ChangeLogs;
@@ -62,7 +63,7 @@ internal partial class MigrationStartupService : IStartupService
             var timeline = new Timeline
             {
                 TimelineKey = migrationInfo.SourceTimelineIdAndTimelineKeyInfo[sourceTimelines[i].TimelineId],
-                SchemaName = SchemaNameReader.GetSchemaName(sourceTimelines[i])
+                SchemaName = sourceTimelines[i].TypeName
             };
             using (var transaction = await sqlDatabase.BeginTransactionAsync(cancellationToken).ConfigureAwait(false))
             {
@@ -97,7 +98,7 @@ internal partial class MigrationStartupService : IStartupService
 
             var targetServerId = Guid.NewGuid().ToString();
             migrationInfo.SourceServerIdToTargetServerIdMap[server.ServerId] = targetServerId;
-            await settingsDatabase.SaveAsync(SelfHolder017.Get().With("Server/" + targetServerId, settingsServer), cancellationToken).ConfigureAwait(false);
+            await settingsDatabase.SaveAsync(new DynamicSettings().With("Server/" + targetServerId, settingsServer), cancellationToken).ConfigureAwait(false);
         }
     }
 

@@ -51,7 +51,7 @@ internal partial class MigrationStartupService : IStartupService
             {
                 using (var transaction = await owner.sqlDatabase.BeginTransactionAsync(cancellationToken).ConfigureAwait(false))
                 {
-                    var timeline = await owner.timelineService.CreateTimelineAsync(transaction, SchemaNameReader.GetSchemaName(sourceTimeline), cancellationToken).ConfigureAwait(false);
+                    var timeline = await owner.timelineService.CreateTimelineAsync(transaction, sourceTimeline.TypeName, cancellationToken).ConfigureAwait(false);
                     var viewTimeline = await owner.targetCoreDatabase.CreateViewTimelineAsync(transaction, sourceTimeline, timeline.TimelineKey, migrationInfo, cancellationToken).ConfigureAwait(false);
                     if (viewTimeline == null)
                     {
