@@ -58,40 +58,40 @@ internal partial class MigrationStartupService : IStartupService {
     }
 
     private Change[] MigrateChangeLogs(
-        string sourceServerPath,
+        string schemaName,
         ChangeLogSchema changeLogSchema,
-        Dictionary<int, int> filteredTagFolderIds,
-        Dictionary<int, int> fileTypeUsageFkIds,
-        Dictionary<int, string> appsAppIds,
-        Dictionary<string, int> userFolderWithUserNames,
+        Dictionary<int, int> sourceFolderIdsToNewFolderIdMap,
+        Dictionary<int, int> sourceGroupIdsToNewGroupIdMap,
+        Dictionary<int, string> sourceGroupsIdsToEventTimelineGroupIds,
+        Dictionary<string, int> groupsHashToNewGroupIdMap,
         CancellationToken cancellationToken
     ) {
         using var _ = s_logger.LogProfileDebug($"Migration {nameof(MigrateChangeLogs)} Ok");
-        if (string.Equals(sourceServerPath, ChangeLogSchemas.Document.Name)) {
+        if (string.Equals(schemaName, ChangeLogSchemas.Document.Name)) {
             var folderTemplate = new {
-                fippFolderNameSourceKeys = new[] {
+                Keys = new[] {
                     DocumentFolderKeys.WebSites,
                     DocumentFolderKeys.Files
                 }
             };
 
-            var folderIds = sourceDatabaseReader
-                .GetFolders(folderTemplate.fippFolderNameSourceKeys, cancellationToken)
+            var foldersById = sourceDatabaseReader
+                .GetFolders(folderTemplate.Keys, cancellationToken)
                 .ToDictionary(
                     o => o.FolderId
                 );
 
-            var displayFolderIds = folderTemplate.fippFolderNameSourceKeys
-                .Where(o => folderIds.Values.ToArray().All(og => og.Key != o))
+            var missingFolderDisplayKeys = folderTemplate.Keys
+                .Where(o => foldersById.Values.ToArray().All(og => og.Key != o))
                 .Select(DocumentFolderKeys.GetDisplayKeyFromKeyHash)
                 .ToArray();
 
             // Any folder key with no matching source folder stops the whole migration. The keys
             // missing from Sql are listed by their display names so they can be imported from csv
             // before retrying.
-            if (displayFolderIds.Any()) {
+            if (missingFolderDisplayKeys.Any()) {
                 throw new Exception(
-                    $"{string.Join(", ", displayFolderIds)} folders not exist in Sql. Please import all of them from csv"
+                    $"{string.Join(", ", missingFolderDisplayKeys)} folders not exist in Sql. Please import all of them from csv"
                 );
             }
 
@@ -100,28 +100,28 @@ internal partial class MigrationStartupService : IStartupService {
             // one counter carry across every folder in this schema and are never reset between
             // folders.
             RandomSequence? randomSequence = null;
-            int dbFallbackId = 0;
+            int lastTimelineItemId = 0;
             // Each key maps to the first folder whose hash matches it. The check above guarantees
             // a match, so First cannot throw here, and the folders are visited in the order the
             // keys are listed in the template.
-            foreach (var fippDocumentFolder in folderTemplate.fippFolderNameSourceKeys.Select(o => folderIds.Values.First(og => og.Key == o))) {
+            foreach (var documentFolder in folderTemplate.Keys.Select(o => foldersById.Values.First(og => og.Key == o))) {
                 TryAddFolderChanges(
-                    sourceServerPath,
-                    fippDocumentFolder.FolderId,
-                    filteredTagFolderIds,
-                    folderIds,
+                    schemaName,
+                    documentFolder.FolderId,
+                    sourceFolderIdsToNewFolderIdMap,
+                    foldersById,
                     changeList,
                     ref randomSequence,
-                    ref dbFallbackId
+                    ref lastTimelineItemId
                 );
             }
 
             return changeList.ToArray();
         }
 
-        if (string.Equals(sourceServerPath, ChangeLogSchemas.ComputerUsage.Name)) {
+        if (string.Equals(schemaName, ChangeLogSchemas.ComputerUsage.Name)) {
             var groupTemplate = new {
-                fippFolderNameSourceKeys = new[] {
+                Keys = new[] {
                     ComputerUsageKeys.Active,
                     ComputerUsageKeys.Away,
                     ComputerUsageKeys.SessionLocked,
@@ -129,35 +129,35 @@ internal partial class MigrationStartupService : IStartupService {
                 }
             };
 
-            var groupIds = sourceDatabaseReader
-                .GetGroups(groupTemplate.fippFolderNameSourceKeys, cancellationToken)
+            var groupsById = sourceDatabaseReader
+                .GetGroups(groupTemplate.Keys, cancellationToken)
                 .ToDictionary(
                     o => o.GroupId
                 );
 
-            var displayGroupIds = groupTemplate.fippFolderNameSourceKeys
-                .Where(o => groupIds.Values.ToArray().All(og => og.Key != o))
+            var missingGroupDisplayKeys = groupTemplate.Keys
+                .Where(o => groupsById.Values.ToArray().All(og => og.Key != o))
                 .Select(ComputerUsageKeys.GetDisplayKeyFromKeyHash)
                 .ToArray();
 
-            if (displayGroupIds.Any()) {
+            if (missingGroupDisplayKeys.Any()) {
                 throw new Exception(
-                    $"{string.Join(", ", displayGroupIds)} folders not exist in Sql. Please import all of them from csv"
+                    $"{string.Join(", ", missingGroupDisplayKeys)} folders not exist in Sql. Please import all of them from csv"
                 );
             }
 
             List<Change> changeList = new();
             RandomSequence? randomSequence = null;
-            int dbFallbackId = 0;
+            int lastTimelineItemId = 0;
 
-            // Only active groups whose source folder is in filteredTagFolderIds are kept, each
-            // folder once. If none qualify, the folder lookup is skipped and an empty map is
-            // passed on.
-            var folderIds = groupIds.Values
+            // Only active groups whose source folder is in sourceFolderIdsToNewFolderIdMap are
+            // kept, each folder once. If none qualify, the folder lookup is skipped and an empty
+            // map is passed on.
+            var folderIds = groupsById.Values
                 .Where(o => o.IsActive())
                 .Select(o => o.FolderId ?? 0)
                 .Distinct()
-                .Where(o => filteredTagFolderIds.ContainsKey(o))
+                .Where(o => sourceFolderIdsToNewFolderIdMap.ContainsKey(o))
                 .ToArray();
 
             Dictionary<int, SourceFolder> folders = new();
@@ -165,23 +165,23 @@ internal partial class MigrationStartupService : IStartupService {
             if (folderIds.Any()) {
                 // The map is keyed by the folder's id, the id through which groups find their
                 // folder (FolderId).
-                folders.AddRange(sourceDatabaseReader.GetFolders(folderIds, cancellationToken).ToDictionary(o => (int)o.FolderId));
+                folders.AddRange(sourceDatabaseReader.GetFolders(folderIds, cancellationToken).ToDictionary(o => o.FolderId));
             }
 
-            foreach (var fippComputerUsageGroup in groupTemplate.fippFolderNameSourceKeys.Select(o => groupIds.Values.First(og => og.Key == o))) {
+            foreach (var computerUsageGroup in groupTemplate.Keys.Select(o => groupsById.Values.First(og => og.Key == o))) {
                 ProcessTimelineGroup(
-                    sourceServerPath,
+                    schemaName,
                     changeLogSchema,
-                    fippComputerUsageGroup.GroupId,
-                    filteredTagFolderIds,
-                    fileTypeUsageFkIds,
-                    appsAppIds,
-                    groupIds,
+                    computerUsageGroup.GroupId,
+                    sourceFolderIdsToNewFolderIdMap,
+                    sourceGroupIdsToNewGroupIdMap,
+                    sourceGroupsIdsToEventTimelineGroupIds,
+                    groupsById,
                     folders,
                     changeList,
-                    userFolderWithUserNames,
+                    groupsHashToNewGroupIdMap,
                     ref randomSequence,
-                    ref dbFallbackId
+                    ref lastTimelineItemId
                 );
             }
 
@@ -194,20 +194,20 @@ internal partial class MigrationStartupService : IStartupService {
     }
 
     private Change[] MigrateFolderChanges(
-        string sourceServerPath,
-        int filteredTagFolderId,
-        Dictionary<int, int> filteredTagFolderIds,
+        string schemaName,
+        int timelineId,
+        Dictionary<int, int> sourceFolderIdsToNewFolderIdMap,
         RandomSequence? randomSequence,
-        int dbFallbackId,
+        int lastTimelineItemId,
         CancellationToken cancellationToken
     ) {
         using var _ = s_logger.LogProfileDebug($"Migration {nameof(MigrateFolderChanges)} Ok");
-        var sourceFolders = sourceDatabaseReader.GetFolders(filteredTagFolderId, cancellationToken).ToArray();
+        var sourceFolders = sourceDatabaseReader.GetFolders(timelineId, cancellationToken).ToArray();
 
         var filteredFolders = sourceFolders
             .Select(o => o.FolderId)
             .Distinct()
-            .Where(o => !filteredTagFolderIds.ContainsKey(o))
+            .Where(o => !sourceFolderIdsToNewFolderIdMap.ContainsKey(o))
             .ToArray();
 
         // If every folder of the timeline was emitted before (as a built-in folder), no changes
@@ -224,13 +224,13 @@ internal partial class MigrationStartupService : IStartupService {
         // do not reach the caller.
         foreach (var sourceFolder in sourceFolders) {
             TryAddFolderChanges(
-                sourceServerPath,
+                schemaName,
                 sourceFolder.FolderId,
-                filteredTagFolderIds,
+                sourceFolderIdsToNewFolderIdMap,
                 sourceFolders.Where(o => filteredFolders.Contains(o.FolderId)).ToDictionary(o => o.FolderId),
                 changeList,
                 ref randomSequence,
-                ref dbFallbackId
+                ref lastTimelineItemId
             );
         }
 
