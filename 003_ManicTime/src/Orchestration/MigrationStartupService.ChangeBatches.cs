@@ -29,7 +29,7 @@ internal partial class MigrationStartupService : IStartupService
             .Select(DelegateCache.Instance.CreateChangePair)
             .AsParallel()
             .Select(DelegateCache.Instance.SerializeChangePair)
-            .OrderBy(DelegateCache.Instance.ComputeChecksum)
+            .OrderBy(DelegateCache.Instance.GetBatchIndex)
             .ToArray();
 
         foreach (Triple<int, Change[], byte[]> batch in encodedBatches)

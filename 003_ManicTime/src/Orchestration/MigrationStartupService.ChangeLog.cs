@@ -29,7 +29,7 @@ internal partial class MigrationStartupService : IStartupService
         int processedCount,
         int totalCount,
         SourceTimeline sourceTimeline,
-        Dictionary<int, int> idMap)
+        Dictionary<int, int> activityIdMap)
     {
         var context = new MigrationContext();
         context.Transaction = transaction;
@@ -57,24 +57,24 @@ internal partial class MigrationStartupService : IStartupService
                     importState.Context.CancelToken)
                 .ConfigureAwait(false);
 
-            var recordIdMap = new Dictionary<int, int>();
-            var entryIdMap = new Dictionary<int, int>();
-            var keyIdMap = new Dictionary<int, int>();
-            var nameMap = new Dictionary<int, string>();
+            var folderIdMap = new Dictionary<int, int>();
+            var groupIdMap = new Dictionary<int, int>();
+            var groupListIdMap = new Dictionary<int, int>();
+            var eventTimelineGroupIds = new Dictionary<int, string>();
             importState.PendingChanges = new ConcurrentQueue<Change>();
-            Dictionary<string, int> nameIdMap = new Dictionary<string, int>(StringComparer.Ordinal);
-            Dictionary<string, int> keyNameIdMap = new Dictionary<string, int>();
+            Dictionary<string, int> groupHashMap = new Dictionary<string, int>(StringComparer.Ordinal);
+            Dictionary<string, int> groupListHashMap = new Dictionary<string, int>();
             importState.LastIndex = 0;
-            importState.TotalDuration = 0;
+            importState.SavedActivityCount = 0;
             importState.EntityKeys = new List<EntityKeyItem>();
             Action<Change> changeHandler = importState.EnqueueChange;
             Change[] changes = MigrateChangeLogs(
                 sourceTimeline.TypeName,
                 FindSchema(sourceTimeline.TypeName),
-                recordIdMap,
-                entryIdMap,
-                nameMap,
-                nameIdMap,
+                folderIdMap,
+                groupIdMap,
+                eventTimelineGroupIds,
+                groupHashMap,
                 importState.Context.CancelToken);
 
             // The first and last sequences and the highest change id are taken before
@@ -85,14 +85,14 @@ internal partial class MigrationStartupService : IStartupService
             Change lastChange = changes.LastOrDefault();
             RandomSequence lastSequence = lastChange == null ? null : lastChange.RandomSequence;
             int maxChangeId = changes.Any()
-                ? changes.Max<Change>(DelegateCache.Instance.SelectChange)
+                ? changes.Max<Change>(DelegateCache.Instance.ChangeIdKey)
                 : 0;
             EnumerableHelper.Each(changes, changeHandler);
 
             Change[] writtenChanges = MigrateFolderChanges(
                 sourceTimeline.TypeName,
                 sourceTimeline.TimelineId,
-                recordIdMap,
+                folderIdMap,
                 lastSequence,
                 maxChangeId,
                 importState.Context.CancelToken);
@@ -109,7 +109,7 @@ internal partial class MigrationStartupService : IStartupService
             // imports still continue from the last known change.
             lastSequence = (lastWritten == null ? null : lastWritten.RandomSequence) ?? lastSequence;
             maxChangeId = writtenChanges.Any()
-                ? writtenChanges.Max<Change>(DelegateCache.Instance.ChangeSortKey)
+                ? writtenChanges.Max<Change>(DelegateCache.Instance.ChangeIdKey)
                 : maxChangeId;
             EnumerableHelper.Each(writtenChanges, changeHandler);
 
@@ -136,13 +136,13 @@ internal partial class MigrationStartupService : IStartupService
                             importState.Context.Timeline.TimelineKey,
                             FindSchema(sourceTimeline.TypeName),
                             activities,
-                            recordIdMap,
-                            entryIdMap,
-                            keyIdMap,
-                            nameMap,
-                            nameIdMap,
-                            keyNameIdMap,
-                            idMap,
+                            folderIdMap,
+                            groupIdMap,
+                            groupListIdMap,
+                            eventTimelineGroupIds,
+                            groupHashMap,
+                            groupListHashMap,
+                            activityIdMap,
                             lastSequence,
                             maxChangeId,
                             importState.Context.CancelToken);

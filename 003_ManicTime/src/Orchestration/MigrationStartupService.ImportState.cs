@@ -37,7 +37,7 @@ internal partial class MigrationStartupService : IStartupService
                 Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(pair.Item2.Select<Change, ChangeDto>(ChangeDto.CreateFrom).ToArray())));
         }
 
-        internal int ComputeChecksum(Triple<int, Change[], byte[]> item)
+        internal int GetBatchIndex(Triple<int, Change[], byte[]> item)
         {
             return item.Item1;
         }
@@ -48,24 +48,24 @@ internal partial class MigrationStartupService : IStartupService
         }
 
         /// <summary>
-        /// This checks only whether the nullable id has a value; GetActivityId reads the same id.
+        /// This checks only whether the activity's group id has a value; GetActivityGroupId reads it.
         /// </summary>
-        internal bool HasValidActivityId(SourceActivity activity)
+        internal bool ActivityHasGroup(SourceActivity activity)
         {
             return activity.GroupId.HasValue;
         }
 
-        internal int GetActivityId(SourceActivity activity)
+        internal int GetActivityGroupId(SourceActivity activity)
         {
             return activity.GroupId.Value;
         }
 
-        internal bool HasValidActivityParentId(SourceActivity activity)
+        internal bool ActivityHasGroupList(SourceActivity activity)
         {
             return activity.GroupListId.HasValue;
         }
 
-        internal int GetActivityParentId(SourceActivity activity)
+        internal int GetActivityGroupListId(SourceActivity activity)
         {
             return activity.GroupListId.Value;
         }
@@ -75,12 +75,12 @@ internal partial class MigrationStartupService : IStartupService
             return groupList.GroupIds;
         }
 
-        internal bool HasValidGroupId(SourceGroup group)
+        internal bool GroupHasFolder(SourceGroup group)
         {
             return group.FolderId.HasValue;
         }
 
-        internal int GetGroupId(SourceGroup group)
+        internal int GetGroupFolderId(SourceGroup group)
         {
             return group.FolderId.Value;
         }
@@ -120,7 +120,7 @@ internal partial class MigrationStartupService : IStartupService
         public List<EntityKeyItem> EntityKeys;
         public int LastIndex;
         public SqlChangeLog ChangeLog;
-        public int TotalDuration;
+        public int SavedActivityCount;
         public Action<long> ReportProgress;
         public MigrationContext Context;
         public Func<Task> FlushAsync;
@@ -156,10 +156,10 @@ internal partial class MigrationStartupService : IStartupService
                 // The next batch continues from the index read back from this insert's result, so
                 // batches must be saved one after another, never concurrently.
                 LastIndex = result.Item1;
-                // TotalDuration is a running total across all batches, so progress reports
+                // SavedActivityCount is a running total across all batches, so progress reports
                 // cumulative work rather than this batch's amount.
-                TotalDuration = TotalDuration + result.Item2;
-                ReportProgress(TotalDuration);
+                SavedActivityCount = SavedActivityCount + result.Item2;
+                ReportProgress(SavedActivityCount);
             }
         }
     }

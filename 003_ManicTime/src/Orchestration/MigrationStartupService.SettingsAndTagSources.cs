@@ -29,7 +29,7 @@ internal partial class MigrationStartupService : IStartupService
 	/// Each migration step opens its own connection for the length of its using block and logs
 	/// before reading.
 	/// </summary>
-	public async Task Run(MigrationInfo migrationInfo, CancellationToken cancellationToken)
+	public async Task MigrateRecentSearches(MigrationInfo migrationInfo, CancellationToken cancellationToken)
 	{
 		using (ConnectionFactory2.Open(StringTable.Get(11633), null))
 		{

@@ -81,8 +81,8 @@ internal partial class MigrationStartupService : IStartupService
     }
 
     /// <summary>
-    /// Sorts by TimelineSortKey, then by TimelineIdKey as a tie-breaker. Each delegate is created
-    /// once and kept in a static field, so later calls reuse it.
+    /// Sorts by GetApplicationTimelineStatus, then by TimelineIdKey as a tie-breaker. Each delegate
+    /// is created once and kept in a static field, so later calls reuse it.
     /// </summary>
     private static IEnumerable<SourceTimeline> OrderTimelines(IEnumerable<SourceTimeline> timelines)
     {
@@ -91,16 +91,16 @@ internal partial class MigrationStartupService : IStartupService
             .ThenBy(DelegateCache.TimelineSecondaryKey ?? (DelegateCache.TimelineSecondaryKey = DelegateCache.Instance.TimelineIdKey));
     }
 
-    internal sealed class TimelineFilter
+    internal sealed class TimelineActivityCounter
     {
         public MigrationStartupService Owner;
         public CancellationToken Token;
 
         /// <summary>
-        /// Despite the name, this returns the activity count of the timeline in the source
-        /// database, read with the stored token.
+        /// Returns the activity count of the timeline in the source database, read with the stored
+        /// token.
         /// </summary>
-        internal int CompareTimeline(SourceTimeline timeline)
+        internal int CountActivities(SourceTimeline timeline)
         {
             return Owner.sourceDatabaseReader.CountActivities(timeline.TimelineId, Token);
         }

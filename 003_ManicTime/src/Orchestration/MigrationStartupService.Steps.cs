@@ -40,7 +40,7 @@ internal partial class MigrationStartupService : IStartupService
         await MigrateDataAsync(migrationInfo, cancellationToken).ConfigureAwait(false);
         await MigrateTagSources(migrationInfo, cancellationToken).ConfigureAwait(false);
         await MigrateQuickBooksSettings(cancellationToken).ConfigureAwait(false);
-        await Run(migrationInfo, cancellationToken).ConfigureAwait(false);
+        await MigrateRecentSearches(migrationInfo, cancellationToken).ConfigureAwait(false);
     }
 
     /// <summary>
@@ -53,8 +53,8 @@ internal partial class MigrationStartupService : IStartupService
         var sourceTimelines = OrderTimelines(sourceDatabaseReader.GetTimelines(cancellationToken)
                 .Where(t => migrationInfo.SourceTimelineIdToTargetTimelineMap.ContainsKey(t.TimelineId)))
             .ToArray();
-        var filter = new TimelineFilter { Owner = this, Token = cancellationToken };
-        var activityCounts = sourceTimelines.Select(filter.CompareTimeline).ToArray();
+        var activityCounter = new TimelineActivityCounter { Owner = this, Token = cancellationToken };
+        var activityCounts = sourceTimelines.Select(activityCounter.CountActivities).ToArray();
         var totalCount = activityCounts.Sum();
         var activityIdMap = new Dictionary<int, int>();
 

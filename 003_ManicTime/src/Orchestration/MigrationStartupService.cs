@@ -134,12 +134,13 @@ internal partial class MigrationStartupService : IStartupService
         return TaskUtils.Run(() => CommandLoggingScope.Perform("Migrate timelines", TargetTimelinePairingService.Create(token).Perform(sourceDatabaseReader.GetTimelines(token), migrationInfo, token)), token);
     }
 
-    private Task<Tuple<ChangeLog, EntityKeyItem[]>> MigrateChangeLogAsync(IDatabaseTransaction transaction, SourceTimeline sourceTimeline, Timeline target, int numberOfChanges, int startSeqNo, Dictionary<int, int> clientIdLevels, CancellationToken token)
+    private Task<Tuple<ChangeLog, EntityKeyItem[]>> MigrateChangeLogAsync(IDatabaseTransaction transaction, SourceTimeline sourceTimeline, Timeline target, int numberOfChanges, int totalCount, Dictionary<int, int> activityIdMap, CancellationToken token)
     {
-        // Saves numberOfChanges changes for one timeline inside the caller's transaction, starting
-        // at startSeqNo. clientIdLevels is passed through unchanged. Committing or rolling back
+        // Saves numberOfChanges changes for one timeline inside the caller's transaction; their
+        // share of totalCount, the activity count of all timelines, is this timeline's share of
+        // the progress. activityIdMap is passed through unchanged. Committing or rolling back
         // belongs to the caller.
-        return TaskUtils.Run(() => CommandLoggingScope.Perform($"Save {numberOfChanges} changes for timeline {sourceTimeline.TimelineId}", MigrateChangeLogAsync(target, transaction, token, numberOfChanges, startSeqNo, sourceTimeline, clientIdLevels)), token);
+        return TaskUtils.Run(() => CommandLoggingScope.Perform($"Save {numberOfChanges} changes for timeline {sourceTimeline.TimelineId}", MigrateChangeLogAsync(target, transaction, token, numberOfChanges, totalCount, sourceTimeline, activityIdMap)), token);
     }
 
     /// <summary>
