@@ -20,37 +20,37 @@ namespace ManicTime.Client.Win.Migrator {
     /// </summary>
     public class MigratorModule : Module {
         protected override void Load(ContainerBuilder builder) {
-            RegistrationHelper.ddz(builder.RegisterType<ApplicationController>());
+            builder.RegisterType<ApplicationController>().SingleInstance();
 
             // The snapshot is built from GlobalAppSettings at each resolve, so GlobalAppSettings
             // must itself be registered elsewhere in the container.
-            builder.Register<IGlobalAppSettingsSnapshot>(c => SettingsSnapshotFactory.dez(c.Resolve<GlobalAppSettings>()));
+            builder.Register<IGlobalAppSettingsSnapshot>(c => c.Resolve<GlobalAppSettings>().GetSnapshot());
 
             // The database is built by a lambda from the SQLite provider and the sequence, so both
             // must be resolvable when it is first requested.
-            DocumentDatabaseRegistrar.deb(builder.Register<SqlDocumentDatabase>(c => {
+            builder.Register<SqlDocumentDatabase>(c => {
                 var sqlite = c.Resolve<SqliteDocumentDatabaseProvider>();
                 var sequence = c.Resolve<SqliteSequence>();
-                var sql = DocumentDatabaseFactory.dfb(sqlite, sequence);
+                var sql = new SqlDocumentDatabase(sqlite, sequence);
 
                 return sql;
-            }));
+            }).AsSelf().As<DocumentDatabase>().SingleInstance();
 
-            TargetCoreRegistrar.ded(builder.RegisterType<TargetCoreDatabase>());
-            StatisticsRegistrar.def(builder.RegisterType<StatisticsDatabase>());
-            TimesheetRegistrar.deh(builder.RegisterType<TimesheetDatabase>());
-            SettingsRegistrar.dej(builder.RegisterType<SettingsDatabase>());
-            LastActiveTagRegistrar.del(builder.RegisterType<LastActiveTagDatabase>());
-            RecentSearchesRegistrar.den(builder.RegisterType<RecentSearchesDatabase>());
-            QuickBooksSettingsRegistrar.dep(builder.RegisterType<QuickBooksSettingsDatabase>());
-            TagSourceInstanceRegistrar.der(builder.RegisterType<TagSourceInstanceDatabase>());
-            TagCombinationListRegistrar.det(builder.RegisterType<TagCombinationListDatabase>());
+            builder.RegisterType<TargetCoreDatabase>().SingleInstance();
+            builder.RegisterType<StatisticsDatabase>().SingleInstance();
+            builder.RegisterType<TimesheetDatabase>().SingleInstance();
+            builder.RegisterType<SettingsDatabase>().SingleInstance();
+            builder.RegisterType<LastActiveTagDatabase>().SingleInstance();
+            builder.RegisterType<RecentSearchesDatabase>().SingleInstance();
+            builder.RegisterType<QuickBooksSettingsDatabase>().SingleInstance();
+            builder.RegisterType<TagSourceInstanceDatabase>().SingleInstance();
+            builder.RegisterType<TagCombinationListDatabase>().SingleInstance();
             // Registered only as IMigrationTask, so it is reached by resolving migration tasks
             // rather than by its own type.
             builder.RegisterType<ProtectedStringStore>()
                 .As<IMigrationTask>();
 
-            ProgressReportRegistrar.dev(builder.RegisterType<ProgressReport>());
+            builder.RegisterType<ProgressReport>().SingleInstance();
         }
 
     }

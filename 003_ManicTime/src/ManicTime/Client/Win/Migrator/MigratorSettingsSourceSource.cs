@@ -14,7 +14,7 @@ namespace ManicTime.Client.Win.Migrator {
         /// cancellation token is not used.
         /// </summary>
         public Task UpdateAsync(DynamicSettings settings, CancellationToken cancellationToken) {
-            SettingsUpdater.dfd(this, settings);
+            Settings = settings;
             return Task.FromResult<bool>(true);
         }
     }
