@@ -17,11 +17,6 @@ internal static class StringTable
     {
         return "#" + id;
     }
-
-    public static string dau(int id)
-    {
-        return Get(id);
-    }
 }
 
 internal class Pair<T1, T2>

@@ -17,8 +17,8 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
         public IEnumerable<SourceDbGroupStatistics> EnumerateSourceDbGroupStatistics(CancellationToken ct = default)
         {
             ct.ThrowIfCancellationRequested();
-            string text = StringTable.dau(16180);
-            using (ConnectionFactory2.dun(StringTable.dau(16380), null))
+            string text = StringTable.Get(16180);
+            using (ConnectionFactory2.dun(StringTable.Get(16380), null))
             using (SqlCeConnection connection = ConnectionFactory.gng(this, ct))
             {
                 // Rows are yielded one at a time, so the full statistics table is never held in
@@ -40,8 +40,8 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
         public IEnumerable<SourceDbTopStatistics> EnumerateSourceDbTopStatistics(CancellationToken ct = default)
         {
             ct.ThrowIfCancellationRequested();
-            string text = StringTable.dau(16346);
-            using (ConnectionFactory2.dun(StringTable.dau(16380), null))
+            string text = StringTable.Get(16346);
+            using (ConnectionFactory2.dun(StringTable.Get(16380), null))
             using (SqlCeConnection connection = ConnectionFactory.gng(this, ct))
             {
                 // Columns are read by position, so the query text must return exactly four columns

@@ -19,12 +19,12 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
             // Checked before any connection is opened, so an already cancelled token costs no
             // database work.
             cancellationToken.ThrowIfCancellationRequested();
-            using (ConnectionFactory2.dun(StringTable.dau(15333), null))
+            using (ConnectionFactory2.dun(StringTable.Get(15333), null))
             using (SqlCeConnection connection = ConnectionFactory.gng(this, cancellationToken))
             {
                 // The limit is formatted into the query text itself rather than passed as a
                 // parameter.
-                string query = string.Format(StringTable.dau(15307), (object)limit);
+                string query = string.Format(StringTable.Get(15307), (object)limit);
                 foreach (object[] row in CommandBuilder.gpk(connection, query, Array.Empty<KeyValuePair<string, object>>()))
                 {
                     // Checked per row so a long read stops between rows; rows already yielded stay
@@ -46,13 +46,13 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
         public IEnumerable<SourceFolder> ReadSelectedFolders(int[] selectedIds, CancellationToken cancellationToken)
         {
             cancellationToken.ThrowIfCancellationRequested();
-            using (ConnectionFactory2.dun(StringTable.dau(15333), null))
+            using (ConnectionFactory2.dun(StringTable.Get(15333), null))
             using (SqlCeConnection connection = ConnectionFactory.gng(this, cancellationToken))
             {
                 // Ids are joined straight into the query text, so only integers ever reach it; an
                 // empty array still produces a query, with nothing between the two surrounding
                 // pieces.
-                string query = StringTable.dau(15237) + string.Join<int>(StringTable.dau(12132), selectedIds) + StringTable.dau(14386);
+                string query = StringTable.Get(15237) + string.Join<int>(StringTable.Get(12132), selectedIds) + StringTable.Get(14386);
                 foreach (object[] row in CommandBuilder.gpk(connection, query, Array.Empty<KeyValuePair<string, object>>()))
                 {
                     cancellationToken.ThrowIfCancellationRequested();
@@ -81,12 +81,12 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
             internal string NormalizeText(string text)
             {
                 // Wraps the text in the same marker on both sides.
-                return StringTable.dau(14384) + text + StringTable.dau(14384);
+                return StringTable.Get(14384) + text + StringTable.Get(14384);
             }
 
             internal string NormalizeName(string name)
             {
-                return StringTable.dau(14384) + name + StringTable.dau(14384);
+                return StringTable.Get(14384) + name + StringTable.Get(14384);
             }
 
             internal Trio<int, int, int> ReadKey(object[] row)
