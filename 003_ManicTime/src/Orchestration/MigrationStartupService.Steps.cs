@@ -91,7 +91,7 @@ internal partial class MigrationStartupService : IStartupService
                 Password = server.Password,
                 SyncTagsFromServer = server.SyncTagsFromServer
             };
-            if ((DelegateCache.ServerSettingsMissing ?? (DelegateCache.ServerSettingsMissing = DelegateCache.Instance.IsServerSettingsMissing))(settingsServer))
+            if (DelegateCache.Instance.IsServerSettingsMissing(settingsServer))
             {
                 continue;
             }
