@@ -11,7 +11,7 @@ using System.Threading.Tasks;
 
 internal partial class MigrationStartupService : IStartupService
 {
-    private async Task<Tuple<int, int>> MigrateChangesAsync(int initialOffset, ConcurrentQueue<Change> queue, int batchSize, bool flushAll, IDatabaseTransaction transaction, string serverKey, CancellationToken ct)
+    private async Task<Tuple<int, int>> MigrateChangesAsync(int initialOffset, ConcurrentQueue<Change> queue, int batchSize, bool flushAll, IDatabaseTransaction transaction, string changeLogKey, CancellationToken ct)
     {
         int offset = initialOffset;
         int matchedCount = 0;
@@ -36,8 +36,8 @@ internal partial class MigrationStartupService : IStartupService
         {
             // Each batch takes the next offset. The returned offset is the last one used, or
             // initialOffset when nothing was dequeued.
-            await this.targetCoreDatabase.CreateContentRowAsync(transaction, serverKey, ++offset, batch.Item3, ct).ConfigureAwait(false);
-            await this.targetCoreDatabase.CreateChangeRowAsync(transaction, serverKey, batch.Item2.Last().Id, offset, ct).ConfigureAwait(false);
+            await this.targetCoreDatabase.CreateContentRowAsync(transaction, changeLogKey, ++offset, batch.Item3, ct).ConfigureAwait(false);
+            await this.targetCoreDatabase.CreateChangeRowAsync(transaction, changeLogKey, batch.Item2.Last().Id, offset, ct).ConfigureAwait(false);
             matchedCount += batch.Item2.Count(DelegateCache.Instance.IsActivityChange);
         }
 
