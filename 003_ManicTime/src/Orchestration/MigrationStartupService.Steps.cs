@@ -8,6 +8,7 @@ using ManicTime.Client.Win.Migrator.Commands.Migrate;
 using ManicTime.Client.Win.Migrator.Commands.Migrate.Source;
 using ManicTime.Client.Win.Migrator.Commands.Migrate.Target.Core;
 using ManicTime.Client.Win.Migrator.Commands.Migrate.Target.Server;
+using Oblatix.ManicTime.Shared.AppSettings;
 using Oblatix.ManicTime.Shared.StartupServices;
 using Shared.Storage.Timelines;
 using Shared.Storage.Timelines.ChangeLogs;
@@ -39,7 +40,7 @@ internal partial class MigrationStartupService : IStartupService
         await MigrateDataAsync(migrationInfo, cancellationToken).ConfigureAwait(false);
         await MigrateTagSources(migrationInfo, cancellationToken).ConfigureAwait(false);
         await MigrateQuickBooksSettings(cancellationToken).ConfigureAwait(false);
-        await Run(migrationInfo, cancellationToken).ConfigureAwait(false);
+        await MigrateRecentSearches(migrationInfo, cancellationToken).ConfigureAwait(false);
     }
 
     /// <summary>
@@ -52,8 +53,8 @@ internal partial class MigrationStartupService : IStartupService
         var sourceTimelines = OrderTimelines(sourceDatabaseReader.GetTimelines(cancellationToken)
                 .Where(t => migrationInfo.SourceTimelineIdToTargetTimelineMap.ContainsKey(t.TimelineId)))
             .ToArray();
-        var filter = new TimelineFilter { Owner = this, Token = cancellationToken };
-        var activityCounts = sourceTimelines.Select(filter.CompareTimeline).ToArray();
+        var activityCounter = new TimelineActivityCounter { Owner = this, Token = cancellationToken };
+        var activityCounts = sourceTimelines.Select(activityCounter.CountActivities).ToArray();
         var totalCount = activityCounts.Sum();
         var activityIdMap = new Dictionary<int, int>();
 
@@ -62,7 +63,7 @@ internal partial class MigrationStartupService : IStartupService
             var timeline = new Timeline
             {
                 TimelineKey = migrationInfo.SourceTimelineIdAndTimelineKeyInfo[sourceTimelines[i].TimelineId],
-                SchemaName = SchemaNameReader.GetSchemaName(sourceTimelines[i])
+                SchemaName = sourceTimelines[i].TypeName
             };
             using (var transaction = await sqlDatabase.BeginTransactionAsync(cancellationToken).ConfigureAwait(false))
             {
@@ -90,14 +91,14 @@ internal partial class MigrationStartupService : IStartupService
                 Password = server.Password,
                 SyncTagsFromServer = server.SyncTagsFromServer
             };
-            if ((DelegateCache.ServerSettingsMissing ?? (DelegateCache.ServerSettingsMissing = DelegateCache.Instance.IsServerSettingsMissing))(settingsServer))
+            if (DelegateCache.Instance.IsServerSettingsMissing(settingsServer))
             {
                 continue;
             }
 
             var targetServerId = Guid.NewGuid().ToString();
             migrationInfo.SourceServerIdToTargetServerIdMap[server.ServerId] = targetServerId;
-            await settingsDatabase.SaveAsync(SelfHolder017.Get().With("Server/" + targetServerId, settingsServer), cancellationToken).ConfigureAwait(false);
+            await settingsDatabase.SaveAsync(new DynamicSettings().With("Server/" + targetServerId, settingsServer), cancellationToken).ConfigureAwait(false);
         }
     }
 
