@@ -24,66 +24,6 @@ internal static class ConnectionFactory2
     public static IDisposable Start(string name, object state) => new EmptyScope();
 }
 
-internal static class ValueReader
-{
-    public static int gpq(object value) => ValueConversion.To<int>(value);
-
-    public static int ReadInt(object value) => ValueConversion.To<int>(value);
-
-    public static int ReadInt32(object value) => ValueConversion.To<int>(value);
-
-    public static int Read(object value) => ValueConversion.To<int>(value);
-}
-
-/// <summary>
-/// Text of a value, or the given fallback when the value is NULL.
-/// </summary>
-internal static class NullableValueReader
-{
-    public static string gps(object value, string fallback) => value == null || value is DBNull ? fallback : ValueConversion.To<string>(value);
-
-    public static string Read(object value, string fallback) => gps(value, fallback);
-
-    public static string GetValue(object value, string fallback) => gps(value, fallback);
-}
-
-internal static class SelfHolder040
-{
-    public static string AsString(object value) => ValueConversion.To<string>(value);
-}
-
-internal static class KeyValueReader
-{
-    public static bool Read(object value) => ValueConversion.To<bool>(value);
-}
-
-internal static class TextValueReader
-{
-    public static int? Read(object value) => ValueConversion.To<int?>(value);
-}
-
-internal static class RawValueReader
-{
-    public static DateTime Read(object value) => ValueConversion.To<DateTime>(value);
-}
-
-internal static class ValueConverter
-{
-    public static bool Read(object value) => ValueConversion.To<bool>(value);
-
-    public static string Convert(object value) => ValueConversion.To<string>(value);
-}
-
-internal static class ValueParser
-{
-    public static int Parse(object value) => ValueConversion.To<int>(value);
-}
-
-internal static class azn
-{
-    public static long gsa(object value) => ValueConversion.To<long>(value);
-}
-
 /// <summary>
 /// A local time and the same instant in UTC, as one offset time.
 /// </summary>

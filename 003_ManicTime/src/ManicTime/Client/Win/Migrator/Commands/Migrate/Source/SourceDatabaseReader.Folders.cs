@@ -31,10 +31,10 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
                     // with the caller.
                     cancellationToken.ThrowIfCancellationRequested();
                     yield return new SourceFolder(
-                        ValueReader.gpq(row[0]),
-                        NullableValueReader.gps(row[1], null),
-                        ValueReader.gpq(row[2]),
-                        NullableValueReader.gps(row[3], null));
+                        row[0].As<int>(),
+                        row[1].As<string>(),
+                        row[2].As<int>(),
+                        row[3].As<string>());
                 }
             }
         }
@@ -57,10 +57,10 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
                 {
                     cancellationToken.ThrowIfCancellationRequested();
                     yield return new SourceFolder(
-                        ValueReader.gpq(row[0]),
-                        NullableValueReader.gps(row[1], null),
-                        ValueReader.gpq(row[2]),
-                        NullableValueReader.gps(row[3], null));
+                        row[0].As<int>(),
+                        row[1].As<string>(),
+                        row[2].As<int>(),
+                        row[3].As<string>());
                 }
             }
         }
@@ -91,7 +91,7 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
 
             internal Trio<int, int, int> ReadKey(object[] row)
             {
-                return new Trio<int, int, int>(ValueReader.gpq(row[0]), ValueReader.gpq(row[1]), ValueReader.gpq(row[2]));
+                return new Trio<int, int, int>(row[0].As<int>(), row[1].As<int>(), row[2].As<int>());
             }
 
             internal int KeyCode(Trio<int, int, int> item)

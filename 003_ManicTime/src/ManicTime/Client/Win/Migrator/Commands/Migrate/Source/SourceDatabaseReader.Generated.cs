@@ -24,13 +24,13 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
                     token.ThrowIfCancellationRequested();
                     yield return new global::ManicTime.Client.Win.Migrator.Commands.Migrate.Source.Statistics.SourceDbStatistics
                     {
-                        Id = ValueReader.Read(row[0]),
-                        Time = NullableValueReader.Read(row[1], null),
-                        StatisticsGroupId = ValueReader.Read(row[2]),
-                        Type = ValueParser.Parse(row[3]),
-                        Value = NullableValueReader.Read(row[4], null),
-                        CreatedAtUTC = ValueReader.Read(row[5]),
-                        Timezone = ValueConverter.Convert(row[6])
+                        Id = row[0].As<int>(),
+                        Time = row[1].As<string>(),
+                        StatisticsGroupId = row[2].As<int>(),
+                        Type = row[3].As<int>(),
+                        Value = row[4].As<string>(),
+                        CreatedAtUTC = row[5].As<int>(),
+                        Timezone = row[6].As<string>()
                     };
                 }
             }
@@ -51,14 +51,14 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
                     token.ThrowIfCancellationRequested();
                     yield return new global::ManicTime.Client.Win.Migrator.Commands.Migrate.Source.Statistics.SourceDbStatisticsGroup
                     {
-                        Id = ValueReader.Read(row[0]),
-                        GroupId = NullableValueReader.Read(row[1], null),
-                        TimeFrom = ValueReader.Read(row[2]),
-                        TimeTo = ValueReader.Read(row[3]),
-                        UpdatedAtUTC = ValueConverter.Convert(row[4]),
-                        IsActive = ValueReader.Read(row[5]),
-                        CreatedAtUTC = ValueReader.Read(row[6]),
-                        Timezone = ValueConverter.Convert(row[7])
+                        Id = row[0].As<int>(),
+                        GroupId = row[1].As<string>(),
+                        TimeFrom = row[2].As<int>(),
+                        TimeTo = row[3].As<int>(),
+                        UpdatedAtUTC = row[4].As<string>(),
+                        IsActive = row[5].As<int>(),
+                        CreatedAtUTC = row[6].As<int>(),
+                        Timezone = row[7].As<string>()
                     };
                 }
             }
@@ -81,10 +81,10 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
                     token.ThrowIfCancellationRequested();
                     yield return new global::ManicTime.Client.Win.Migrator.Commands.Migrate.Source.Statistics.SourceDbGroupStatisticsGroup
                     {
-                        GroupId = ValueReader.Read(row[0]),
-                        GroupName = ValueReader.Read(row[1]),
-                        DateHour = ValueConverter.Convert(row[2]),
-                        GroupChangedAt = ValueConverter.Convert(row[3])
+                        GroupId = row[0].As<int>(),
+                        GroupName = row[1].As<int>(),
+                        DateHour = row[2].As<string>(),
+                        GroupChangedAt = row[3].As<string>()
                     };
                 }
             }

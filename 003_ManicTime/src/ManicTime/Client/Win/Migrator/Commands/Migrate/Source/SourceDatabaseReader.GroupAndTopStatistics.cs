@@ -30,8 +30,8 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
                     ct.ThrowIfCancellationRequested();
                     yield return new SourceDbGroupStatistics
                     {
-                        GroupId = ValueReader.gpq(array[0]),
-                        Value = NullableValueReader.gps(array[1], null)
+                        GroupId = array[0].As<int>(),
+                        Value = array[1].As<string>()
                     };
                 }
             }
@@ -51,10 +51,10 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
                     ct.ThrowIfCancellationRequested();
                     yield return new SourceDbTopStatistics
                     {
-                        TimelineId = ValueReader.gpq(array[0]),
-                        GroupId = ValueReader.gpq(array[1]),
-                        Value = NullableValueReader.gps(array[2], null),
-                        Duration = azn.gsa(array[3])
+                        TimelineId = array[0].As<int>(),
+                        GroupId = array[1].As<int>(),
+                        Value = array[2].As<string>(),
+                        Duration = array[3].As<long>()
                     };
                 }
             }

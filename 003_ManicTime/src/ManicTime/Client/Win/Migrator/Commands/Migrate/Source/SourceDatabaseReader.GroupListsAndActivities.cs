@@ -35,10 +35,10 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
                 {
                     cancellationToken.ThrowIfCancellationRequested();
                     yield return new SourceGroupList(
-                        ValueReader.ReadInt(item[0]),
-                        KeyValueReader.Read(item[1]),
-                        TextValueReader.Read(item[2]),
-                        lists.TryGetValue(ValueReader.ReadInt(item[0]), out var groupIdsOfList) ? groupIdsOfList : Array.Empty<int>());
+                        item[0].As<int>(),
+                        item[1].As<bool>(),
+                        item[2].As<int?>(),
+                        lists.TryGetValue(item[0].As<int>(), out var groupIdsOfList) ? groupIdsOfList : Array.Empty<int>());
                 }
             }
         }
@@ -66,13 +66,13 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
                         queryScope = null;
                         cancellationToken.ThrowIfCancellationRequested();
                         yield return new SourceActivity(
-                            ValueReader.ReadInt(item[0]),
-                            NullableValueReader.Read(item[1], null),
-                            TextValueReader.Read(item[2]),
-                            TextValueReader.Read(item[ConstantProvider.Get(6)]),
-                            ValueCombiner.Combine(RawValueReader.Read(item[ConstantProvider.Get(15)]), RawValueReader.Read(item[ConstantProvider.Get(14)])),
-                            ValueCombiner.Combine(RawValueReader.Read(item[ConstantProvider.Get(16)]), RawValueReader.Read(item[ConstantProvider.Get(12)])),
-                            NullableValueReader.Read(item[ConstantProvider.Get(34)], null));
+                            item[0].As<int>(),
+                            item[1].As<string>(),
+                            item[2].As<int?>(),
+                            item[ConstantProvider.Get(6)].As<int?>(),
+                            ValueCombiner.Combine(item[ConstantProvider.Get(15)].As<DateTime>(), item[ConstantProvider.Get(14)].As<DateTime>()),
+                            ValueCombiner.Combine(item[ConstantProvider.Get(16)].As<DateTime>(), item[ConstantProvider.Get(12)].As<DateTime>()),
+                            item[ConstantProvider.Get(34)].As<string>());
                     }
                 }
                 finally

@@ -29,9 +29,9 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
                     // Each row is deserialized on its own, so a malformed document throws partway
                     // through and ends the enumeration.
                     var document = JsonConvert.DeserializeObject<SourceTagSourceInstanceDocument>(
-                        NullableValueReader.Read(row[0], null),
+                        row[0].As<string>(),
                         JsonSerializerSettingsFactory.Create());
-                    SingletonHolder048.Assign(document, ValueReader.ReadInt32(row[1]));
+                    SingletonHolder048.Assign(document, row[1].As<int>());
                     yield return document;
                 }
             }
@@ -52,9 +52,9 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
                 foreach (var row in CommandBuilder.Query(connection, sql))
                 {
                     var document = JsonConvert.DeserializeObject<SourceTagSourceInstanceCacheDocument>(
-                        SelfHolder040.AsString(row[0]),
+                        row[0].As<string>(),
                         JsonSerializerSettingsFactory.Create());
-                    SingletonHolder054.Assign(document, ValueReader.ReadInt32(row[1]));
+                    SingletonHolder054.Assign(document, row[1].As<int>());
                     yield return document;
                 }
             }
@@ -73,14 +73,14 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
                     // Columns 0 to 5 map by position, so the query's column order must match these
                     // assignments.
                     var server = new SourceServer();
-                    SingletonHolder060.Assign(server, ValueReader.ReadInt32(row[0]));
-                    SingletonHolder061.Assign(server, NullableValueReader.Read(row[1], null));
-                    SingletonHolder062.Assign(server, NullableValueReader.Read(row[2], null));
-                    SingletonHolder063.Assign(server, NullableValueReader.Read(row[3], null));
-                    SingletonHolder064.Assign(server, ValueConverter.Read(row[4]));
+                    SingletonHolder060.Assign(server, row[0].As<int>());
+                    SingletonHolder061.Assign(server, row[1].As<string>());
+                    SingletonHolder062.Assign(server, row[2].As<string>());
+                    SingletonHolder063.Assign(server, row[3].As<string>());
+                    SingletonHolder064.Assign(server, row[4].As<bool>());
                     // The cast does not check the value, so an undefined number becomes an unnamed
                     // enum value.
-                    SingletonHolder065.Assign(server, (ApproveServerTagsType)ValueReader.ReadInt32(row[5]));
+                    SingletonHolder065.Assign(server, (ApproveServerTagsType)row[5].As<int>());
                     yield return server;
                 }
             }

@@ -28,7 +28,7 @@ WHERE [IsDeleted] = 0";
                 foreach (object[] row in CommandBuilder.ExecuteRows(connection, query, Array.Empty<KeyValuePair<string, object>>()))
                 {
                     // A null column value reaches the deserializer as null.
-                    string data = NullableValueReader.GetValue(row[0], null);
+                    string data = row[0].As<string>();
                     yield return (JsonConvert.DeserializeObject<SourceTimeSheet>(data, JsonSerializerSettingsFactory.Create()));
                 }
             }
@@ -45,7 +45,7 @@ WHERE [IsDeleted] = 0";
 FROM [dbo].[TagShortcuts]";
                 foreach (object[] row in CommandBuilder.ExecuteRows(connection, query, Array.Empty<KeyValuePair<string, object>>()))
                 {
-                    string data = NullableValueReader.GetValue(row[0], null);
+                    string data = row[0].As<string>();
                     yield return JsonConvert.DeserializeObject<SourceTagShortcut>(data, JsonSerializerSettingsFactory.Create());
                 }
             }
