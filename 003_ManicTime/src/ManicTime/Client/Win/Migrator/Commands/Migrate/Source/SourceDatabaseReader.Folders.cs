@@ -96,7 +96,7 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
 
             internal int KeyCode(Trio<int, int, int> item)
             {
-                return aza.gra(item);
+                return item.Item1;
             }
 
             internal int GroupCode(IGrouping<int, Trio<int, int, int>> group)
@@ -125,12 +125,12 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
 
             internal int SortKey(Trio<int, int, int> item)
             {
-                return azc.gre(item);
+                return item.Item2;
             }
 
             internal int SortPosition(Trio<int, int, int> item)
             {
-                return azd.grg(item);
+                return item.Item3;
             }
         }
     }

@@ -4,6 +4,7 @@ using System.Data.SqlServerCe;
 using System.Linq;
 using System.Threading;
 using ManicTime.Client.Win.Migrator.Commands.Migrate.Source.Statistics;
+using ManicTime.Client.Win.Migrator.Infrastructure;
 
 namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
 {
@@ -70,8 +71,8 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
                             item[1].As<string>(),
                             item[2].As<int?>(),
                             item[ConstantProvider.Get(6)].As<int?>(),
-                            ValueCombiner.Combine(item[ConstantProvider.Get(15)].As<DateTime>(), item[ConstantProvider.Get(14)].As<DateTime>()),
-                            ValueCombiner.Combine(item[ConstantProvider.Get(16)].As<DateTime>(), item[ConstantProvider.Get(12)].As<DateTime>()),
+                            DateTimeHelper.CreateDateTimeOffset(item[ConstantProvider.Get(15)].As<DateTime>(), item[ConstantProvider.Get(14)].As<DateTime>()),
+                            DateTimeHelper.CreateDateTimeOffset(item[ConstantProvider.Get(16)].As<DateTime>(), item[ConstantProvider.Get(12)].As<DateTime>()),
                             item[ConstantProvider.Get(34)].As<string>());
                     }
                 }

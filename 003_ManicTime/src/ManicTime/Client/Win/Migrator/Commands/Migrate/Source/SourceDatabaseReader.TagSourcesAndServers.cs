@@ -31,7 +31,7 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
                     var document = JsonConvert.DeserializeObject<SourceTagSourceInstanceDocument>(
                         row[0].As<string>(),
                         JsonSerializerSettingsFactory.Create());
-                    SingletonHolder048.Assign(document, row[1].As<int>());
+                    document.DocumentId = row[1].As<int>();
                     yield return document;
                 }
             }
@@ -54,7 +54,7 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
                     var document = JsonConvert.DeserializeObject<SourceTagSourceInstanceCacheDocument>(
                         row[0].As<string>(),
                         JsonSerializerSettingsFactory.Create());
-                    SingletonHolder054.Assign(document, row[1].As<int>());
+                    document.TagSourceInstanceId = row[1].As<int>();
                     yield return document;
                 }
             }
@@ -73,14 +73,14 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
                     // Columns 0 to 5 map by position, so the query's column order must match these
                     // assignments.
                     var server = new SourceServer();
-                    SingletonHolder060.Assign(server, row[0].As<int>());
-                    SingletonHolder061.Assign(server, row[1].As<string>());
-                    SingletonHolder062.Assign(server, row[2].As<string>());
-                    SingletonHolder063.Assign(server, row[3].As<string>());
-                    SingletonHolder064.Assign(server, row[4].As<bool>());
+                    server.ServerId = row[0].As<int>();
+                    server.Url = row[1].As<string>();
+                    server.Username = row[2].As<string>();
+                    server.Password = row[3].As<string>();
+                    server.SyncTagsFromServer = row[4].As<bool>();
                     // The cast does not check the value, so an undefined number becomes an unnamed
                     // enum value.
-                    SingletonHolder065.Assign(server, (ApproveServerTagsType)row[5].As<int>());
+                    server.ApproveServerTagsType = (ApproveServerTagsType)row[5].As<int>();
                     yield return server;
                 }
             }
