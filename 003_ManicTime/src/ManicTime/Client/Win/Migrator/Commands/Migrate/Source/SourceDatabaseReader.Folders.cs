@@ -20,12 +20,12 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
             // database work.
             cancellationToken.ThrowIfCancellationRequested();
             using (ConnectionFactory2.dun(StringTable.dau(15333), null))
-            using (SqlCeConnection connection = ConnectionFactory.gng(this, cancellationToken))
+            using (SqlCeConnection connection = OpenConnection(cancellationToken))
             {
                 // The limit is formatted into the query text itself rather than passed as a
                 // parameter.
                 string query = string.Format(StringTable.dau(15307), (object)limit);
-                foreach (object[] row in CommandBuilder.gpk(connection, query, Array.Empty<KeyValuePair<string, object>>()))
+                foreach (object[] row in connection.Query(query, Array.Empty<KeyValuePair<string, object>>()))
                 {
                     // Checked per row so a long read stops between rows; rows already yielded stay
                     // with the caller.
@@ -47,13 +47,13 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
         {
             cancellationToken.ThrowIfCancellationRequested();
             using (ConnectionFactory2.dun(StringTable.dau(15333), null))
-            using (SqlCeConnection connection = ConnectionFactory.gng(this, cancellationToken))
+            using (SqlCeConnection connection = OpenConnection(cancellationToken))
             {
                 // Ids are joined straight into the query text, so only integers ever reach it; an
                 // empty array still produces a query, with nothing between the two surrounding
                 // pieces.
                 string query = StringTable.dau(15237) + string.Join<int>(StringTable.dau(12132), selectedIds) + StringTable.dau(14386);
-                foreach (object[] row in CommandBuilder.gpk(connection, query, Array.Empty<KeyValuePair<string, object>>()))
+                foreach (object[] row in connection.Query(query, Array.Empty<KeyValuePair<string, object>>()))
                 {
                     cancellationToken.ThrowIfCancellationRequested();
                     yield return new SourceFolder(

@@ -12,12 +12,12 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
             // The scopes are disposed in reverse order, so the connection closes before the outer
             // scope ends.
             using (ConnectionFactory2.Create(StringTable.Get(15390), null))
-            using (global::System.Data.SqlServerCe.SqlCeConnection connection = ConnectionFactory.CreateConnection(this, token))
+            using (global::System.Data.SqlServerCe.SqlCeConnection connection = OpenConnection(token))
             {
                 // Checked once before the query so a token already cancelled never starts the
                 // reader.
                 token.ThrowIfCancellationRequested();
-                foreach (object[] row in CommandBuilder.ExecuteReader(connection, "SELECT Id, Time, StatisticsGroupId, Type, Value, CreatedAtUTC, Timezone FROM Statistics", global::System.Array.Empty<global::System.Collections.Generic.KeyValuePair<string, object>>()))
+                foreach (object[] row in connection.Query("SELECT Id, Time, StatisticsGroupId, Type, Value, CreatedAtUTC, Timezone FROM Statistics", global::System.Array.Empty<global::System.Collections.Generic.KeyValuePair<string, object>>()))
                 {
                     // Checked before each row, so cancellation stops between rows, never in the
                     // middle of one; the current row is not yielded.
@@ -43,10 +43,10 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
         public global::System.Collections.Generic.IEnumerable<global::ManicTime.Client.Win.Migrator.Commands.Migrate.Source.Statistics.SourceDbStatisticsGroup> GetAllStatisticsGroups(global::System.Threading.CancellationToken token)
         {
             using (ConnectionFactory2.Create(StringTable.Get(15626), null))
-            using (global::System.Data.SqlServerCe.SqlCeConnection connection = ConnectionFactory.CreateConnection(this, token))
+            using (global::System.Data.SqlServerCe.SqlCeConnection connection = OpenConnection(token))
             {
                 token.ThrowIfCancellationRequested();
-                foreach (object[] row in CommandBuilder.ExecuteReader(connection, "SELECT Id, GroupId, TimeFrom, TimeTo, UpdatedAtUTC, IsActive, CreatedAtUTC, Timezone FROM StatisticsGroup", global::System.Array.Empty<global::System.Collections.Generic.KeyValuePair<string, object>>()))
+                foreach (object[] row in connection.Query("SELECT Id, GroupId, TimeFrom, TimeTo, UpdatedAtUTC, IsActive, CreatedAtUTC, Timezone FROM StatisticsGroup", global::System.Array.Empty<global::System.Collections.Generic.KeyValuePair<string, object>>()))
                 {
                     token.ThrowIfCancellationRequested();
                     yield return new global::ManicTime.Client.Win.Migrator.Commands.Migrate.Source.Statistics.SourceDbStatisticsGroup
@@ -70,13 +70,13 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
         public global::System.Collections.Generic.IEnumerable<global::ManicTime.Client.Win.Migrator.Commands.Migrate.Source.Statistics.SourceDbGroupStatisticsGroup> GetAllGroupStatisticsGroups(global::System.Threading.CancellationToken token)
         {
             using (ConnectionFactory2.Create(StringTable.Get(15421), null))
-            using (global::System.Data.SqlServerCe.SqlCeConnection connection = ConnectionFactory.CreateConnection(this, token))
+            using (global::System.Data.SqlServerCe.SqlCeConnection connection = OpenConnection(token))
             {
                 token.ThrowIfCancellationRequested();
                 // Sorted newest UpdatedAtUTC first, so a consumer that takes the first row gets
                 // the most recently updated open group. A table with no open group yields an empty
                 // sequence rather than throwing.
-                foreach (object[] row in CommandBuilder.ExecuteReader(connection, "SELECT GroupId, GroupName, DateHour, GroupChangedAt\r\n                                    \tFROM StatisticsGroup \r\n                                    \tWHERE TimeTo IS NULL \r\n                                    \tORDER BY UpdatedAtUTC DESC", global::System.Array.Empty<global::System.Collections.Generic.KeyValuePair<string, object>>()))
+                foreach (object[] row in connection.Query("SELECT GroupId, GroupName, DateHour, GroupChangedAt\r\n                                    \tFROM StatisticsGroup \r\n                                    \tWHERE TimeTo IS NULL \r\n                                    \tORDER BY UpdatedAtUTC DESC", global::System.Array.Empty<global::System.Collections.Generic.KeyValuePair<string, object>>()))
                 {
                     token.ThrowIfCancellationRequested();
                     yield return new global::ManicTime.Client.Win.Migrator.Commands.Migrate.Source.Statistics.SourceDbGroupStatisticsGroup

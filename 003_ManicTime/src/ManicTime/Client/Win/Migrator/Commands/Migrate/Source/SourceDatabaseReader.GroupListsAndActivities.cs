@@ -17,7 +17,7 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
         public IEnumerable<SourceGroupList> GetSourceGroupLists(CancellationToken cancellationToken, params int[] groupIds)
         {
             using (ConnectionFactory2.Create(StringTable.Get(14789), null))
-            using (var source = ConnectionFactory.Open(this, cancellationToken))
+            using (var source = OpenConnection(cancellationToken))
             {
                 cancellationToken.ThrowIfCancellationRequested();
                 // Group ids are joined into the SQL text, so an empty array yields an empty id
@@ -25,13 +25,13 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
                 var sqlWhere = StringTable.Get(14760) + string.Join(",", groupIds) + StringTable.Get(14386);
                 // Entries are read in full and grouped by list before any list is yielded, so each
                 // list receives its ordered entries at once.
-                var lists = CommandBuilder.Query(source, sqlWhere, Array.Empty<KeyValuePair<string, object>>())
+                var lists = source.Query(sqlWhere, Array.Empty<KeyValuePair<string, object>>())
                     .Select(FolderSelectors.Instance.ReadKey)
                     .GroupBy(FolderSelectors.Instance.KeyCode)
                     .ToDictionary(FolderSelectors.Instance.GroupCode, FolderSelectors.Instance.OrderedCodes);
                 cancellationToken.ThrowIfCancellationRequested();
                 const string command = "select [ListId], [GroupId], [Title] from [List] where [GroupId] in ( select [GroupId] from [Group] where [GroupId] in ({0}))";
-                var result = CommandBuilder.Query(source, string.Format(command, string.Join(",", groupIds)), Array.Empty<KeyValuePair<string, object>>());
+                var result = source.Query(string.Format(command, string.Join(",", groupIds)), Array.Empty<KeyValuePair<string, object>>());
                 foreach (var item in result)
                 {
                     cancellationToken.ThrowIfCancellationRequested();
@@ -50,14 +50,14 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
         /// </summary>
         public IEnumerable<SourceActivity> GetSourceActivities(CancellationToken cancellationToken, int activityIdFilter)
         {
-            using (var source = ConnectionFactory.Open(this, cancellationToken))
+            using (var source = OpenConnection(cancellationToken))
             {
                 cancellationToken.ThrowIfCancellationRequested();
                 var sqlcommand = StringTable.Get(16099) + string.Format(StringTable.Get(16235), (object)activityIdFilter);
                 var queryScope = ConnectionFactory2.Create(StringTable.Get(15873), null);
                 try
                 {
-                    var result = CommandBuilder.Query(source, sqlcommand, Array.Empty<KeyValuePair<string, object>>());
+                    var result = source.Query(sqlcommand, Array.Empty<KeyValuePair<string, object>>());
                     foreach (var item in result)
                     {
                         // The scope is disposed on the first row, so it only spans opening the

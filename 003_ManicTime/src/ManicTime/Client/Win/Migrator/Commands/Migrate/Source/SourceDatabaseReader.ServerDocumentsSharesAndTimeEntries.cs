@@ -17,7 +17,7 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
         {
             cancellationToken.ThrowIfCancellationRequested();
             using (var cn = OpenConnection(cancellationToken))
-            using (var en = SourceCommand.ExecuteReader(cn, "SELECT * FROM ServerDocument WHERE deleted = 0").GetEnumerator())
+            using (var en = cn.Query("SELECT * FROM ServerDocument WHERE deleted = 0").GetEnumerator())
             {
                 // Soft-deleted rows are filtered out by the query, so an empty table or
                 // all-deleted rows yields nothing.
@@ -37,7 +37,7 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
         {
             cancellationToken.ThrowIfCancellationRequested();
             using (var cn = OpenConnection(cancellationToken))
-            using (var en = SourceCommand.ExecuteReader(cn, "SELECT * FROM TimelineShare WHERE deleted = 0").GetEnumerator())
+            using (var en = cn.Query("SELECT * FROM TimelineShare WHERE deleted = 0").GetEnumerator())
             {
                 while (en.MoveNext())
                 {

@@ -19,12 +19,12 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
             cancellationToken.ThrowIfCancellationRequested();
 
             using (ConnectionFactory2.BeginScope(StringTable.Get(13035), null))
-            using (var connection = ConnectionFactory.Open(this, cancellationToken))
+            using (var connection = OpenConnection(cancellationToken))
             {
                 // Column 0 holds the JSON document and column 1 an integer assigned after
                 // deserialization, so the query must return them in that order.
                 var sql = StringTable.Get(12877);
-                foreach (var row in CommandBuilder.Query(connection, sql))
+                foreach (var row in connection.Query(sql))
                 {
                     // Each row is deserialized on its own, so a malformed document throws partway
                     // through and ends the enumeration.
@@ -46,10 +46,10 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
             cancellationToken.ThrowIfCancellationRequested();
 
             using (ConnectionFactory2.BeginScope(StringTable.Get(13015), null))
-            using (var connection = ConnectionFactory.Open(this, cancellationToken))
+            using (var connection = OpenConnection(cancellationToken))
             {
                 var sql = StringTable.Get(12973);
-                foreach (var row in CommandBuilder.Query(connection, sql))
+                foreach (var row in connection.Query(sql))
                 {
                     var document = JsonConvert.DeserializeObject<SourceTagSourceInstanceCacheDocument>(
                         row[0].As<string>(),
@@ -65,10 +65,10 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
             cancellationToken.ThrowIfCancellationRequested();
 
             using (ConnectionFactory2.BeginScope(StringTable.Get(13290), null))
-            using (var connection = ConnectionFactory.Open(this, cancellationToken))
+            using (var connection = OpenConnection(cancellationToken))
             {
                 var sql = StringTable.Get(13130);
-                foreach (var row in CommandBuilder.Query(connection, sql))
+                foreach (var row in connection.Query(sql))
                 {
                     // Columns 0 to 5 map by position, so the query's column order must match these
                     // assignments.

@@ -25,7 +25,7 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
                 string query = @"SELECT [Data]
 FROM [dbo].[TimeSheets]
 WHERE [IsDeleted] = 0";
-                foreach (object[] row in CommandBuilder.ExecuteRows(connection, query, Array.Empty<KeyValuePair<string, object>>()))
+                foreach (object[] row in connection.Query(query, Array.Empty<KeyValuePair<string, object>>()))
                 {
                     // A null column value reaches the deserializer as null.
                     string data = row[0].As<string>();
@@ -43,7 +43,7 @@ WHERE [IsDeleted] = 0";
                 // Unlike time sheets, every tag shortcut row is read, with no deleted filter.
                 string query = @"SELECT [Data]
 FROM [dbo].[TagShortcuts]";
-                foreach (object[] row in CommandBuilder.ExecuteRows(connection, query, Array.Empty<KeyValuePair<string, object>>()))
+                foreach (object[] row in connection.Query(query, Array.Empty<KeyValuePair<string, object>>()))
                 {
                     string data = row[0].As<string>();
                     yield return JsonConvert.DeserializeObject<SourceTagShortcut>(data, JsonSerializerSettingsFactory.Create());
