@@ -145,7 +145,7 @@ internal partial class MigrationStartupService : IStartupService
 
         internal async Task SaveChangesAsync()
         {
-            using (ConnectionFactory2.Start(StringTable.Get(11358), null))
+            using (NamedScope.Begin(StringTable.Get(11358), null))
             {
                 // The insert joins the shared transaction and honours the context's cancel token,
                 // so a cancelled or failed batch is part of that one transaction.

@@ -35,7 +35,7 @@ internal partial class MigrationStartupService : IStartupService
         context.Timeline = timeline;
         context.CancelToken = cancellationToken;
 
-        using (ConnectionFactory2.BeginScope(StringTable.Get(11337), null))
+        using (NamedScope.Begin(StringTable.Get(11337), null))
         {
             var importState = new TimelineImportState();
             importState.Context = context;
@@ -114,7 +114,7 @@ internal partial class MigrationStartupService : IStartupService
                 : maxChangeId;
             EnumerableHelper.Each(writtenChanges, changeHandler);
 
-            IDisposable activityScope = ConnectionFactory2.BeginScope(StringTable.Get(11305), null);
+            IDisposable activityScope = NamedScope.Begin(StringTable.Get(11305), null);
             Task flushTask = null;
             try
             {
@@ -131,7 +131,7 @@ internal partial class MigrationStartupService : IStartupService
                     activityScope.Dispose();
                     activityScope = null;
 
-                    using (ConnectionFactory2.BeginScope(StringTable.Get(11291), null))
+                    using (NamedScope.Begin(StringTable.Get(11291), null))
                     {
                         Change[] importedChanges = ActivityImporter.Import(
                             this,
@@ -160,7 +160,7 @@ internal partial class MigrationStartupService : IStartupService
                         EnumerableHelper.Each(importedChanges, changeHandler);
                     }
 
-                    using (ConnectionFactory2.BeginScope(StringTable.Get(11285), null))
+                    using (NamedScope.Begin(StringTable.Get(11285), null))
                     {
                         // Waiting here keeps at most one save in flight. Without it, two saves of
                         // the same import state could run at once.
@@ -172,7 +172,7 @@ internal partial class MigrationStartupService : IStartupService
                     // meanwhile.
                     flushTask = TaskRunner.Run(importState.SaveChangesAsync, importState.Context.CancelToken);
                     // Reopened so the read of the next batch is covered by its own scope.
-                    activityScope = ConnectionFactory2.BeginScope(StringTable.Get(11305), null);
+                    activityScope = NamedScope.Begin(StringTable.Get(11305), null);
                 }
             }
             finally
@@ -184,13 +184,13 @@ internal partial class MigrationStartupService : IStartupService
 
             // The last batch's save has no later iteration to wait for it, so it must finish here
             // before the change log query runs.
-            using (ConnectionFactory2.BeginScope(StringTable.Get(11285), null))
+            using (NamedScope.Begin(StringTable.Get(11285), null))
             {
                 if (flushTask != null)
                     await flushTask.ConfigureAwait(false);
             }
 
-            using (ConnectionFactory2.BeginScope(StringTable.Get(11358), null))
+            using (NamedScope.Begin(StringTable.Get(11358), null))
             {
                 Tuple<int, int> counts = await ChangeLogSqlQuery.ExecuteAsync(
                         this,

@@ -21,9 +21,9 @@ internal partial class MigrationStartupService : IStartupService
 
     private async Task MigrateStatisticsAsync(CancellationToken cancellationToken)
     {
-        // Each step opens its own scope from ConnectionFactory2 and disposes it when the step
+        // Each step opens its own scope from NamedScope and disposes it when the step
         // ends, including when a write throws or the token is cancelled.
-        using (ConnectionFactory2.Create(StringTable.Get(11502), null))
+        using (NamedScope.Begin(StringTable.Get(11502), null))
         {
             LogWriter.Write(MessageFormatter.Format(StringTable.Get(11487)));
 
@@ -40,7 +40,7 @@ internal partial class MigrationStartupService : IStartupService
 
     private async Task MigrateTimesheetsAsync(MigrationInfo migrationInfo, CancellationToken cancellationToken)
     {
-        using (ConnectionFactory2.Create(StringTable.Get(11463), null))
+        using (NamedScope.Begin(StringTable.Get(11463), null))
         {
             LogWriter.Write(MessageFormatter.Format(StringTable.Get(11441)));
 
@@ -57,7 +57,7 @@ internal partial class MigrationStartupService : IStartupService
 
     private async Task MigrateLastActiveTagAsync(CancellationToken cancellationToken)
     {
-        using (ConnectionFactory2.Create(StringTable.Get(11417), null))
+        using (NamedScope.Begin(StringTable.Get(11417), null))
         {
             LogWriter.Write(MessageFormatter.Format(StringTable.Get(11402)));
 

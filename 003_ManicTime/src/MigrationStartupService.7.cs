@@ -30,7 +30,7 @@ internal partial class MigrationStartupService : IStartupService
 	/// </summary>
 	public async Task Run(MigrationInfo migrationInfo, CancellationToken cancellationToken)
 	{
-		using (ConnectionFactory2.Open(StringTable.Get(11633), null))
+		using (NamedScope.Begin(StringTable.Get(11633), null))
 		{
 			LogWriter.Info(MessageFormatter.Format(StringTable.Get(11622)));
 			RecentSearches recentSearches = RecentSearchSourceReader.Read(sourceDatabaseReader, migrationInfo, cancellationToken);
@@ -46,7 +46,7 @@ internal partial class MigrationStartupService : IStartupService
 
 	private async Task MigrateQuickBooksSettings(CancellationToken cancellationToken)
 	{
-		using (ConnectionFactory2.Open(StringTable.Get(11585), null))
+		using (NamedScope.Begin(StringTable.Get(11585), null))
 		{
 			LogWriter.Info(MessageFormatter.Format(StringTable.Get(11562)));
 			QuickBooksSettings quickBooksSettings = QuickBooksSettingsSourceReader.Read(sourceDatabaseReader, cancellationToken);
@@ -61,7 +61,7 @@ internal partial class MigrationStartupService : IStartupService
 
 	private async Task MigrateSettings(MigrationInfo migrationInfo, CancellationToken cancellationToken)
 	{
-		using (ConnectionFactory2.Open(StringTable.Get(11529), null))
+		using (NamedScope.Begin(StringTable.Get(11529), null))
 		{
 			LogWriter.Info(MessageFormatter.Format(StringTable.Get(11524)));
 			DynamicSettings settings = SelfHolder017.Get();
@@ -77,7 +77,7 @@ internal partial class MigrationStartupService : IStartupService
 
 	private async Task MigrateTagSources(MigrationInfo migrationInfo, CancellationToken cancellationToken)
 	{
-		using (ConnectionFactory2.Open(StringTable.Get(11758), null))
+		using (NamedScope.Begin(StringTable.Get(11758), null))
 		{
 			LogWriter.Info(MessageFormatter.Format(StringTable.Get(11743)));
 			Tuple<int, TagSourceInstanceDocument>[] tagPairs = TagSourceInstanceSourceReader.Read(sourceDatabaseReader, migrationInfo, cancellationToken);

@@ -11,17 +11,9 @@ using ManicTime.Client.Win.Migrator.Core;
 /// <summary>
 /// Named scopes around a reading or a step; the scope ends when disposed and records nothing.
 /// </summary>
-internal static class ConnectionFactory2
+internal static class NamedScope
 {
-    public static IDisposable dun(string name, object state) => new EmptyScope();
-
-    public static IDisposable Create(string name, object state) => new EmptyScope();
-
-    public static IDisposable BeginScope(string name, object state) => new EmptyScope();
-
-    public static IDisposable Open(string name, object state) => new EmptyScope();
-
-    public static IDisposable Start(string name, object state) => new EmptyScope();
+    public static IDisposable Begin(string name, object state) => new EmptyScope();
 }
 
 /// <summary>

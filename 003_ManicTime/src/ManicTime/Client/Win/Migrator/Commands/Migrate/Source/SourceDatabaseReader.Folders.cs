@@ -19,7 +19,7 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
             // Checked before any connection is opened, so an already cancelled token costs no
             // database work.
             cancellationToken.ThrowIfCancellationRequested();
-            using (ConnectionFactory2.dun(StringTable.dau(15333), null))
+            using (NamedScope.Begin(StringTable.dau(15333), null))
             using (SqlCeConnection connection = OpenConnection(cancellationToken))
             {
                 // The limit is formatted into the query text itself rather than passed as a
@@ -46,7 +46,7 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
         public IEnumerable<SourceFolder> ReadSelectedFolders(int[] selectedIds, CancellationToken cancellationToken)
         {
             cancellationToken.ThrowIfCancellationRequested();
-            using (ConnectionFactory2.dun(StringTable.dau(15333), null))
+            using (NamedScope.Begin(StringTable.dau(15333), null))
             using (SqlCeConnection connection = OpenConnection(cancellationToken))
             {
                 // Ids are joined straight into the query text, so only integers ever reach it; an

@@ -28,7 +28,7 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
                 "FROM [documentcontent] " +
                 "WHERE [sid] = 'DailyTimeEntryPerProject'";
 
-            using (ConnectionFactory2.Create(nameof(GetFreshBooksDailyTimeEntryPerProjectDocuments), null))
+            using (NamedScope.Begin(nameof(GetFreshBooksDailyTimeEntryPerProjectDocuments), null))
             {
                 // Cancellation is checked only once, before connecting. A long read is not
                 // interrupted here between rows.

@@ -11,7 +11,7 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
         {
             // The scopes are disposed in reverse order, so the connection closes before the outer
             // scope ends.
-            using (ConnectionFactory2.Create(StringTable.Get(15390), null))
+            using (NamedScope.Begin(StringTable.Get(15390), null))
             using (global::System.Data.SqlServerCe.SqlCeConnection connection = OpenConnection(token))
             {
                 // Checked once before the query so a token already cancelled never starts the
@@ -42,7 +42,7 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
         /// </summary>
         public global::System.Collections.Generic.IEnumerable<global::ManicTime.Client.Win.Migrator.Commands.Migrate.Source.Statistics.SourceDbStatisticsGroup> GetAllStatisticsGroups(global::System.Threading.CancellationToken token)
         {
-            using (ConnectionFactory2.Create(StringTable.Get(15626), null))
+            using (NamedScope.Begin(StringTable.Get(15626), null))
             using (global::System.Data.SqlServerCe.SqlCeConnection connection = OpenConnection(token))
             {
                 token.ThrowIfCancellationRequested();
@@ -69,7 +69,7 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
         /// </summary>
         public global::System.Collections.Generic.IEnumerable<global::ManicTime.Client.Win.Migrator.Commands.Migrate.Source.Statistics.SourceDbGroupStatisticsGroup> GetAllGroupStatisticsGroups(global::System.Threading.CancellationToken token)
         {
-            using (ConnectionFactory2.Create(StringTable.Get(15421), null))
+            using (NamedScope.Begin(StringTable.Get(15421), null))
             using (global::System.Data.SqlServerCe.SqlCeConnection connection = OpenConnection(token))
             {
                 token.ThrowIfCancellationRequested();

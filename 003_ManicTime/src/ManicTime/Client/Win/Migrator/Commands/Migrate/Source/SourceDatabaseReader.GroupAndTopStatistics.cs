@@ -18,7 +18,7 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
         {
             ct.ThrowIfCancellationRequested();
             string text = StringTable.dau(16180);
-            using (ConnectionFactory2.dun(StringTable.dau(16380), null))
+            using (NamedScope.Begin(StringTable.dau(16380), null))
             using (SqlCeConnection connection = OpenConnection(ct))
             {
                 // Rows are yielded one at a time, so the full statistics table is never held in
@@ -41,7 +41,7 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
         {
             ct.ThrowIfCancellationRequested();
             string text = StringTable.dau(16346);
-            using (ConnectionFactory2.dun(StringTable.dau(16380), null))
+            using (NamedScope.Begin(StringTable.dau(16380), null))
             using (SqlCeConnection connection = OpenConnection(ct))
             {
                 // Columns are read by position, so the query text must return exactly four columns

@@ -16,7 +16,7 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
         /// </summary>
         public IEnumerable<SourceGroupList> GetSourceGroupLists(CancellationToken cancellationToken, params int[] groupIds)
         {
-            using (ConnectionFactory2.Create(StringTable.Get(14789), null))
+            using (NamedScope.Begin(StringTable.Get(14789), null))
             using (var source = OpenConnection(cancellationToken))
             {
                 cancellationToken.ThrowIfCancellationRequested();
@@ -54,7 +54,7 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
             {
                 cancellationToken.ThrowIfCancellationRequested();
                 var sqlcommand = StringTable.Get(16099) + string.Format(StringTable.Get(16235), (object)activityIdFilter);
-                var queryScope = ConnectionFactory2.Create(StringTable.Get(15873), null);
+                var queryScope = NamedScope.Begin(StringTable.Get(15873), null);
                 try
                 {
                     var result = source.Query(sqlcommand, Array.Empty<KeyValuePair<string, object>>());

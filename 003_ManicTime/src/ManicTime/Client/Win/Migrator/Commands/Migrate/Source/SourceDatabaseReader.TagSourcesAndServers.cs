@@ -18,7 +18,7 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
         {
             cancellationToken.ThrowIfCancellationRequested();
 
-            using (ConnectionFactory2.BeginScope(StringTable.Get(13035), null))
+            using (NamedScope.Begin(StringTable.Get(13035), null))
             using (var connection = OpenConnection(cancellationToken))
             {
                 // Column 0 holds the JSON document and column 1 an integer assigned after
@@ -45,7 +45,7 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
         {
             cancellationToken.ThrowIfCancellationRequested();
 
-            using (ConnectionFactory2.BeginScope(StringTable.Get(13015), null))
+            using (NamedScope.Begin(StringTable.Get(13015), null))
             using (var connection = OpenConnection(cancellationToken))
             {
                 var sql = StringTable.Get(12973);
@@ -64,7 +64,7 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
         {
             cancellationToken.ThrowIfCancellationRequested();
 
-            using (ConnectionFactory2.BeginScope(StringTable.Get(13290), null))
+            using (NamedScope.Begin(StringTable.Get(13290), null))
             using (var connection = OpenConnection(cancellationToken))
             {
                 var sql = StringTable.Get(13130);

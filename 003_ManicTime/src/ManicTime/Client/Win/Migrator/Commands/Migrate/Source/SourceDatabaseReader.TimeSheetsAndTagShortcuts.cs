@@ -18,7 +18,7 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
         {
             // Runs on the first MoveNext, not at the call, because this is an iterator.
             cancellationToken.ThrowIfCancellationRequested();
-            using (ConnectionFactory2.Create("", null))
+            using (NamedScope.Begin("", null))
             using (SqlCeConnection connection = OpenConnection(cancellationToken))
             {
                 // Deleted time sheets are skipped so they are not carried over.
@@ -37,7 +37,7 @@ WHERE [IsDeleted] = 0";
         public IEnumerable<SourceTagShortcut> ReadTagShortcuts(CancellationToken cancellationToken)
         {
             cancellationToken.ThrowIfCancellationRequested();
-            using (ConnectionFactory2.Create("", null))
+            using (NamedScope.Begin("", null))
             using (SqlCeConnection connection = OpenConnection(cancellationToken))
             {
                 // Unlike time sheets, every tag shortcut row is read, with no deleted filter.
