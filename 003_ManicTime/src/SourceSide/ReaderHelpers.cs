@@ -1,12 +1,8 @@
 using System;
-using System.Globalization;
 using Finkit.ManicTime.Shared.Database;
-using ManicTime.Client.Win.Migrator.Commands.Migrate.Source.Server;
-using ManicTime.Client.Win.Migrator.Commands.Migrate.Source.TagSource;
-using ManicTime.Client.Win.Migrator.Core;
 
-// The names under which the reader partials (and the migration steps) read row values, open scopes
-// and set fields. A stored NULL comes as null; each reader says what it makes of it.
+// What the reader partials (and the migration steps) call to open scopes, name numbers and read row
+// values. A stored NULL comes as null; each reader says what it makes of it.
 
 /// <summary>
 /// Named scopes around a reading or a step; the scope ends when disposed and records nothing.
