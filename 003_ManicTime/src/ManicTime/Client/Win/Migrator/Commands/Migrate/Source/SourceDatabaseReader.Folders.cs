@@ -24,7 +24,7 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
             {
                 // The limit is formatted into the query text itself rather than passed as a
                 // parameter.
-                string query = string.Format(StringTable.dau(15307), (object)limit);
+                string query = string.Format(StringTable.dau(15307), limit);
                 foreach (object[] row in connection.Query(query, Array.Empty<KeyValuePair<string, object>>()))
                 {
                     // Checked per row so a long read stops between rows; rows already yielded stay

@@ -53,7 +53,7 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
             using (var source = OpenConnection(cancellationToken))
             {
                 cancellationToken.ThrowIfCancellationRequested();
-                var sqlcommand = StringTable.Get(16099) + string.Format(StringTable.Get(16235), (object)activityIdFilter);
+                var sqlcommand = StringTable.Get(16099) + string.Format(StringTable.Get(16235), activityIdFilter);
                 var queryScope = NamedScope.Begin(StringTable.Get(15873), null);
                 try
                 {

@@ -334,8 +334,8 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
                 var command = $"SELECT [{SourceLastDurationKeyValuePair.ValueColumnName}] " +
                     $"FROM [{SourceSettingDatabaseEntry.TableName}] " +
                     $"WHERE [{SourceLastDurationKeyValuePair.KeyColumnName}] = @{"KeyParameterName"}";
-                var webcastId
-                    = connection.ExecuteScalar<int?>(
+                return
+                    connection.ExecuteScalar<int?>(
                         sql: command,
                         parameters: new[]
                         {
@@ -343,7 +343,6 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
                                 key: "KeyParameterName",
                                 value: sequenceName)
                         });
-                return webcastId;
             }
         }
 

@@ -70,9 +70,7 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
                 {
                     while (reader.Read())
                     {
-                        var timeline = SourceTimeline.Read(reader);
-
-                        yield return timeline;
+                        yield return SourceTimeline.Read(reader);
                     }
                 }
             }
@@ -148,9 +146,7 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
                 {
                     while (reader.Read())
                     {
-                        var timeline = SourceGroupList.Read(reader);
-
-                        yield return timeline;
+                        yield return SourceGroupList.Read(reader);
                     }
                 }
             }

@@ -42,9 +42,7 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Target.Plugins.AutoTagT
             }
 
             // A null IsActive leaves the key out entirely, rather than storing false.
-            var finalIsActive = sourceTextDataTarget.IsActive;
-
-            if (finalIsActive != null)
+            if (sourceTextDataTarget.IsActive != null)
             {
                 propertiesTemp.Add("IsActive", sourceTextDataTarget.IsActive);
             }

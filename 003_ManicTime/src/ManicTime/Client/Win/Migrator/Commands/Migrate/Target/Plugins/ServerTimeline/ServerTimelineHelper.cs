@@ -27,19 +27,15 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Target.Plugins.ServerTi
                 return false;
             }
 
-            var sub0 = split[0];
-
-            if (!int.TryParse(sub0, out int sourceTimelineId))
+            if (!int.TryParse(split[0], out int sourceTimelineId))
             {
                 return false;
             }
 
             // The referenced local timeline must already be mapped to a target key, so it has to
             // be migrated before this one.
-            var sub1 = migrationInfo.SourceTimelineIdAndTimelineKeyInfo
-                .TryGetValue(sourceTimelineId, out var targetTimelineKey);
-
-            if (!sub1)
+            if (!migrationInfo.SourceTimelineIdAndTimelineKeyInfo
+                .TryGetValue(sourceTimelineId, out var targetTimelineKey))
             {
                 return false;
             }
