@@ -24,10 +24,10 @@ public class MigrateConfigurationStartupService : IStartupService
   private readonly TempFileHandler _tempFileHandler;
 
   private string? _sourceDatabasePath;
-  private string? _sourceDatabasePassword;
-  private string? _databasePassword;
+  private string? _sourceDatabaseCopyPath;
   private string? _targetDatabasePath;
-  private string? _backupFilePath;
+  private string? _databasePassword;
+  private string? _targetDatabaseTempPath;
 
   public MigrateConfigurationStartupService(GlobalAppSettings appSettings, ISqliteConnectionStringFactory sqliteConnectionStringFactory,
     IContainer container, ProgressReport progressReport, TempFileHandler tempFileHandler)
@@ -45,10 +45,10 @@ public class MigrateConfigurationStartupService : IStartupService
     var databaseFileName = appSettingsSnapshot.GetValue("<DatabaseFileNameSetting>")?.ToString() ?? SourceDefaultManicTimeDatabaseName;
 
     _sourceDatabasePath = appSettingsSnapshot.GetDatabaseFolderPath().CombinePathWith(databaseFileName);
-    _sourceDatabasePassword = appSettingsSnapshot.GetUserProfileFolderPath().CombinePathWith(GetOriginalApplicationSettingsFilePath(databaseFileName));
-    _databasePassword = appSettingsSnapshot.GetDatabaseFolderPath().CombinePathWith("Password");
-    _backupFilePath = appSettingsSnapshot.GetUserProfileFolderPath().CombinePathWith(GetOriginalApplicationSettingsFilePath("Password"));
-    _targetDatabasePath = appSettingsSnapshot.GetValue("<DatabasePasswordSetting>")?.ToString();
+    _sourceDatabaseCopyPath = appSettingsSnapshot.GetUserProfileFolderPath().CombinePathWith(GetFilePathBesideExecutable(databaseFileName));
+    _targetDatabasePath = appSettingsSnapshot.GetDatabaseFolderPath().CombinePathWith("Password");
+    _targetDatabaseTempPath = appSettingsSnapshot.GetUserProfileFolderPath().CombinePathWith(GetFilePathBesideExecutable("Password"));
+    _databasePassword = appSettingsSnapshot.GetValue("<DatabasePasswordSetting>")?.ToString();
 
     if (!_sourceDatabasePath.IsFileExists())
     {
@@ -57,7 +57,7 @@ public class MigrateConfigurationStartupService : IStartupService
       return StartupServiceStartResult.StartOfWholeStartupWorkflowShouldBeCancelled;
     }
 
-    var configuration = new MigrateConfiguration(_sourceDatabasePath, _targetDatabasePath);
+    var configuration = new MigrateConfiguration(_sourceDatabasePath, _databasePassword);
 
     ValidateSourceDatabase(configuration, cancellationToken);
 
@@ -77,7 +77,7 @@ public class MigrateConfigurationStartupService : IStartupService
       await Infrastructure.FileHelper.CopyAsync
       (
         _sourceDatabasePath,
-        _sourceDatabasePassword,
+        _sourceDatabaseCopyPath,
         overwrite: true,
         onProgressPercentageChange,
         cancellationToken
@@ -86,10 +86,10 @@ public class MigrateConfigurationStartupService : IStartupService
 
     cancellationToken.ThrowIfCancellationRequested();
 
-    if (_backupFilePath.IsFileExists())
-      File.Delete(_backupFilePath);
+    if (_targetDatabaseTempPath.IsFileExists())
+      File.Delete(_targetDatabaseTempPath);
 
-    var connectionString = _sqliteConnectionStringFactory.CreateConnectionString(_backupFilePath, "", true);
+    var connectionString = _sqliteConnectionStringFactory.CreateConnectionString(_targetDatabaseTempPath, "", true);
 
     using (var appSettings = await _appSettings.GetUpdaterAsync(CancellationToken.None).ConfigureAwait(false))
     {
@@ -112,13 +112,13 @@ public class MigrateConfigurationStartupService : IStartupService
     {
       var appSettings = _appSettings.GetSnapshot();
       MigratorConsoleWriter.Write(new ConsoleEntry.Info("   Database migration..."));
-      File.Move(_backupFilePath, _databasePassword);
-      var isDatabasePasswordFolderNotConfigured = string.IsNullOrEmpty((string)appSettings.GetValue("<DatabaseFileNameSetting>"));
+      File.Move(_targetDatabaseTempPath, _targetDatabasePath);
+      var isDatabaseFileNameNotConfigured = string.IsNullOrEmpty((string)appSettings.GetValue("<DatabaseFileNameSetting>"));
       
       if (string.IsNullOrEmpty((string)appSettings.GetValue("<DatabasePasswordSetting>")))
         MigratorConsoleWriter.Write(new ConsoleEntry.Info("Warning! Will be migrated database with empty password in this case. If you want to migrate database with some password configured, include properly --databasePasswordFile argument in migration commandline."));
 
-      if (isDatabasePasswordFolderNotConfigured)
+      if (isDatabaseFileNameNotConfigured)
       {
         File.Delete(_sourceDatabasePath);
       }
@@ -131,8 +131,8 @@ public class MigrateConfigurationStartupService : IStartupService
     return Task.FromResult(true);
   }
 
-  private string? GetOriginalApplicationSettingsFilePath(string applicationSettingsFileName)
+  private string? GetFilePathBesideExecutable(string fileName)
   {
-    return string.Concat(_tempFileHandler.CombinePathWithCurrentExecutablePathFolder(applicationSettingsFileName), "<TargetFileSuffix>");
+    return string.Concat(_tempFileHandler.CombinePathWithCurrentExecutablePathFolder(fileName), "<TargetFileSuffix>");
   }
 }
