@@ -13,11 +13,11 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Target.TagSource
     {
         public static Tuple<int, TagSourceInstanceDocument>[] CreateTagSourceInstanceDocuments(SourceDatabaseReader sourceDatabaseReader, MigrationInfo migrationInfo, CancellationToken cancellationToken)
         {
-            // Only entries that survive When are converted; each is paired with its source id so
-            // callers can map old ids to new ones.
+            // Only entries that survive MigrateDocuments are converted; each is paired with its
+            // source id so callers can map old ids to new ones.
             return sourceDatabaseReader
                 .GetTagSourceInstanceDocuments(cancellationToken)
-                .When(sourceDatabaseReader, migrationInfo, cancellationToken)
+                .MigrateDocuments(sourceDatabaseReader, migrationInfo, cancellationToken)
                 .Select(entry => Tuple.Create(entry.DocumentId, Create(entry)))
                 .ToArray();
         }
@@ -46,7 +46,7 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Target.TagSource
         /// Lazily rewrites Project and ManicTimeFile settings and drops any item whose conversion
         /// returns null; other types pass through unchanged.
         /// </summary>
-        private static IEnumerable<SourceTagSourceInstanceDocument> When(this IEnumerable<SourceTagSourceInstanceDocument> source, SourceDatabaseReader sourceDatabaseReader, MigrationInfo migrationInfo, CancellationToken cancellationToken)
+        private static IEnumerable<SourceTagSourceInstanceDocument> MigrateDocuments(this IEnumerable<SourceTagSourceInstanceDocument> source, SourceDatabaseReader sourceDatabaseReader, MigrationInfo migrationInfo, CancellationToken cancellationToken)
         {
             foreach (var item in source)
             {
