@@ -82,13 +82,13 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Target.Core
             MigrationInfo migrationInfo,
             CancellationToken cancellationToken)
         {
-            // A timeline whose key is not local yields a null view and nothing is written, so
+            // A timeline its plug-in helper rejects yields a null view and nothing is written, so
             // callers must handle a null result.
             if (TimelinePluginsHelper.MigrateTargetValues(sourceTimeline, timelineKey, migrationInfo,
-                out var sourceTimelineKey,
-                out var timelineName,
-                out var description,
-                out var attributes) == false)
+                out var viewTimelineKey,
+                out var sourceAddress,
+                out var schemaName,
+                out var properties) == false)
             {
                 return Task.FromResult<ViewTimeline>(null);
             }
@@ -99,15 +99,15 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Target.Core
                 var result = new ViewTimeline
                 {
                     TimelineId = sourceTimeline.TimelineId,
-                    TimelineKey = sourceTimelineKey,
-                    SchemaName = description,
+                    TimelineKey = viewTimelineKey,
+                    SchemaName = schemaName,
                     BaseSchemaName = sourceTimeline.GenericTypeName,
                     SourceType = (string.IsNullOrEmpty(sourceTimeline.SourceTypeName) ? null : sourceTimeline.SourceTypeName),
                     UpdateInterval = sourceTimeline.UpdateInterval,
                     DisplayName = sourceTimeline.DisplayName,
-                    SourceAddress = timelineName,
+                    SourceAddress = sourceAddress,
                     DisplayOrder = sourceTimeline.DisplayOrder,
-                    Properties = attributes
+                    Properties = properties
                 };
                 return sqlDocumentDatabase.CreateAsync(transaction, result, cancellationToken);
             }
