@@ -31,7 +31,7 @@ internal partial class MigrationStartupService : IStartupService
 	/// </summary>
 	public async Task MigrateRecentSearches(MigrationInfo migrationInfo, CancellationToken cancellationToken)
 	{
-		using (ConnectionFactory2.Open(StringTable.Get(11633), null))
+		using (NamedScope.Begin(StringTable.Get(11633), null))
 		{
 			Debug.WriteLine(StringTable.Get(11622));
 			RecentSearches recentSearches = RecentSearchSourceReader.Read(sourceDatabaseReader, migrationInfo, cancellationToken);
@@ -47,7 +47,7 @@ internal partial class MigrationStartupService : IStartupService
 
 	private async Task MigrateQuickBooksSettings(CancellationToken cancellationToken)
 	{
-		using (ConnectionFactory2.Open(StringTable.Get(11585), null))
+		using (NamedScope.Begin(StringTable.Get(11585), null))
 		{
 			Debug.WriteLine(StringTable.Get(11562));
 			QuickBooksSettings quickBooksSettings = QuickBooksSettingsSourceReader.Read(sourceDatabaseReader, cancellationToken);
@@ -62,7 +62,7 @@ internal partial class MigrationStartupService : IStartupService
 
 	private async Task MigrateSettings(MigrationInfo migrationInfo, CancellationToken cancellationToken)
 	{
-		using (ConnectionFactory2.Open(StringTable.Get(11529), null))
+		using (NamedScope.Begin(StringTable.Get(11529), null))
 		{
 			Debug.WriteLine(StringTable.Get(11524));
 			DynamicSettings settings = new DynamicSettings();
@@ -78,7 +78,7 @@ internal partial class MigrationStartupService : IStartupService
 
 	private async Task MigrateTagSources(MigrationInfo migrationInfo, CancellationToken cancellationToken)
 	{
-		using (ConnectionFactory2.Open(StringTable.Get(11758), null))
+		using (NamedScope.Begin(StringTable.Get(11758), null))
 		{
 			Debug.WriteLine(StringTable.Get(11743));
 			Tuple<int, TagSourceInstanceDocument>[] tagPairs = TagSourceHelper.CreateTagSourceInstanceDocuments(sourceDatabaseReader, migrationInfo, cancellationToken);

@@ -18,20 +18,20 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
         {
             cancellationToken.ThrowIfCancellationRequested();
 
-            using (ConnectionFactory2.BeginScope(StringTable.Get(13035), null))
-            using (var connection = ConnectionFactory.Open(this, cancellationToken))
+            using (NamedScope.Begin(StringTable.Get(13035), null))
+            using (var connection = OpenConnection(cancellationToken))
             {
                 // Column 0 holds the JSON document and column 1 an integer assigned after
                 // deserialization, so the query must return them in that order.
                 var sql = StringTable.Get(12877);
-                foreach (var row in CommandBuilder.Query(connection, sql))
+                foreach (var row in connection.Query(sql))
                 {
                     // Each row is deserialized on its own, so a malformed document throws partway
                     // through and ends the enumeration.
                     var document = JsonConvert.DeserializeObject<SourceTagSourceInstanceDocument>(
-                        NullableValueReader.Read(row[0], null),
+                        row[0].As<string>(),
                         JsonSerializerSettingsFactory.Create());
-                    SingletonHolder048.Assign(document, ValueReader.ReadInt32(row[1]));
+                    document.DocumentId = row[1].As<int>();
                     yield return document;
                 }
             }
@@ -45,16 +45,16 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
         {
             cancellationToken.ThrowIfCancellationRequested();
 
-            using (ConnectionFactory2.BeginScope(StringTable.Get(13015), null))
-            using (var connection = ConnectionFactory.Open(this, cancellationToken))
+            using (NamedScope.Begin(StringTable.Get(13015), null))
+            using (var connection = OpenConnection(cancellationToken))
             {
                 var sql = StringTable.Get(12973);
-                foreach (var row in CommandBuilder.Query(connection, sql))
+                foreach (var row in connection.Query(sql))
                 {
                     var document = JsonConvert.DeserializeObject<SourceTagSourceInstanceCacheDocument>(
-                        SelfHolder040.AsString(row[0]),
+                        row[0].As<string>(),
                         JsonSerializerSettingsFactory.Create());
-                    SingletonHolder054.Assign(document, ValueReader.ReadInt32(row[1]));
+                    document.TagSourceInstanceId = row[1].As<int>();
                     yield return document;
                 }
             }
@@ -64,23 +64,23 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
         {
             cancellationToken.ThrowIfCancellationRequested();
 
-            using (ConnectionFactory2.BeginScope(StringTable.Get(13290), null))
-            using (var connection = ConnectionFactory.Open(this, cancellationToken))
+            using (NamedScope.Begin(StringTable.Get(13290), null))
+            using (var connection = OpenConnection(cancellationToken))
             {
                 var sql = StringTable.Get(13130);
-                foreach (var row in CommandBuilder.Query(connection, sql))
+                foreach (var row in connection.Query(sql))
                 {
                     // Columns 0 to 5 map by position, so the query's column order must match these
                     // assignments.
                     var server = new SourceServer();
-                    SingletonHolder060.Assign(server, ValueReader.ReadInt32(row[0]));
-                    SingletonHolder061.Assign(server, NullableValueReader.Read(row[1], null));
-                    SingletonHolder062.Assign(server, NullableValueReader.Read(row[2], null));
-                    SingletonHolder063.Assign(server, NullableValueReader.Read(row[3], null));
-                    SingletonHolder064.Assign(server, ValueConverter.Read(row[4]));
+                    server.ServerId = row[0].As<int>();
+                    server.Url = row[1].As<string>();
+                    server.Username = row[2].As<string>();
+                    server.Password = row[3].As<string>();
+                    server.SyncTagsFromServer = row[4].As<bool>();
                     // The cast does not check the value, so an undefined number becomes an unnamed
                     // enum value.
-                    SingletonHolder065.Assign(server, (ApproveServerTagsType)ValueReader.ReadInt32(row[5]));
+                    server.ApproveServerTagsType = (ApproveServerTagsType)row[5].As<int>();
                     yield return server;
                 }
             }

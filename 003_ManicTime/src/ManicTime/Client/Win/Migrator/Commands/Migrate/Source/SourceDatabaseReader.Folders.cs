@@ -19,22 +19,22 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
             // Checked before any connection is opened, so an already cancelled token costs no
             // database work.
             cancellationToken.ThrowIfCancellationRequested();
-            using (ConnectionFactory2.dun(StringTable.Get(15333), null))
-            using (SqlCeConnection connection = ConnectionFactory.gng(this, cancellationToken))
+            using (NamedScope.Begin(StringTable.Get(15333), null))
+            using (SqlCeConnection connection = OpenConnection(cancellationToken))
             {
                 // The limit is formatted into the query text itself rather than passed as a
                 // parameter.
-                string query = string.Format(StringTable.Get(15307), (object)limit);
-                foreach (object[] row in CommandBuilder.gpk(connection, query, Array.Empty<KeyValuePair<string, object>>()))
+                string query = string.Format(StringTable.Get(15307), limit);
+                foreach (object[] row in connection.Query(query, Array.Empty<KeyValuePair<string, object>>()))
                 {
                     // Checked per row so a long read stops between rows; rows already yielded stay
                     // with the caller.
                     cancellationToken.ThrowIfCancellationRequested();
                     yield return new SourceFolder(
-                        ValueReader.gpq(row[0]),
-                        NullableValueReader.gps(row[1], null),
-                        ValueReader.gpq(row[2]),
-                        NullableValueReader.gps(row[3], null));
+                        row[0].As<int>(),
+                        row[1].As<string>(),
+                        row[2].As<int>(),
+                        row[3].As<string>());
                 }
             }
         }
@@ -46,21 +46,21 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
         public IEnumerable<SourceFolder> ReadSelectedFolders(int[] selectedIds, CancellationToken cancellationToken)
         {
             cancellationToken.ThrowIfCancellationRequested();
-            using (ConnectionFactory2.dun(StringTable.Get(15333), null))
-            using (SqlCeConnection connection = ConnectionFactory.gng(this, cancellationToken))
+            using (NamedScope.Begin(StringTable.Get(15333), null))
+            using (SqlCeConnection connection = OpenConnection(cancellationToken))
             {
                 // Ids are joined straight into the query text, so only integers ever reach it; an
                 // empty array still produces a query, with nothing between the two surrounding
                 // pieces.
                 string query = StringTable.Get(15237) + string.Join<int>(StringTable.Get(12132), selectedIds) + StringTable.Get(14386);
-                foreach (object[] row in CommandBuilder.gpk(connection, query, Array.Empty<KeyValuePair<string, object>>()))
+                foreach (object[] row in connection.Query(query, Array.Empty<KeyValuePair<string, object>>()))
                 {
                     cancellationToken.ThrowIfCancellationRequested();
                     yield return new SourceFolder(
-                        ValueReader.gpq(row[0]),
-                        NullableValueReader.gps(row[1], null),
-                        ValueReader.gpq(row[2]),
-                        NullableValueReader.gps(row[3], null));
+                        row[0].As<int>(),
+                        row[1].As<string>(),
+                        row[2].As<int>(),
+                        row[3].As<string>());
                 }
             }
         }
@@ -91,12 +91,12 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
 
             internal Trio<int, int, int> ReadKey(object[] row)
             {
-                return new Trio<int, int, int>(ValueReader.gpq(row[0]), ValueReader.gpq(row[1]), ValueReader.gpq(row[2]));
+                return new Trio<int, int, int>(row[0].As<int>(), row[1].As<int>(), row[2].As<int>());
             }
 
             internal int KeyCode(Trio<int, int, int> item)
             {
-                return aza.gra(item);
+                return item.Item1;
             }
 
             internal int GroupCode(IGrouping<int, Trio<int, int, int>> group)
@@ -125,12 +125,12 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
 
             internal int SortKey(Trio<int, int, int> item)
             {
-                return azc.gre(item);
+                return item.Item2;
             }
 
             internal int SortPosition(Trio<int, int, int> item)
             {
-                return azd.grg(item);
+                return item.Item3;
             }
         }
     }

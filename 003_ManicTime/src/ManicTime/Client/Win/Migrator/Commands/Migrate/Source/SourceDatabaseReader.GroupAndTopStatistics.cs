@@ -18,8 +18,8 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
         {
             ct.ThrowIfCancellationRequested();
             string text = StringTable.Get(16180);
-            using (ConnectionFactory2.dun(StringTable.Get(16380), null))
-            using (SqlCeConnection connection = ConnectionFactory.gng(this, ct))
+            using (NamedScope.Begin(StringTable.Get(16380), null))
+            using (SqlCeConnection connection = OpenConnection(ct))
             {
                 // Rows are yielded one at a time, so the full statistics table is never held in
                 // memory.
@@ -30,8 +30,8 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
                     ct.ThrowIfCancellationRequested();
                     yield return new SourceDbGroupStatistics
                     {
-                        GroupId = ValueReader.gpq(array[0]),
-                        Value = NullableValueReader.gps(array[1], null)
+                        GroupId = array[0].As<int>(),
+                        Value = array[1].As<string>()
                     };
                 }
             }
@@ -41,8 +41,8 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
         {
             ct.ThrowIfCancellationRequested();
             string text = StringTable.Get(16346);
-            using (ConnectionFactory2.dun(StringTable.Get(16380), null))
-            using (SqlCeConnection connection = ConnectionFactory.gng(this, ct))
+            using (NamedScope.Begin(StringTable.Get(16380), null))
+            using (SqlCeConnection connection = OpenConnection(ct))
             {
                 // Columns are read by position, so the query text must return exactly four columns
                 // in this order.
@@ -51,10 +51,10 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
                     ct.ThrowIfCancellationRequested();
                     yield return new SourceDbTopStatistics
                     {
-                        TimelineId = ValueReader.gpq(array[0]),
-                        GroupId = ValueReader.gpq(array[1]),
-                        Value = NullableValueReader.gps(array[2], null),
-                        Duration = azn.gsa(array[3])
+                        TimelineId = array[0].As<int>(),
+                        GroupId = array[1].As<int>(),
+                        Value = array[2].As<string>(),
+                        Duration = array[3].As<long>()
                     };
                 }
             }

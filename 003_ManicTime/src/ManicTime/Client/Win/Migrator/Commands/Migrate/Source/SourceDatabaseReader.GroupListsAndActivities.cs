@@ -4,6 +4,7 @@ using System.Data.SqlServerCe;
 using System.Linq;
 using System.Threading;
 using ManicTime.Client.Win.Migrator.Commands.Migrate.Source.Statistics;
+using ManicTime.Client.Win.Migrator.Infrastructure;
 
 namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
 {
@@ -15,8 +16,8 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
         /// </summary>
         public IEnumerable<SourceGroupList> GetSourceGroupLists(CancellationToken cancellationToken, params int[] groupIds)
         {
-            using (ConnectionFactory2.Create(StringTable.Get(14789), null))
-            using (var source = ConnectionFactory.Open(this, cancellationToken))
+            using (NamedScope.Begin(StringTable.Get(14789), null))
+            using (var source = OpenConnection(cancellationToken))
             {
                 cancellationToken.ThrowIfCancellationRequested();
                 // Group ids are joined into the SQL text, so an empty array yields an empty id
@@ -24,21 +25,21 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
                 var sqlWhere = StringTable.Get(14760) + string.Join(",", groupIds) + StringTable.Get(14386);
                 // Entries are read in full and grouped by list before any list is yielded, so each
                 // list receives its ordered entries at once.
-                var lists = CommandBuilder.Query(source, sqlWhere, Array.Empty<KeyValuePair<string, object>>())
+                var lists = source.Query(sqlWhere, Array.Empty<KeyValuePair<string, object>>())
                     .Select(FolderSelectors.Instance.ReadKey)
                     .GroupBy(FolderSelectors.Instance.KeyCode)
                     .ToDictionary(FolderSelectors.Instance.GroupCode, FolderSelectors.Instance.OrderedCodes);
                 cancellationToken.ThrowIfCancellationRequested();
                 const string command = "select [ListId], [GroupId], [Title] from [List] where [GroupId] in ( select [GroupId] from [Group] where [GroupId] in ({0}))";
-                var result = CommandBuilder.Query(source, string.Format(command, string.Join(",", groupIds)), Array.Empty<KeyValuePair<string, object>>());
+                var result = source.Query(string.Format(command, string.Join(",", groupIds)), Array.Empty<KeyValuePair<string, object>>());
                 foreach (var item in result)
                 {
                     cancellationToken.ThrowIfCancellationRequested();
                     yield return new SourceGroupList(
-                        ValueReader.ReadInt(item[0]),
-                        KeyValueReader.Read(item[1]),
-                        TextValueReader.Read(item[2]),
-                        lists.TryGetValue(ValueReader.ReadInt(item[0]), out var groupIdsOfList) ? groupIdsOfList : Array.Empty<int>());
+                        item[0].As<int>(),
+                        item[1].As<bool>(),
+                        item[2].As<int?>(),
+                        lists.TryGetValue(item[0].As<int>(), out var groupIdsOfList) ? groupIdsOfList : Array.Empty<int>());
                 }
             }
         }
@@ -49,14 +50,14 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
         /// </summary>
         public IEnumerable<SourceActivity> GetSourceActivities(CancellationToken cancellationToken, int activityIdFilter)
         {
-            using (var source = ConnectionFactory.Open(this, cancellationToken))
+            using (var source = OpenConnection(cancellationToken))
             {
                 cancellationToken.ThrowIfCancellationRequested();
-                var sqlcommand = StringTable.Get(16099) + string.Format(StringTable.Get(16235), (object)activityIdFilter);
-                var queryScope = ConnectionFactory2.Create(StringTable.Get(15873), null);
+                var sqlcommand = StringTable.Get(16099) + string.Format(StringTable.Get(16235), activityIdFilter);
+                var queryScope = NamedScope.Begin(StringTable.Get(15873), null);
                 try
                 {
-                    var result = CommandBuilder.Query(source, sqlcommand, Array.Empty<KeyValuePair<string, object>>());
+                    var result = source.Query(sqlcommand, Array.Empty<KeyValuePair<string, object>>());
                     foreach (var item in result)
                     {
                         // The scope is disposed on the first row, so it only spans opening the
@@ -66,13 +67,13 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
                         queryScope = null;
                         cancellationToken.ThrowIfCancellationRequested();
                         yield return new SourceActivity(
-                            ValueReader.ReadInt(item[0]),
-                            NullableValueReader.Read(item[1], null),
-                            TextValueReader.Read(item[2]),
-                            TextValueReader.Read(item[ConstantProvider.Get(6)]),
-                            ValueCombiner.Combine(RawValueReader.Read(item[ConstantProvider.Get(15)]), RawValueReader.Read(item[ConstantProvider.Get(14)])),
-                            ValueCombiner.Combine(RawValueReader.Read(item[ConstantProvider.Get(16)]), RawValueReader.Read(item[ConstantProvider.Get(12)])),
-                            NullableValueReader.Read(item[ConstantProvider.Get(34)], null));
+                            item[0].As<int>(),
+                            item[1].As<string>(),
+                            item[2].As<int?>(),
+                            item[ConstantProvider.Get(6)].As<int?>(),
+                            DateTimeHelper.CreateDateTimeOffset(item[ConstantProvider.Get(15)].As<DateTime>(), item[ConstantProvider.Get(14)].As<DateTime>()),
+                            DateTimeHelper.CreateDateTimeOffset(item[ConstantProvider.Get(16)].As<DateTime>(), item[ConstantProvider.Get(12)].As<DateTime>()),
+                            item[ConstantProvider.Get(34)].As<string>());
                     }
                 }
                 finally

@@ -18,17 +18,17 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
         {
             // Runs on the first MoveNext, not at the call, because this is an iterator.
             cancellationToken.ThrowIfCancellationRequested();
-            using (ConnectionFactory2.Create("", null))
+            using (NamedScope.Begin("", null))
             using (SqlCeConnection connection = OpenConnection(cancellationToken))
             {
                 // Deleted time sheets are skipped so they are not carried over.
                 string query = @"SELECT [Data]
 FROM [dbo].[TimeSheets]
 WHERE [IsDeleted] = 0";
-                foreach (object[] row in CommandBuilder.ExecuteRows(connection, query, Array.Empty<KeyValuePair<string, object>>()))
+                foreach (object[] row in connection.Query(query, Array.Empty<KeyValuePair<string, object>>()))
                 {
                     // A null column value reaches the deserializer as null.
-                    string data = NullableValueReader.GetValue(row[0], null);
+                    string data = row[0].As<string>();
                     yield return (JsonConvert.DeserializeObject<SourceTimeSheet>(data, JsonSerializerSettingsFactory.Create()));
                 }
             }
@@ -37,15 +37,15 @@ WHERE [IsDeleted] = 0";
         public IEnumerable<SourceTagShortcut> ReadTagShortcuts(CancellationToken cancellationToken)
         {
             cancellationToken.ThrowIfCancellationRequested();
-            using (ConnectionFactory2.Create("", null))
+            using (NamedScope.Begin("", null))
             using (SqlCeConnection connection = OpenConnection(cancellationToken))
             {
                 // Unlike time sheets, every tag shortcut row is read, with no deleted filter.
                 string query = @"SELECT [Data]
 FROM [dbo].[TagShortcuts]";
-                foreach (object[] row in CommandBuilder.ExecuteRows(connection, query, Array.Empty<KeyValuePair<string, object>>()))
+                foreach (object[] row in connection.Query(query, Array.Empty<KeyValuePair<string, object>>()))
                 {
-                    string data = NullableValueReader.GetValue(row[0], null);
+                    string data = row[0].As<string>();
                     yield return JsonConvert.DeserializeObject<SourceTagShortcut>(data, JsonSerializerSettingsFactory.Create());
                 }
             }
