@@ -47,9 +47,9 @@ internal partial class MigrationStartupService : IStartupService
             if (processedCount == 0)
                 return null;
 
-            // Integer division, so the share truncates. With a factor of 100, processedCount 3 and
-            // totalCount 10, the share is 300 / 10 = 30.
-            importState.ReportProgress = progressReport.GetReporter(processedCount, ConstantProvider.GetFactor(3) * processedCount / totalCount);
+            // Integer division, so the share truncates. With processedCount 3 and
+            // totalCount 10, the share is 285 / 10 = 28.
+            importState.ReportProgress = progressReport.GetReporter(processedCount, (int)ProgressCapPercent * processedCount / totalCount);
 
             importState.ChangeLog = await targetCoreDatabase.GetChangeLogAsync(
                     importState.Context.Transaction,
@@ -119,7 +119,7 @@ internal partial class MigrationStartupService : IStartupService
             {
                 IEnumerable<SourceActivity[]> batches = EnumerableHelper.Batch(
                     ReadActivitiesWithGroupIds(sourceDatabaseReader, sourceTimeline.TimelineId, importState.Context.CancelToken),
-                    ConstantProvider.GetValue(17));
+                    17);
                 // Each batch is imported while the previous batch is still being saved. This
                 // overlap is why the flush task is awaited before the next save starts.
                 foreach (SourceActivity[] activities in batches)

@@ -88,10 +88,10 @@ internal partial class MigrationStartupService : IStartupService
         internal int GetTimelineStatus(SourceTimeline timeline)
         {
             // Status is 0 only when the timeline's type name equals this string-table entry; any
-            // other name gets ConstantProvider.Get(4).
+            // other name gets 4.
             return string.Equals(timeline.TypeName, StringTable.Get(12053))
                 ? 0
-                : ConstantProvider.Get(4);
+                : 4;
         }
 
         internal int GetApplicationTimelineStatus(SourceTimeline timeline)
@@ -99,7 +99,7 @@ internal partial class MigrationStartupService : IStartupService
             // Status is 0 only for timelines whose schema name is the application schema's name.
             return string.Equals(timeline.TypeName, ChangeLogSchemas.Application.Name)
                 ? 0
-                : ConstantProvider.Get(4);
+                : 4;
         }
     }
 

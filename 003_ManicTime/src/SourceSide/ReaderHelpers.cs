@@ -1,8 +1,8 @@
 using System;
 using Finkit.ManicTime.Shared.Database;
 
-// What the reader partials (and the migration steps) call to open scopes, name numbers and read row
-// values. A stored NULL comes as null; each reader says what it makes of it.
+// What the reader partials (and the migration steps) call to open scopes and read row values. A
+// stored NULL comes as null; each reader says what it makes of it.
 
 /// <summary>
 /// Named scopes around a reading or a step; the scope ends when disposed and records nothing.
@@ -10,19 +10,6 @@ using Finkit.ManicTime.Shared.Database;
 internal static class NamedScope
 {
     public static IDisposable Begin(string name, object state) => new EmptyScope();
-}
-
-/// <summary>
-/// Numbers the code names by their own value; GetFactor is the progress share of the activity
-/// step (MigrationStartupService.ProgressCapPercent).
-/// </summary>
-internal static class ConstantProvider
-{
-    public static int Get(int value) => value;
-
-    public static int GetValue(int value) => value;
-
-    public static int GetFactor(int value) => 95;
 }
 
 internal static class ValueCastExtensions

@@ -70,10 +70,10 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
                             item[0].As<int>(),
                             item[1].As<string>(),
                             item[2].As<int?>(),
-                            item[ConstantProvider.Get(6)].As<int?>(),
-                            DateTimeHelper.CreateDateTimeOffset(item[ConstantProvider.Get(15)].As<DateTime>(), item[ConstantProvider.Get(14)].As<DateTime>()),
-                            DateTimeHelper.CreateDateTimeOffset(item[ConstantProvider.Get(16)].As<DateTime>(), item[ConstantProvider.Get(12)].As<DateTime>()),
-                            item[ConstantProvider.Get(34)].As<string>());
+                            item[6].As<int?>(),
+                            DateTimeHelper.CreateDateTimeOffset(item[15].As<DateTime>(), item[14].As<DateTime>()),
+                            DateTimeHelper.CreateDateTimeOffset(item[16].As<DateTime>(), item[12].As<DateTime>()),
+                            item[34].As<string>());
                     }
                 }
                 finally
